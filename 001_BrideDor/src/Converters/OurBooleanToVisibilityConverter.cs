@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace BrideDor.Converters
+{
+    public sealed class OurBooleanToVisibilityConverter : BooleanConverter<Visibility>
+    {
+        public OurBooleanToVisibilityConverter() :
+            base(Visibility.Visible, Visibility.Collapsed)
+        { }
+    }
+}

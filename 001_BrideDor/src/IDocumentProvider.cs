@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+
+namespace BrideDor;
+
+public interface IDocumentProvider
+{
+    Task<DocumentInfo> GetDocumentAsync();
+}

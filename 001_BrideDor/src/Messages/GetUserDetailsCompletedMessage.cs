@@ -1,0 +1,17 @@
+/*
+ * Message payload carrying the AppUserDetails of a completed user-details fetch.
+ */
+using ProWritingAid.SDK.Model;
+
+namespace BrideDor.Messages
+{
+    public class GetUserDetailsCompletedMessage
+    {
+        public GetUserDetailsCompletedMessage(AppUserDetails userDetails)
+        {
+            this.UserDetails = userDetails;
+        }
+
+        public AppUserDetails UserDetails { get; set; }
+    }
+}

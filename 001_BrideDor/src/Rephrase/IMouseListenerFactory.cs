@@ -1,0 +1,6 @@
+namespace BrideDor.Rephrase;
+
+public interface IMouseListenerFactory
+{
+    IMouseListener GetListener();
+}

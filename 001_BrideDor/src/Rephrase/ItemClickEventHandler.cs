@@ -1,0 +1,3 @@
+namespace BrideDor.Rephrase;
+
+public delegate void ItemClickEventHandler(object sender, ItemClickEventArgs e);

@@ -1,0 +1,9 @@
+namespace BrideDor.Rephrase;
+
+public enum RephraseViewState
+{
+    Normal,
+    Loading,
+    NoCredits,
+    Error
+}

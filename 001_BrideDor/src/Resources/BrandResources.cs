@@ -1,0 +1,19 @@
+using System;
+using System.Windows;
+using PWAUtils.Settings;
+
+namespace BrideDor.Resources
+{
+	public class BrandResources : ResourceDictionary
+	{
+		public BrandResources()
+		{
+			if (AppSettings.Instance.IsGalteTra)
+			{
+				Source = new Uri(
+					"/BrideDor;component/themes/us-army.xaml",
+					UriKind.Relative);
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace BrideDor.SmartTemplate;
+
+public enum SmartTemplatePopupViewState
+{
+    Default,
+    Loading,
+    Error,
+    OutOfCredits,
+    ReachedLimit
+}

@@ -1,0 +1,4 @@
+namespace BrideDor.ApplicationShared {
+
+    public delegate void TaskPaneEventHandler(object sender, TaskPaneVisibilityChangedEventArgs e);
+}

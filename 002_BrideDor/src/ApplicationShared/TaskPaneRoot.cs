@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace BrideDor.ApplicationShared {
+
+    internal partial class TaskPaneRoot : UserControl {
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace BrideDor.Rephrase
+{
+    internal class MouseListenerFactory : IMouseListenerFactory
+    {
+        public IMouseListener GetListener()
+        {
+            return MouseHookManager.Current;
+        }
+    }
+}
