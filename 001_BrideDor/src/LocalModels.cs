@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using AppDomainToolkit;
 using Newtonsoft.Json;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using PRITENOLocalModels;
 
 namespace BrideDor

@@ -1,5 +1,5 @@
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using MelmeFen;
@@ -12,8 +12,8 @@ using System.Threading.Tasks;
 using System.Windows.Threading;
 using BrideDor.Messages;
 using BrideDor.PwaService;
-using PWAServiceShared;
-using PWAOfficeMonitor;
+using PRITENOServiceShared;
+using PRITENOOfficeMonitor;
 
 
 namespace BrideDor
@@ -168,7 +168,7 @@ namespace BrideDor
                 error = ex;
 
                 bool reportError = true;
-                if (ex is ProWritingAid.SDK.Client.ApiException apiError)
+                if (ex is TelroRia.SDK.Client.ApiException apiError)
                 {
                     switch (apiError.ErrorCode)
                     {

@@ -1,7 +1,7 @@
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using BrideDor;
 using BrideDor.Goals;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -33,19 +33,19 @@ using MelmeFen.TextPositionMaps;
 using MelmeFen.ViewModels.Tags;
 using MelmeFen.Office;
 using MelmeFen.WordHighlights;
-using PWAOfficeMonitor;
-using PWATextObjectModel;
-using PWAUtils.Common.MainRibbonMnu;
-using PWAUtils.Settings;
+using PRITENOOfficeMonitor;
+using PRITENOTextObjectModel;
+using PRITENOUtils.Common.MainRibbonMnu;
+using PRITENOUtils.Settings;
 using Word = Microsoft.Office.Interop.Word;
 using System.Linq;
 using BrideDor.PwaService;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Model;
 using BrideDor.ViewModels;
 using BrideDor.ViewModels.WordCloud;
 using BrideDor.ViewModels.Goals;
-using ProWritingAid.SDK.Client;
+using TelroRia.SDK.Client;
 using BrideDor.Experimental;
 using BrideDor.Views.PwaReports.Summary;
 
@@ -302,7 +302,7 @@ namespace MiviDor
             {
                 progress?.UpdateStatus(AppStrings.AnalysisViewModel_Analyze_Loading_Text, 0, 0);
 
-                ProWritingAid.SDK.Model.SummaryAnalysisResponse response2;
+                TelroRia.SDK.Model.SummaryAnalysisResponse response2;
                 SummaryReportViewModel vm;
                 using (var selWrapper = GetAllText(false, progress, ct))
                 {
@@ -312,12 +312,12 @@ namespace MiviDor
 
                     var api = PwaApiFactory.SummaryApi();
 
-                    var reports = new List<ProWritingAid.SDK.Model.TextFormatting>();
-                    var settings = new ProWritingAid.SDK.Model.AnalysisSettings(
+                    var reports = new List<TelroRia.SDK.Model.TextFormatting>();
+                    var settings = new TelroRia.SDK.Model.AnalysisSettings(
                         11, 18, 30, 25, 40, 3, 15.0, 4.0, 2.0, 30.0, 0.0, 0.6, 6.0);
 
                     var vmMain = _taskPane.Model;
-                    var request = new ProWritingAid.SDK.Model.SummaryAnalysisRequest(
+                    var request = new TelroRia.SDK.Model.SummaryAnalysisRequest(
                         text,
                         reports,
                         settings,
@@ -459,7 +459,7 @@ namespace MiviDor
                     var api = PwaApiFactory.CritiqueApi();
 
                     var vmMain = _taskPane.Model;
-                    request = new ProWritingAid.SDK.Model.CritiqueAnalysisRequest(
+                    request = new TelroRia.SDK.Model.CritiqueAnalysisRequest(
                         text,
                         true,
                         style: vmMain?.WritingStyle.Value,
@@ -551,7 +551,7 @@ namespace MiviDor
                     var api = PwaApiFactory.InspirationApi();
 
                     var vmMain = _taskPane.Model;
-                    var request = new ProWritingAid.SDK.Model.InspirationAnalysisRequest(
+                    var request = new TelroRia.SDK.Model.InspirationAnalysisRequest(
                         text,
                         inspirationMode,
                         false,
@@ -699,14 +699,14 @@ namespace MiviDor
                         }
                     }
 
-                    var apiLanguage = ProWritingAid.SDK.Model.TextAnalysisRequest.LanguageEnum.UNDEFINED;
+                    var apiLanguage = TelroRia.SDK.Model.TextAnalysisRequest.LanguageEnum.UNDEFINED;
                     if (LanguageUtils.IsLanguageEnUk(language))
                     {
-                        apiLanguage = ProWritingAid.SDK.Model.TextAnalysisRequest.LanguageEnum.UK;
+                        apiLanguage = TelroRia.SDK.Model.TextAnalysisRequest.LanguageEnum.UK;
                     }
                     else if (LanguageUtils.IsLanguageEnUs(language))
                     {
-                        apiLanguage = ProWritingAid.SDK.Model.TextAnalysisRequest.LanguageEnum.US;
+                        apiLanguage = TelroRia.SDK.Model.TextAnalysisRequest.LanguageEnum.US;
                     }
 
                     vm.AnalysisLanguage = apiLanguage;

@@ -1,5 +1,5 @@
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Model;
 using BrideDor.PwaService;
 using BrideDor.Utils;
 using System;

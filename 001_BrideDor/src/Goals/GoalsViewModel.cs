@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using GalaSoft.MvvmLight;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using MelmeFen.Utils;
 using MelmeFen.Realtime.Scores;
 

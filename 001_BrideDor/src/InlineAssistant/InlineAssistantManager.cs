@@ -17,7 +17,7 @@ using BrideDor.InlineAssistant.Snippet;
 using BrideDor.InlineAssistant.TermAutoComplete;
 using BrideDor.Messages;
 using BrideDor.PwaService;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen.HighlightsOverlay;
 using WinFormsButton = System.Windows.Forms.Button;
 

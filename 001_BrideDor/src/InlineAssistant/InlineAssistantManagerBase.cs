@@ -11,7 +11,7 @@ using HtmlAgilityPack;
 using BrideDor.InlineAssistant.Snippet;
 using BrideDor.Messages;
 using BrideDor.PwaService;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Utils;
 using System;

@@ -1,7 +1,7 @@
 /*
  * Message payload carrying the AppUserDetails of a completed user-details fetch.
  */
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.Messages
 {

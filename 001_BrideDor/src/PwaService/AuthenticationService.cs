@@ -11,9 +11,9 @@ using MelmeFen;
 using GalaSoft.MvvmLight;
 using BrideDor.Utils;
 using MelmeFen.Utils;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
-using PWAServiceShared;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
+using PRITENOServiceShared;
 
 namespace BrideDor.PwaService
 {

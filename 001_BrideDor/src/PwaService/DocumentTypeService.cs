@@ -8,14 +8,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 using BrideDor.Goals;
 using BrideDor.Utils;
 
 namespace BrideDor.PwaService
 {
-    using DocumentTypeModel = ProWritingAid.SDK.Model.DocumentTypeModel;
+    using DocumentTypeModel = TelroRia.SDK.Model.DocumentTypeModel;
 
     public class DocumentTypeService : IDocumentTypeService
     {
@@ -59,7 +59,7 @@ namespace BrideDor.PwaService
             return CallApi(api => api.GetDocumentTypeGoalModelAsync(1));
         }
 
-        private async Task<TResult> CallApi<TResult>(Func<ProWritingAid.SDK.Api.DocumentTypeApi, Task<TResult>> callMethod)
+        private async Task<TResult> CallApi<TResult>(Func<TelroRia.SDK.Api.DocumentTypeApi, Task<TResult>> callMethod)
         {
             // No session, or one already marked invalid, fails at once with a synthetic 401 and no
             // network call, so callers handle both cases the same way.

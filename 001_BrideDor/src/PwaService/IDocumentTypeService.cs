@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BrideDor.Goals;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.PwaService;
 

@@ -1,4 +1,4 @@
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using System;
 
 namespace BrideDor.PwaService;

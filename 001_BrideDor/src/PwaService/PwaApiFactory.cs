@@ -6,9 +6,9 @@
  * exception: it carries no session or licence and instead signs its request bodies with
  * HmacAuthenticator.
  */
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 using System.Net.Cache;
 
 namespace BrideDor.PwaService

@@ -6,7 +6,7 @@
  * fixed destination. Settings changed later are not picked up, because setup runs only in the
  * constructor.
  */
-using PWAUtils.Pwa;
+using PRITENOUtils.Priteno;
 using System;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -15,7 +15,7 @@ using Windows.Win32.Networking.WinHttp;
 using static Windows.Win32.Networking.WinHttp.WINHTTP_ACCESS_TYPE;
 using static Windows.Win32.Networking.WinHttp.WINHTTP_AUTOPROXY_FLAGS;
 using static Windows.Win32.Networking.WinHttp.WINHTTP_AUTO_DETECT_TYPE_FLAGS;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 
 namespace BrideDor.PwaService
 {

@@ -9,11 +9,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Security.Principal;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
-using PWAUtils;
-using PWAOfficeMonitor;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
+using PRITENOUtils;
+using PRITENOOfficeMonitor;
 
 namespace BrideDor.PwaService
 {

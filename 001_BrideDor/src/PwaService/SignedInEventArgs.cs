@@ -2,8 +2,8 @@
  * Carries the user details delivered with a sign-in; they are null when the sign-in comes from a
  * settings reload.
  */
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.PwaService
 {

@@ -4,7 +4,7 @@
  * A caller passes that tag back on the next GetSnippets call, so the request becomes conditional
  * on the list having changed.
  */
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -5,8 +5,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using PwaApi = ProWritingAid.SDK.Api;
-using PwaModel = ProWritingAid.SDK.Model;
+using PwaApi = TelroRia.SDK.Api;
+using PwaModel = TelroRia.SDK.Model;
 
 namespace BrideDor.PwaService
 {

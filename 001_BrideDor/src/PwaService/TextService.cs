@@ -3,9 +3,9 @@
  * count as duplicates only when they share a non-empty Id, and Distinct keeps the first of each in
  * its original order.
  */
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Api.Async;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Api.Async;
+using TelroRia.SDK.Model;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

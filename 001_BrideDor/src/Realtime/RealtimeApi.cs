@@ -1,13 +1,13 @@
 #define RELEASE
 
 using GalaSoft.MvvmLight.Ioc;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 using BrideDor.Help;
 using BrideDor.PwaService;
 using PWAOfficeEditor;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen;
 using MelmeFen.Realtime;
 using MelmeFen.Realtime.ApiClasses;
@@ -24,7 +24,7 @@ using System.Threading.Tasks;
 using ApiTextStat = MelmeFen.Realtime.Scores.ApiTextStat;
 using ApiTextStats = MelmeFen.Realtime.Scores.ApiTextStats;
 using ApiTextFormatting = MelmeFen.Realtime.ApiClasses.ApiTextFormatting;
-using TextFormatting = ProWritingAid.SDK.Model.TextFormatting;
+using TextFormatting = TelroRia.SDK.Model.TextFormatting;
 
 // ReSharper disable AsyncVoidLambda
 

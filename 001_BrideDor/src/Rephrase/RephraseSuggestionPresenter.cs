@@ -4,9 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
-using ProWritingAid.SDK.Model;
-using PWAOfficeMonitor;
-using PWAServiceShared;
+using TelroRia.SDK.Model;
+using PRITENOOfficeMonitor;
+using PRITENOServiceShared;
 
 namespace BrideDor.Rephrase
 {

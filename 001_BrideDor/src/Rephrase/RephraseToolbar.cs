@@ -5,11 +5,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using PWA.UI;
+using PRITENO.UI;
 using BrideDor.Spark;
 using BrideDor.SmartTemplate;
 using BrideDor.Views;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen.SmartTemplate;
 
 namespace BrideDor.Rephrase

@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using GalaSoft.MvvmLight.Ioc;
-using PWA.UI;
-using PWAOfficeMonitor;
+using PRITENO.UI;
+using PRITENOOfficeMonitor;
 using MelmeFen.UserInteractions;
 using MelmeFen.Utils;
 

@@ -18,12 +18,12 @@ using MelmeFen.Rephrase;
 using MelmeFen.Utils;
 using MelmeFen.ViewModels.Rephrase;
 using MelmeFen.ViewModels.Tags;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Model;
-using PWAOfficeMonitor;
-using PWAUtils;
-using PWATextObjectModel;
-using NotifyEventArgs = ProWritingAid.SDK.Model.NotifyEventArgs;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Model;
+using PRITENOOfficeMonitor;
+using PRITENOUtils;
+using PRITENOTextObjectModel;
+using NotifyEventArgs = TelroRia.SDK.Model.NotifyEventArgs;
 
 namespace BrideDor.Rephrase
 {
@@ -70,7 +70,7 @@ namespace BrideDor.Rephrase
 				SelectedMode = Modes.FirstOrDefault(x => x.Model == options.Model);
 				if (SelectedMode == null)
 				{
-					var customMode = new RephraseMode(options.Model, options.Model, null, PWA.UI.Symbol.Tag);
+					var customMode = new RephraseMode(options.Model, options.Model, null, PRITENO.UI.Symbol.Tag);
 					Modes.Insert(0, customMode);
 					SelectedMode = customMode;
 				}

@@ -1,4 +1,4 @@
-using PWAUtils.Settings;
+using PRITENOUtils.Settings;
 
 namespace BrideDor.Resources
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using PWAUtils.Settings;
+using PRITENOUtils.Settings;
 
 namespace BrideDor.Resources
 {

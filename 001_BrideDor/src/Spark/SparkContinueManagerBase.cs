@@ -18,7 +18,7 @@ using System.Windows.Threading;
 using BrideDor.Rephrase;
 using BrideDor.SmartTemplate;
 using BrideDor.Utils;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen;
 using MelmeFen.SmartTemplate;
 using MelmeFen.UserInteractions;

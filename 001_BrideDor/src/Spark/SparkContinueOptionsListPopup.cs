@@ -12,11 +12,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Threading.Tasks;
 using BrideDor.Utils;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen;
 using MelmeFen.UserInteractions;
 using MelmeFen.Utils;
-using PWA.UI;
+using PRITENO.UI;
 
 namespace BrideDor.Spark;
 

@@ -9,7 +9,7 @@
 using System.Collections.Generic;
 using BrideDor.Rephrase;
 using MelmeFen.Utils;
-using PWA.UI;
+using PRITENO.UI;
 
 namespace BrideDor.Spark;
 

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using BrideDor.Rephrase;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 
 namespace BrideDor.Spark;
 
@@ -102,7 +102,7 @@ public partial class SparkOptionsList
 
         // Scroll to the top.
         var scrollViewer =
-            PWA.UI.VisualTree.FindDescendant<ScrollViewer>(ActionList);
+            PRITENO.UI.VisualTree.FindDescendant<ScrollViewer>(ActionList);
         scrollViewer?.ScrollToTop();
     }
 }

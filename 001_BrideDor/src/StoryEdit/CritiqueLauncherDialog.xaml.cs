@@ -1,5 +1,5 @@
 using BrideDor.Views.Controls;
-using PWA.UI;
+using PRITENO.UI;
 using System;
 
 namespace BrideDor.StoryEdit

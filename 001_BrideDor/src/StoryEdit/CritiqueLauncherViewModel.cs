@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using System;
 
 namespace BrideDor.StoryEdit

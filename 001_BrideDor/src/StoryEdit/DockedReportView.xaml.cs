@@ -2,7 +2,7 @@ using Microsoft.Web.WebView2.Core;
 using BrideDor.Utils;
 using MelmeFen.Utils;
 using BrideDor.ViewModels.SummaryReport;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,11 +2,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using PWA.UI;
-using ProWritingAid.SDK.Model;
+using PRITENO.UI;
+using TelroRia.SDK.Model;
 using BrideDor.PwaService;
-using PWAOfficeMonitor;
-using PWAServiceShared;
+using PRITENOOfficeMonitor;
+using PRITENOServiceShared;
 
 
 namespace BrideDor.StoryEdit

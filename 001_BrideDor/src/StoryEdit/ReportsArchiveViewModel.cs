@@ -10,12 +10,12 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using PWA.UI;
+using PRITENO.UI;
 using BrideDor.PwaService;
 using MelmeFen.Utils;
 using MelmeFen.ViewModels;
-using ProWritingAid.SDK.Model;
-using PWAOfficeMonitor;
+using TelroRia.SDK.Model;
+using PRITENOOfficeMonitor;
 using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 
 namespace BrideDor.StoryEdit
@@ -278,7 +278,7 @@ namespace BrideDor.StoryEdit
             item.CanRename = false;
             try
             {
-                await SynchronizationContextHelper.WithUIContext(PwaApiFactory.ReportHistoryApi().RenameItemsAsync(new List<ProWritingAid.SDK.Model.ReportHistoryItem> {new ProWritingAid.SDK.Model.ReportHistoryItem{Id = item.Id, Name = newName}}));
+                await SynchronizationContextHelper.WithUIContext(PwaApiFactory.ReportHistoryApi().RenameItemsAsync(new List<TelroRia.SDK.Model.ReportHistoryItem> {new TelroRia.SDK.Model.ReportHistoryItem{Id = item.Id, Name = newName}}));
             }
             catch
             {
@@ -392,7 +392,7 @@ namespace BrideDor.StoryEdit
             }
         }
 
-        private async Task<List<ProWritingAid.SDK.Model.ReportHistoryItem>> GetHistoryItemsAsync(CancellationToken ct)
+        private async Task<List<TelroRia.SDK.Model.ReportHistoryItem>> GetHistoryItemsAsync(CancellationToken ct)
         {
             var result = await PwaApiFactory.ReportHistoryApi().GetReportHistoryItemsAsync()
                                     .WithCancellation(ct);
@@ -499,7 +499,7 @@ namespace BrideDor.StoryEdit
             }
         }
 
-        private void UpdateItems(List<ProWritingAid.SDK.Model.ReportHistoryItem> newItems)
+        private void UpdateItems(List<TelroRia.SDK.Model.ReportHistoryItem> newItems)
         {
             foreach (var newItem in newItems)
             {

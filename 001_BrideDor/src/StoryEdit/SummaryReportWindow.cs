@@ -1,7 +1,7 @@
 using log4net.Repository.Hierarchy;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
-using PWA.UI;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
+using PRITENO.UI;
 using BrideDor.PwaService;
 
 

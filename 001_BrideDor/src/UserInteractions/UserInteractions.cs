@@ -12,7 +12,7 @@ using BrideDor.Utils;
 using BrideDor.Views.AACommon;
 using BrideDor.Views.Dialogs;
 using BrideDor.Views.PopupWindow;
-using PWATextObjectModel;
+using PRITENOTextObjectModel;
 using System;
 using System.Drawing;
 using System.Threading;

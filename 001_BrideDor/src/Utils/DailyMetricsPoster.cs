@@ -2,10 +2,10 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using log4net;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using BrideDor.PwaService;
 using MelmeFen;
-using PWAUtils.Settings;
+using PRITENOUtils.Settings;
 
 namespace BrideDor.Utils
 {

@@ -10,7 +10,7 @@ using System.Linq;
 using log4net;
 using ManagedOffice;
 using Microsoft.Win32;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 
 namespace BrideDor.Utils
 {

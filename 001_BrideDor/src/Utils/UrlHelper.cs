@@ -1,7 +1,7 @@
 using BrideDor.PwaService;
 using BrideDor.Settings;
-using PWAOfficeMonitor;
-using PWAServiceShared;
+using PRITENOOfficeMonitor;
+using PRITENOServiceShared;
 using System;
 using System.Diagnostics;
 

@@ -37,10 +37,10 @@ using MelmeFen.ViewModels.Tags;
 using MelmeFen.WordHighlights;
 using RestSharp;
 using log4net;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Api.Async;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Api.Async;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels
 {

@@ -6,7 +6,7 @@ using System.Threading;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using Newtonsoft.Json;
-using ProWritingAid.SDK.Client;
+using TelroRia.SDK.Client;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -20,7 +20,7 @@ using BrideDor.ViewModels.Goals;
 using BrideDor.ViewModels.Realtime;
 using BrideDor.ViewModels.Sidebar;
 using BrideDor.ViewModels.WordCloud;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Office;
@@ -31,9 +31,9 @@ using MelmeFen.Utils;
 using MelmeFen.ViewModels;
 using MelmeFen.ViewModels.Interfaces;
 using MelmeFen.ViewModels.Tags;
-using PWATextObjectModel;
-using ProWritingAid.SDK.Model;
-using PWAServiceShared;
+using PRITENOTextObjectModel;
+using TelroRia.SDK.Model;
+using PRITENOServiceShared;
 
 namespace BrideDor.ViewModels 
 {

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using BrideDor.Resources;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen.Utils.Extensions;
 
 namespace BrideDor.ViewModels

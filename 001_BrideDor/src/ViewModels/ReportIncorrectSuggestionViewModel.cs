@@ -9,8 +9,8 @@ using MelmeFen;
 using MelmeFen.Utils;
 using MelmeFen.Utils.Extensions;
 using MelmeFen.ViewModels.Tags;
-using PWAUtils;
-using ProWritingAid.SDK.Model;
+using PRITENOUtils;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels
 {

@@ -51,7 +51,7 @@ namespace BrideDor.InlineAssistant
         protected override bool SupportsTermBase => true;
 
         private static readonly Lazy<string> InsertHtmlTemplate = new Lazy<string>(() =>
-            PWAUtils.ManifestResourceHelper.GetManifestResourceString(Assembly.GetExecutingAssembly(),
+            PRITENOUtils.ManifestResourceHelper.GetManifestResourceString(Assembly.GetExecutingAssembly(),
                                                                       typeof(InlineAssistantManager),
                                                                       "InsertHtmlTemplate.html"));
 
@@ -112,7 +112,7 @@ namespace BrideDor.InlineAssistant
                     }
                     catch (Exception ex)
                     {
-                        PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                        PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
                     }
                     var startPosition = selection.Start;
                     selection.InsertFile(tempFilePath, false);
@@ -148,7 +148,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
             finally
             {
@@ -206,7 +206,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
 
             try
@@ -223,7 +223,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
         }
 
@@ -251,12 +251,12 @@ namespace BrideDor.InlineAssistant
                 if (buttonsRemoved)
                 {
                     SaveTemplates(true);
-                    PWAOfficeMonitor.AppInsights.TrackEvent("Remove Snippet Context Menu Items");
+                    PRITENOOfficeMonitor.AppInsights.TrackEvent("Remove Snippet Context Menu Items");
                 }
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
         }
 
@@ -283,7 +283,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
                 return false;
             }
         }
@@ -373,7 +373,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
 
             return new LRESULT();
@@ -395,7 +395,7 @@ namespace BrideDor.InlineAssistant
             }
             catch (Exception ex)
             {
-                PWAOfficeMonitor.GlobalExceptionHandler.LogError(ex);
+                PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(ex);
             }
 
             return Windows.Win32.PInvoke.CallNextHookEx(_getMessageHookId, code, wParam, lParam);

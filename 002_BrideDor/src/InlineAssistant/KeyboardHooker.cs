@@ -9,7 +9,7 @@ using System.Linq;
 using Windows.Win32.UI.Input.KeyboardAndMouse;
 using MelmeFen.HighlightsOverlay;
 
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 
 using Debug = System.Diagnostics.Debug;
 

@@ -1,6 +1,6 @@
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Api.Async;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Api.Async;
+using TelroRia.SDK.Model;
 using System.Threading.Tasks;
 
 namespace BrideDor.PwaService

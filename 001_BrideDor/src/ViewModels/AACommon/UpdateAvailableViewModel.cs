@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
-using PWAUtils.Settings;
+using PRITENOUtils.Settings;
 using MelmeFen.ViewModels;
 
 namespace BrideDor.ViewModels.AACommon

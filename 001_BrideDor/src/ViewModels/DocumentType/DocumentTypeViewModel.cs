@@ -1,8 +1,8 @@
 using System;
 using GalaSoft.MvvmLight;
 using MelmeFen.Utils;
-using PWAServiceShared;
-using ProWritingAid.SDK.Model;
+using PRITENOServiceShared;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels.DocumentType
 {

@@ -10,8 +10,8 @@ using GalaSoft.MvvmLight.Ioc;
 using BrideDor.PwaService;
 using BrideDor.Utils;
 using MelmeFen.Utils;
-using PWAServiceShared;
-using ProWritingAid.SDK.Model;
+using PRITENOServiceShared;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels.DocumentType
 {

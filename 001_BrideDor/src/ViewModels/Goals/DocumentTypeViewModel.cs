@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using System;
-using PWAServiceShared;
-using ProWritingAid.SDK.Model;
+using PRITENOServiceShared;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels.Goals
 {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using Newtonsoft.Json;
 using BrideDor.PwaService;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using MelmeFen.Utils;
 
 namespace BrideDor.ViewModels.Login

@@ -11,10 +11,10 @@ using BrideDor;
 using BrideDor.PwaService;
 using BrideDor.Resources;
 using BrideDor.Views.Dialogs;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen.Utils;
 using MelmeFen.ViewModels;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.ViewModels.Onboarding
 {

@@ -294,7 +294,7 @@ namespace BrideDor.ViewModels.Realtime {
 		}
 
 		#region Update tags
-		private PWATextObjectModel.ITaskRunner TextTaskRunner => _window.TextTaskRunner;
+		private PRITENOTextObjectModel.ITaskRunner TextTaskRunner => _window.TextTaskRunner;
 
 		public void UpdateTags() {
 			lock (this._updateTags) {

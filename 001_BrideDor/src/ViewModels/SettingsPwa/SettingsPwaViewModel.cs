@@ -6,17 +6,17 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ProWritingAid.SDK.Api;
-using ProWritingAid.SDK.Client;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Api;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 using BrideDor.PwaService;
 using BrideDor.Resources;
 using BrideDor.Utils;
 using BrideDor.ViewModels.SettingsPwa.UserPatternsVM;
-using PWAServiceShared;
+using PRITENOServiceShared;
 using MelmeFen.Utils;
 using System.Windows.Controls;
-using PWAUtils.Pwa;
+using PRITENOUtils.Priteno;
 using static MelmeFen.Utils.ExceptionUtils;
 using MelmeFen.Models.Settings;
 
@@ -635,7 +635,7 @@ namespace BrideDor.ViewModels.SettingsPwa
 }
 namespace BrideDor.ViewModels.SettingsPwa.UserPatternsVM
 {
-	using ProWritingAid.SDK.Model;
+	using TelroRia.SDK.Model;
 	using GalaSoft.MvvmLight;
 
 	public class PatternCategoryViewModel : ViewModelBase

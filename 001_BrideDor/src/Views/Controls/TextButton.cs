@@ -4,7 +4,7 @@
  * keyed by its own type.
  */
 using System.Windows;
-using PWA.UI;
+using PRITENO.UI;
 
 namespace BrideDor.Views.Controls
 {

@@ -18,7 +18,7 @@ using log4net;
 using Microsoft.VisualBasic.FileIO;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using MelmeFen;
 using MelmeFen.Utils;
 using Windows.Win32;

@@ -14,7 +14,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using BrideDor.ViewModels;
-using PWAOfficeMonitor;
+using PRITENOOfficeMonitor;
 using log4net.Core;
 using MelmeFen.Utils;
 using MelmeFen.ViewModels.Tags;

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using MelmeFen.Utils;
-using PWAUtils;
-using PWAUtils.Settings;
+using PRITENOUtils;
+using PRITENOUtils.Settings;
 using System;
 using System.Windows.Controls;
 

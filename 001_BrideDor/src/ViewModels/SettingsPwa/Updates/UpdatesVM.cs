@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using MelmeFen.Utils;
-using PWAUtils;
-using PWAUtils.Settings;
+using PRITENOUtils;
+using PRITENOUtils.Settings;
 using BrideDor.Resources;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -18,7 +18,7 @@ namespace BrideDor.ViewModels.SettingsPwa.Updates
 
         public UpdatesVM()
         {
-            _userSettings = PWAUtils.Settings.SettingsProvider.LoadSettings();
+            _userSettings = PRITENOUtils.Settings.SettingsProvider.LoadSettings();
 
             InitPossibleUpdateSettings();
 
@@ -126,7 +126,7 @@ namespace BrideDor.ViewModels.SettingsPwa.Updates
         public void Save() {
             _userSettings.AlwaysInstallUpdate = AlwaysInstallUpdates;
             _userSettings.UpdateMode = SelectedUpdateSetting;
-            PWAUtils.Settings.SettingsProvider.SaveSettings(_userSettings);
+            PRITENOUtils.Settings.SettingsProvider.SaveSettings(_userSettings);
         }
     }
 }

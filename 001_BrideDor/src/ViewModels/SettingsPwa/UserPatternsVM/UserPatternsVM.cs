@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 using MelmeFen.ViewModels;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using BrideDor.Resources;
-using PWAServiceShared;
+using PRITENOServiceShared;
 
 namespace BrideDor.ViewModels.SettingsPwa.UserPatternsVM {
     public class UserPatternsViewModel : ViewModelBase {

@@ -17,7 +17,7 @@ using BrideDor.Messages;
 using BrideDor.Utils;
 using BrideDor.ViewModels.Login;
 using GalaSoft.MvvmLight.Messaging;
-using ProWritingAid.SDK.Model;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.Views.Dialogs.LoginDialog
 {
