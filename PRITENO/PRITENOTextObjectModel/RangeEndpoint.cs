@@ -1,0 +1,8 @@
+namespace PRITENOTextObjectModel
+{
+    public enum RangeEndpoint
+    {
+        Start,
+        End
+    }
+}
