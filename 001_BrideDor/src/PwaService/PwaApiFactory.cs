@@ -98,6 +98,11 @@ namespace BrideDor.PwaService
             return new CritiqueApi(Config()).SetCredentials(PwaSettings.Instance);
         }
 
+        public static InspirationApi InspirationApi()
+        {
+            return new InspirationApi(Config()).SetCredentials(PwaSettings.Instance);
+        }
+
         public static EditActionApi EditActionApi()
         {
             return new EditActionApi(Config()).SetCredentials(PwaSettings.Instance);
