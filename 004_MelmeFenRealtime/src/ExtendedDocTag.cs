@@ -85,6 +85,22 @@ namespace MelmeFen.Realtime
 
         }
 
+		public ExtendedDocTag(string text, int startPos, int endPos, string report, List<string> urls, string category, string subcategory,
+			string hint, List<string> suggestions, string helpId, string id, bool invisible, int? color, long? helpArticleId,
+			string realtimeCategory, string realtimeColor, string rephraseContext, string rephraseModel, bool allowOverlaps,
+			string hashId, string premiumState, string example, bool adjustPositions, string paragraph)
+			: this(text, startPos, endPos, report, urls, category, subcategory, hint, suggestions, helpId, id, invisible, color,
+				helpArticleId, realtimeCategory, realtimeColor, rephraseContext, rephraseModel, allowOverlaps, hashId,
+				adjustPositions ? paragraph : null)
+		{
+			PremiumState = premiumState;
+			Example = example;
+		}
+
+		public string PremiumState { get; }
+
+		public string Example { get; }
+
 		public Color Color { get; }
 
         public string Text { get; private set; }

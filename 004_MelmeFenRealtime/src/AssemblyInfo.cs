@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("MelmeFen")]
+[assembly: InternalsVisibleTo("BrideDor.Tests")]

@@ -1,0 +1,8 @@
+namespace MelmeFen.Realtime
+{
+    public enum BlockPriority
+    {
+        NormalPriority,
+        HighPriority
+    }
+}

@@ -1,0 +1,13 @@
+namespace MelmeFen.Realtime
+{
+    public enum ConnectionStatus
+    {
+        Ok,
+        Slow,
+        ConnectionUnstable,
+        InvalidCredentials,
+        Unauthorized,
+        ClosedByServer,
+        Error
+    }
+}

@@ -1,0 +1,13 @@
+namespace MelmeFen.Realtime
+{
+    public interface ITextOffsetMap
+    {
+        string GetReducedText();
+
+        int GetOffsetInFullStringForStart(int offset);
+
+        int GetOffsetInFullStringForEnd(int offset);
+
+        int GetOffsetInReducedString(int offset);
+    }
+}

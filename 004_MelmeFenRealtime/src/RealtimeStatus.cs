@@ -1,0 +1,9 @@
+namespace MelmeFen.Realtime
+{
+    public enum RealtimeStatus
+    {
+        Off,
+        OnInForeground,
+        Paused
+    }
+}

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MelmeFen.Realtime;
+using Xunit;
+
+namespace BrideDor.Tests
+{
+    public class RealtimeTests
+    {
+        [Fact]
+        public void OffsetsOverTextInsertedIntoTheFullTextStartAfterItAndEndBeforeIt()
+        {
+            var map = new TextOffsetMap("See note[1] here", "See note here");
+
+            Assert.Equal(11, map.GetOffsetInFullStringForStart(8));
+            Assert.Equal(8, map.GetOffsetInFullStringForEnd(8));
+            Assert.Equal(8, map.GetOffsetInReducedString(11));
+        }
+
+        [Fact]
+        public void OffsetsOverReplacedTextTakeTheStartAndTheEndOfTheReplacement()
+        {
+            var map = new TextOffsetMap("The cat [field] sat down", "The cat X sat down");
+
+            Assert.Equal(8, map.GetOffsetInFullStringForStart(8));
+            Assert.Equal(15, map.GetOffsetInFullStringForEnd(9));
+        }
+
+        [Fact]
+        public void RemovingATagFromTheCacheRemovesEveryTagWithItsHashInEveryParagraph()
+        {
+            var cache = new TagsCache();
+            var first = Tag("teh", 4, 6, "grammarspelling", "h1");
+            var second = Tag("teh", 0, 2, "grammarspelling", "h1");
+            var other = Tag("wich", 8, 11, "grammarspelling", "h2");
+            cache.Set("One teh two wich", TagType.Light, Result(first, other));
+            cache.Set("teh end", TagType.Light, Result(second));
+            cache.Set("pending", TagType.Heavy, new TaskCompletionSource<TagResult>().Task);
+            WaitFulfilled(cache, "One teh two wich", "teh end");
+
+            cache.RemoveFromCache(first);
+            cache.RemovePending();
+
+            Assert.Equal(new[] { other }, cache.Get("One teh two wich", TagType.Light).Result.Tags);
+            Assert.Empty(cache.Get("teh end", TagType.Light).Result.Tags);
+            Assert.False(cache.Has("pending", TagType.Heavy));
+        }
+
+        [Fact]
+        public void RemovingSimilarTagsMatchesTheWordCaseInsensitivelyWithinTheSameCategory()
+        {
+            var cache = new TagsCache();
+            var tag = Tag("Colour", 0, 5, "spelling", "a");
+            var same = Tag("colour", 4, 9, "spelling", "b");
+            var otherCategory = Tag("colour", 4, 9, "style", "c");
+            cache.Set("Colour", TagType.Light, Result(tag));
+            cache.Set("Our colour", TagType.Light, Result(same, otherCategory));
+            WaitFulfilled(cache, "Colour", "Our colour");
+
+            cache.RemoveSimilarFromCache(tag);
+
+            Assert.Empty(cache.Get("Colour", TagType.Light).Result.Tags);
+            Assert.Equal(new[] { otherCategory }, cache.Get("Our colour", TagType.Light).Result.Tags);
+        }
+
+        [Fact]
+        public void CleaningTheVirtualDocumentDropsDeadAndDuplicateBlocks()
+        {
+            var doc = new TestDocument();
+            var live = new TestBlock(0, 10);
+            var duplicate = new TestBlock(0, 10);
+            var dead = new TestBlock(-1, -1);
+            var removed = new List<IDocumentBlock>();
+            doc.BlockRemoved += (s, b) => removed.Add(b);
+            doc.InsertParagraph(duplicate);
+            doc.InsertParagraph(dead);
+            doc.InsertParagraph(live);
+
+            Assert.True(doc.CleanBlocks());
+
+            Assert.Equal(1, doc.Count);
+            Assert.Equal(new IDocumentBlock[] { dead, duplicate }, removed);
+            Assert.True(dead.IsDisposed && duplicate.IsDisposed && !live.IsDisposed);
+        }
+
+        internal static IExtendedDocTag Tag(string text, int start, int end, string category, string hashId) =>
+            new ExtendedDocTag(text, start, end, "grammar", null, category, null, null, new List<string>(), null,
+                Guid.NewGuid().ToString(), false, null, null, null, null, null, null, false, hashId);
+
+        private static Task<TagResult> Result(params IExtendedDocTag[] tags) =>
+            Task.FromResult(new TagResult(tags.ToList(), new Dictionary<string, MelmeFen.Realtime.Scores.ApiTextStat>()));
+
+        private static void WaitFulfilled(TagsCache cache, params string[] keys)
+        {
+            // The cache marks an entry fulfilled in a continuation of its task.
+            Assert.All(keys, k => Assert.True(cache.Get(k, TagType.Light).Wait(5000)));
+            System.Threading.Thread.Sleep(100);
+        }
+
+        private class TestDocument : VirtualDocument
+        {
+            public TestDocument() : base(true)
+            {
+            }
+        }
+
+        internal class TestBlock : IDocumentBlock
+        {
+            private readonly int _start;
+            private readonly int _end;
+
+            public TestBlock(int start, int end)
+            {
+                _start = start;
+                _end = end;
+            }
+
+            public event EventHandler Disposed;
+
+            public bool IsDisposed { get; private set; }
+
+            public bool IsEmpty => _end <= _start;
+
+            public string Text { get; set; } = "";
+
+            public void GetEndpoints(out int start, out int end)
+            {
+                start = _start;
+                end = _end;
+            }
+
+            public void SetList(IDocumentList list)
+            {
+            }
+
+            public DocumentBlockInfo GetInfo() => new DocumentBlockInfo(Text, new MelmeFen.Realtime.ApiClasses.ApiTextFormatting[0]);
+
+            public void Dispose()
+            {
+                IsDisposed = true;
+                Disposed?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+}
