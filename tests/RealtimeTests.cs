@@ -85,6 +85,51 @@ namespace BrideDor.Tests
             Assert.True(dead.IsDisposed && duplicate.IsDisposed && !live.IsDisposed);
         }
 
+        [Fact]
+        public async Task AParagraphEditedDuringItsCheckGetsTheTagsMovedWithTheTextAndIsCheckedAgain()
+        {
+            var block = new TestBlock(0, 20) { Text = "Thsi is teh end." };
+            var checker = new TestChecker(block);
+            checker.Start();
+            checker.Check(initial: true);
+            await checker.ProcessQueuedChangesAsync();
+            Assert.Equal(new[] { 8 }, checker.Shown[block].Select(t => t.StartPos));
+
+            checker.OnCheck = text => block.Text = "Oh, " + block.Text;
+            block.Text = "Thsi is teh end!";
+            checker.MarkBlockAsChanged(block);
+            await checker.ProcessQueuedChangesAsync();
+
+            Assert.Equal(new[] { "Thsi is teh end.", "Thsi is teh end!", "Oh, Thsi is teh end!" }, checker.Checked);
+            Assert.Equal(new[] { 12 }, checker.Applied[1].Select(t => t.StartPos));
+            Assert.Equal(new[] { 12 }, checker.Shown[block].Select(t => t.StartPos));
+            Assert.Equal(14, checker.Shown[block][0].EndPos);
+        }
+
+        [Fact]
+        public async Task ADeletedParagraphDropsItsTagsAndAFailedCheckKeepsTheShownOnesUntilRetried()
+        {
+            var first = new TestBlock(0, 10) { Text = "teh one" };
+            var second = new TestBlock(10, 20) { Text = "teh two" };
+            var checker = new TestChecker(first, second);
+            checker.Start();
+            checker.Check(initial: true);
+            await checker.ProcessQueuedChangesAsync();
+
+            checker.Blocks.Remove(second);
+            checker.Fail = true;
+            first.Text = "teh one!";
+            checker.Check(initial: false);
+            await checker.ProcessQueuedChangesAsync();
+
+            Assert.False(checker.Shown.ContainsKey(second));
+            Assert.Single(checker.Shown[first]);
+            checker.Fail = false;
+            checker.Check(initial: false);
+            await checker.ProcessQueuedChangesAsync();
+            Assert.Equal("teh one!", checker.Checked.Last());
+        }
+
         internal static IExtendedDocTag Tag(string text, int start, int end, string category, string hashId) =>
             new ExtendedDocTag(text, start, end, "grammar", null, category, null, null, new List<string>(), null,
                 Guid.NewGuid().ToString(), false, null, null, null, null, null, null, false, hashId);
@@ -97,6 +142,46 @@ namespace BrideDor.Tests
             // The cache marks an entry fulfilled in a continuation of its task.
             Assert.All(keys, k => Assert.True(cache.Get(k, TagType.Light).Wait(5000)));
             System.Threading.Thread.Sleep(100);
+        }
+
+        private class TestChecker : AbstractBlockChecker
+        {
+            public TestChecker(params TestBlock[] blocks)
+            {
+                Blocks = blocks.ToList<IDocumentBlock>();
+            }
+
+            public List<IDocumentBlock> Blocks { get; }
+            public List<string> Checked { get; } = new List<string>();
+            public List<IExtendedDocTag[]> Applied { get; } = new List<IExtendedDocTag[]>();
+            public Dictionary<IDocumentBlock, IExtendedDocTag[]> Shown { get; } = new Dictionary<IDocumentBlock, IExtendedDocTag[]>();
+            public Action<string> OnCheck { get; set; }
+            public bool Fail { get; set; }
+
+            protected override IReadOnlyList<IDocumentBlock> GetBlocks() => Blocks;
+
+            protected override Task<CheckResult> CheckTextAsync(string text, bool heavyGrammar, MelmeFen.Realtime.ApiClasses.ApiTextFormatting[] formatting)
+            {
+                if (heavyGrammar)
+                {
+                    return Task.FromResult(Fail ? null : new CheckResult { Tags = new IExtendedDocTag[0] });
+                }
+                Checked.Add(text);
+                var onCheck = OnCheck;
+                OnCheck = null;
+                onCheck?.Invoke(text);
+                var at = text.IndexOf("teh", StringComparison.Ordinal);
+                return Task.FromResult(Fail ? null : new CheckResult { Tags = new[] { Tag("teh", at, at + 2, "grammarspelling", null) } });
+            }
+
+            protected override Task ApplyTagsAsync(IDocumentBlock block, string text, IExtendedDocTag[] tags, Dictionary<string, MelmeFen.Realtime.Scores.ApiTextStat> stats)
+            {
+                Applied.Add(tags);
+                Shown[block] = tags;
+                return Task.CompletedTask;
+            }
+
+            protected override void RemoveTags(IDocumentBlock block) => Shown.Remove(block);
         }
 
         private class TestDocument : VirtualDocument
