@@ -1,5 +1,6 @@
 // Stand-in for the vendor SDK: models of sign-in, session and licence calls.
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace TelroRia.SDK.Model
 {
@@ -40,6 +41,7 @@ namespace TelroRia.SDK.Model
         {
         }
 
+        [JsonConstructor]
         public SessionInfo(string app = default, long? sessionId = default, string sessionName = default, string licenceCode = default)
         {
             App = app;
