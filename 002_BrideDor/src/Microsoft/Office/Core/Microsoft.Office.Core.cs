@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Core
 {
-	[TypeIdentifier("2df8d04c-5bfa-101b-bde5-00aa0044de52", "Microsoft.Office.Core.MsoCTPDockPosition")]
 	public enum MsoCTPDockPosition
 	{
 		msoCTPDockPositionLeft,
@@ -15,8 +14,7 @@ namespace Microsoft.Office.Core
 
 	[Guid("000C0395-0000-0000-C000-000000000046")]
 	[ComImport]
-	[TypeIdentifier]
-	public interface IRibbonControl
+	public partial interface IRibbonControl
 	{
 		[DispId(1)]
 		string Id { [DispId(1)][return: MarshalAs(UnmanagedType.BStr)][MethodImpl(MethodImplOptions.InternalCall)] get; }

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Word
 {
 	[Guid("4EDBFF52-62D3-38CC-99D1-0FFEF9BCAD4A")]
-	[TypeIdentifier("00020905-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Word.WdMovementType")]
 	public enum WdMovementType
 	{
 		wdMove,
@@ -16,8 +15,7 @@ namespace Microsoft.Office.Interop.Word
 	[Guid("00020975-0000-0000-C000-000000000046")]
 	[DefaultMember("Text")]
 	[ComImport]
-	[TypeIdentifier]
-	public interface Selection
+	public partial interface Selection
 	{
 		[DispId(0)]
 		string Text
@@ -44,8 +42,7 @@ namespace Microsoft.Office.Interop.Word
 
 	[Guid("0002095E-0000-0000-C000-000000000046")]
 	[ComImport]
-	[TypeIdentifier]
-	public interface Range
+	public partial interface Range
 	{
 		[DispId(0)]
 		string Text
@@ -65,7 +62,6 @@ namespace Microsoft.Office.Interop.Word
 		}
 
 		[DispId(313)]
-		[IndexerName("Information")]
 		object this[[In] WdInformation Type]
 		{
 			[DispId(313)]
@@ -83,8 +79,7 @@ namespace Microsoft.Office.Interop.Word
 	[Guid("0002092C-0000-0000-C000-000000000046")]
 	[DefaultMember("NameLocal")]
 	[ComImport]
-	[TypeIdentifier]
-	public interface Style
+	public partial interface Style
 	{
 		[DispId(0)]
 		string NameLocal
@@ -98,8 +93,7 @@ namespace Microsoft.Office.Interop.Word
 
 	[Guid("0002095C-0000-0000-C000-000000000046")]
 	[ComImport]
-	[TypeIdentifier]
-	public interface Words : IEnumerable
+	public partial interface Words : IEnumerable
 	{
 		[DispId(0)]
 		Range this[[In] int Index]
@@ -109,7 +103,6 @@ namespace Microsoft.Office.Interop.Word
 		}
 	}
 
-	[TypeIdentifier("00020905-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Word.WdCollapseDirection")]
 	[Guid("2DEF3465-D4C4-369B-B91E-68C9711F3A6C")]
 	public enum WdCollapseDirection
 	{

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 namespace Microsoft.Office.Interop.Word
 {
     [Guid("28594D1A-A83A-3372-A275-C1700CFB7D42")]
-    [TypeIdentifier("00020905-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Word.WdStoryType")]
     public enum WdStoryType
     {
         wdMainTextStory = 1,
@@ -29,9 +28,8 @@ namespace Microsoft.Office.Interop.Word
     }
     [ComImport]
     [Guid("00020962-0000-0000-C000-000000000046")]
-    [TypeIdentifier]
     [DefaultMember("Caption")]
-    public interface Window
+    public partial interface Window
     {
         [DispId(0)]
         string Caption
