@@ -29,7 +29,7 @@ namespace BrideDor.Tests
         }
 
         [Fact]
-        public void RemovingATagFromTheCacheRemovesEveryTagWithItsHashInEveryParagraph()
+        public async Task RemovingATagFromTheCacheRemovesEveryTagWithItsHashInEveryParagraph()
         {
             var cache = new TagsCache();
             var first = Tag("teh", 4, 6, "grammarspelling", "h1");
@@ -38,18 +38,18 @@ namespace BrideDor.Tests
             cache.Set("One teh two wich", TagType.Light, Result(first, other));
             cache.Set("teh end", TagType.Light, Result(second));
             cache.Set("pending", TagType.Heavy, new TaskCompletionSource<TagResult>().Task);
-            WaitFulfilled(cache, "One teh two wich", "teh end");
+            await WaitFulfilled(cache, "One teh two wich", "teh end");
 
             cache.RemoveFromCache(first);
             cache.RemovePending();
 
-            Assert.Equal(new[] { other }, cache.Get("One teh two wich", TagType.Light).Result.Tags);
-            Assert.Empty(cache.Get("teh end", TagType.Light).Result.Tags);
+            Assert.Equal(new[] { other }, (await cache.Get("One teh two wich", TagType.Light)).Tags);
+            Assert.Empty((await cache.Get("teh end", TagType.Light)).Tags);
             Assert.False(cache.Has("pending", TagType.Heavy));
         }
 
         [Fact]
-        public void RemovingSimilarTagsMatchesTheWordCaseInsensitivelyWithinTheSameCategory()
+        public async Task RemovingSimilarTagsMatchesTheWordCaseInsensitivelyWithinTheSameCategory()
         {
             var cache = new TagsCache();
             var tag = Tag("Colour", 0, 5, "spelling", "a");
@@ -57,12 +57,12 @@ namespace BrideDor.Tests
             var otherCategory = Tag("colour", 4, 9, "style", "c");
             cache.Set("Colour", TagType.Light, Result(tag));
             cache.Set("Our colour", TagType.Light, Result(same, otherCategory));
-            WaitFulfilled(cache, "Colour", "Our colour");
+            await WaitFulfilled(cache, "Colour", "Our colour");
 
             cache.RemoveSimilarFromCache(tag);
 
-            Assert.Empty(cache.Get("Colour", TagType.Light).Result.Tags);
-            Assert.Equal(new[] { otherCategory }, cache.Get("Our colour", TagType.Light).Result.Tags);
+            Assert.Empty((await cache.Get("Colour", TagType.Light)).Tags);
+            Assert.Equal(new[] { otherCategory }, (await cache.Get("Our colour", TagType.Light)).Tags);
         }
 
         [Fact]
@@ -137,11 +137,11 @@ namespace BrideDor.Tests
         private static Task<TagResult> Result(params IExtendedDocTag[] tags) =>
             Task.FromResult(new TagResult(tags.ToList(), new Dictionary<string, MelmeFen.Realtime.Scores.ApiTextStat>()));
 
-        private static void WaitFulfilled(TagsCache cache, params string[] keys)
+        private static async Task WaitFulfilled(TagsCache cache, params string[] keys)
         {
             // The cache marks an entry fulfilled in a continuation of its task.
-            Assert.All(keys, k => Assert.True(cache.Get(k, TagType.Light).Wait(5000)));
-            System.Threading.Thread.Sleep(100);
+            await Task.WhenAll(keys.Select(k => cache.Get(k, TagType.Light)));
+            await Task.Delay(100);
         }
 
         private class TestChecker : AbstractBlockChecker
