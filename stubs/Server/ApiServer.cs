@@ -79,8 +79,6 @@ namespace SdkServer
 
         public void Dispose()
         {
-            if (_listener.IsListening)
-                _listener.Stop();
             _listener.Close();
         }
 
