@@ -5,12 +5,6 @@ namespace PRITENO.UI;
 
 public class LightDismissEventArgs : EventArgs
 {
-    public LightDismissEventArgs(Point screenPoint)
-    {
-        ScreenPoint = screenPoint;
-    }
-
-    public Point ScreenPoint { get; }
 }
 
 public interface ILightDismissManager
@@ -69,9 +63,8 @@ public class LightDismissManager : ILightDismissManager
         if (element == null || PresentationSource.FromVisual(element) == null)
             return;
 
-        var screenPoint = new Point(cursorPos.X, cursorPos.Y);
-        var local = element.PointFromScreen(screenPoint);
+        var local = element.PointFromScreen(new Point(cursorPos.X, cursorPos.Y));
         if (!new Rect(element.RenderSize).Contains(local))
-            LightDismiss?.Invoke(this, new LightDismissEventArgs(screenPoint));
+            LightDismiss?.Invoke(this, new LightDismissEventArgs());
     }
 }
