@@ -11,8 +11,9 @@ namespace TelroRia.SDK.Client
 {
     public class ApiClient
     {
-        public ApiClient() : this("http://localhost/")
+        public ApiClient()
         {
+            RestClient = new RestClient();
         }
 
         public ApiClient(string basePath)
