@@ -83,6 +83,8 @@ namespace HostStandIns.Word
             Quit?.Invoke();
         }
 
+        internal bool HasWindow(WordWindow window) => _windows.Contains(window);
+
         internal Window ActiveWindowOf(WordDocument document) => document.OwnWindows.Contains(_active) ? _active : document.OwnWindows.FirstOrDefault();
 
         internal void OnDocumentBeforeSave(WordDocument document, ref bool saveAsUI, ref bool cancel) => DocumentBeforeSave?.Invoke(document, ref saveAsUI, ref cancel);
@@ -94,7 +96,7 @@ namespace HostStandIns.Word
         public Documents Documents => new DocumentList(this, _documents);
         public Document ActiveDocument => _active?.Document;
         public Window ActiveWindow => _active;
-        public Windows Windows => new WindowList(_windows);
+        public Microsoft.Office.Interop.Word.Windows Windows => new WindowList(_windows);
         public Selection Selection => _active?.Selection;
         public bool ScreenUpdating { get; set; } = true;
         public Templates Templates => new TemplateList(_normalTemplate);
@@ -125,6 +127,7 @@ namespace HostStandIns.Word
         }
 
         public WordSelection WordSelection { get; }
+        public bool IsOpen => _app.HasWindow(this);
         public string Caption { get => Document.Name; set { } }
         public int Hwnd { get; }
         public bool Active => _app.ActiveWindow == this;
@@ -154,7 +157,7 @@ namespace HostStandIns.Word
         public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
     }
 
-    public class WindowList : Windows
+    public class WindowList : Microsoft.Office.Interop.Word.Windows
     {
         private readonly List<WordWindow> _items;
 

@@ -51,7 +51,7 @@ namespace HostStandIns.Word
         public Styles Styles => new WordStyles();
         public Tables Tables => new NoTables();
         public Window ActiveWindow => App.ActiveWindowOf(this);
-        public Windows Windows => new WindowList(OwnWindows);
+        public Microsoft.Office.Interop.Word.Windows Windows => new WindowList(OwnWindows);
         public void Activate() => App.ActivateWindow(OwnWindows.FirstOrDefault());
 
         public void Save()
