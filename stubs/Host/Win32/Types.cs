@@ -7,12 +7,12 @@ namespace Windows.Win32.Foundation
 {
     public readonly struct HWND : IEquatable<HWND>
     {
-        public readonly IntPtr Value;
-        public HWND(IntPtr value) => Value = value;
+        public readonly nint Value;
+        public HWND(nint value) => Value = value;
         public static HWND Null => default;
         public bool IsNull => Value == IntPtr.Zero;
-        public static implicit operator IntPtr(HWND value) => value.Value;
-        public static explicit operator HWND(IntPtr value) => new HWND(value);
+        public static implicit operator nint(HWND value) => value.Value;
+        public static explicit operator HWND(nint value) => new HWND(value);
         public static bool operator ==(HWND left, HWND right) => left.Value == right.Value;
         public static bool operator !=(HWND left, HWND right) => !(left == right);
         public bool Equals(HWND other) => Value == other.Value;
@@ -22,10 +22,10 @@ namespace Windows.Win32.Foundation
 
     public readonly struct HINSTANCE
     {
-        public readonly IntPtr Value;
-        public HINSTANCE(IntPtr value) => Value = value;
-        public static implicit operator IntPtr(HINSTANCE value) => value.Value;
-        public static explicit operator HINSTANCE(IntPtr value) => new HINSTANCE(value);
+        public readonly nint Value;
+        public HINSTANCE(nint value) => Value = value;
+        public static implicit operator nint(HINSTANCE value) => value.Value;
+        public static explicit operator HINSTANCE(nint value) => new HINSTANCE(value);
     }
 
     public readonly struct BOOL
@@ -39,26 +39,26 @@ namespace Windows.Win32.Foundation
 
     public readonly struct WPARAM
     {
-        public readonly UIntPtr Value;
-        public WPARAM(UIntPtr value) => Value = value;
-        public static implicit operator UIntPtr(WPARAM value) => value.Value;
-        public static implicit operator WPARAM(UIntPtr value) => new WPARAM(value);
+        public readonly nuint Value;
+        public WPARAM(nuint value) => Value = value;
+        public static implicit operator nuint(WPARAM value) => value.Value;
+        public static implicit operator WPARAM(nuint value) => new WPARAM(value);
     }
 
     public readonly struct LPARAM
     {
-        public readonly IntPtr Value;
-        public LPARAM(IntPtr value) => Value = value;
-        public static implicit operator IntPtr(LPARAM value) => value.Value;
-        public static implicit operator LPARAM(IntPtr value) => new LPARAM(value);
+        public readonly nint Value;
+        public LPARAM(nint value) => Value = value;
+        public static implicit operator nint(LPARAM value) => value.Value;
+        public static implicit operator LPARAM(nint value) => new LPARAM(value);
     }
 
     public readonly struct LRESULT
     {
-        public readonly IntPtr Value;
-        public LRESULT(IntPtr value) => Value = value;
-        public static implicit operator IntPtr(LRESULT value) => value.Value;
-        public static explicit operator LRESULT(IntPtr value) => new LRESULT(value);
+        public readonly nint Value;
+        public LRESULT(nint value) => Value = value;
+        public static implicit operator nint(LRESULT value) => value.Value;
+        public static explicit operator LRESULT(nint value) => new LRESULT(value);
     }
 
     public unsafe readonly struct PWSTR
@@ -72,10 +72,10 @@ namespace Windows.Win32.Graphics.Gdi
 {
     public readonly struct HRGN
     {
-        public readonly IntPtr Value;
-        public HRGN(IntPtr value) => Value = value;
+        public readonly nint Value;
+        public HRGN(nint value) => Value = value;
         public static HRGN Null => default;
-        public static implicit operator IntPtr(HRGN value) => value.Value;
+        public static implicit operator nint(HRGN value) => value.Value;
     }
 }
 
@@ -85,11 +85,11 @@ namespace Windows.Win32.UI.WindowsAndMessaging
 
     public readonly struct HHOOK
     {
-        public readonly IntPtr Value;
-        public HHOOK(IntPtr value) => Value = value;
+        public readonly nint Value;
+        public HHOOK(nint value) => Value = value;
         public bool IsNull => Value == IntPtr.Zero;
-        public static implicit operator IntPtr(HHOOK value) => value.Value;
-        public static explicit operator HHOOK(IntPtr value) => new HHOOK(value);
+        public static implicit operator nint(HHOOK value) => value.Value;
+        public static explicit operator HHOOK(nint value) => new HHOOK(value);
     }
 
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
@@ -122,7 +122,7 @@ namespace Windows.Win32.UI.WindowsAndMessaging
     public class UnhookWindowsHookExSafeHandle : SafeHandle
     {
         public UnhookWindowsHookExSafeHandle() : base(IntPtr.Zero, true) { }
-        public UnhookWindowsHookExSafeHandle(IntPtr preexistingHandle, bool ownsHandle = true) : base(IntPtr.Zero, ownsHandle) => SetHandle(preexistingHandle);
+        public UnhookWindowsHookExSafeHandle(nint preexistingHandle, bool ownsHandle = true) : base(IntPtr.Zero, ownsHandle) => SetHandle(preexistingHandle);
         public override bool IsInvalid => handle == IntPtr.Zero;
         protected override bool ReleaseHandle() => PInvoke.UnhookWindowsHookEx(new HHOOK(handle));
     }
