@@ -6,7 +6,7 @@ using System.Windows.Threading;
 namespace PRITENOTextObjectModel
 {
     /// <summary>
-    /// An <see cref="ITaskRunner"/> over a dispatcher. Work asked for on the dispatcher's own thread runs at once.
+    /// An <see cref="ITaskRunner"/> over a dispatcher. Work asked for on the dispatcher's own thread runs at once, other work is queued on it.
     /// </summary>
     public class DispatcherTaskRunner : ITaskRunner
     {
@@ -42,27 +42,38 @@ namespace PRITENOTextObjectModel
 
         public Task<T> InvokeAsync<T>(Func<T> func, CancellationToken cancellationToken = default)
         {
-            if (!Dispatcher.CheckAccess())
+            var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (Dispatcher.CheckAccess())
             {
-                return Dispatcher.InvokeAsync(func, DispatcherPriority.Normal, cancellationToken).Task;
+                Run(func, cancellationToken, completion);
+            }
+            else
+            {
+                BeginInvoke(() => Run(func, cancellationToken, completion));
             }
 
+            return completion.Task;
+        }
+
+        private static void Run<T>(Func<T> func, CancellationToken cancellationToken, TaskCompletionSource<T> completion)
+        {
             if (cancellationToken.IsCancellationRequested)
             {
-                return Task.FromCanceled<T>(cancellationToken);
+                completion.SetCanceled();
+                return;
             }
 
             try
             {
-                return Task.FromResult(func());
+                completion.SetResult(func());
             }
             catch (OperationCanceledException)
             {
-                return Task.FromCanceled<T>(cancellationToken.IsCancellationRequested ? cancellationToken : new CancellationToken(true));
+                completion.SetCanceled();
             }
             catch (Exception e)
             {
-                return Task.FromException<T>(e);
+                completion.SetException(e);
             }
         }
 
