@@ -10,7 +10,7 @@ namespace BrideDor
         private readonly string _officeVersion;
         private readonly string _vstoVersion;
 
-        public OfficeTelemetryInitializer(string officeVersion) : base(isOffice: true)
+        public OfficeTelemetryInitializer(string officeVersion) : base(trackDotNetVersion: true)
         {
             _officeVersion = officeVersion;
             _vstoVersion = GetVstoRuntimeVersion();

@@ -26,7 +26,7 @@ namespace BrideDor.SmartTemplate
         private readonly Func<bool> _isWindowActive;
         private int _selectionEndWhenButtonLastShown = -1;
 
-        public SparkContinueManager(ManagedDocument document, IAnalysisContext analysisContext, Window highlightWindow, Func<ManagedSelection> getSelection, Func<bool> isWindowActive) :
+        public SparkContinueManager(ManagedDocument document, IAnalysisContext analysisContext, System.Windows.Window highlightWindow, Func<ManagedSelection> getSelection, Func<bool> isWindowActive) :
             base(analysisContext, highlightWindow)
         {
             _document = document ?? throw new ArgumentNullException(nameof(document));

@@ -16,7 +16,7 @@ using PRITENOUtils.Common.MainRibbonMnu;
 
 namespace BrideDor.ViewModels
 {
-    public class AnalysisViewModel : AnalysisViewModelBase
+    public partial class AnalysisViewModel : AnalysisViewModelBase
     {
         private readonly bool _isOutlook;
         private ManagedBookmark _currentParagraphBookmark;
@@ -24,7 +24,7 @@ namespace BrideDor.ViewModels
         private StoredReportViewModel _dockedReport;
 
         public AnalysisViewModel(PritenoSettings settings, IPritenoService pritenoService, Action forceRedraw, IOverlaidWindow window, bool canScrollIntoView, bool isOutlook, string documentName, string appName)
-            : base(settings, pritenoService, forceRedraw, window, canScrollIntoView, documentName, appName)
+            : base(settings, pritenoService, forceRedraw, window, canScrollIntoView, documentName, appName, false)
         {
             _isOutlook = isOutlook;
         }
