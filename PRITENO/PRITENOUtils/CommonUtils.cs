@@ -71,7 +71,7 @@ namespace PRITENOUtils
             new Entry(R("dialogue", "Dialogue", "Checks dialogue tags and how much dialogue there is.", 70, "Fiction"), outlook: false),
             new Entry(new HouseStyleReport(), enterprise: true),
             new Entry(R("financial", "Financial Terms", "Checks financial terms and figures.", 90, "Others"), financial: true, label: "Finance"),
-            new Entry(R("plagiarism", "Plagiarism", "Compares the text with published sources.", 100, "Plagiarism", true), outlook: false, label: "Premium"),
+            new Entry(R("plagiarism", "Plagiarism", "Compares the text with published sources.", 100, "Plagiarism", true), label: "Premium"),
             new Entry(R("combo", "Combo", "Runs the reports you chose in the settings together.", 110, "Others")),
             new Entry(R("summary", "Summary", "Summarizes the document's scores and issues.", 120, "Others"), outlook: false),
             new Entry(R("critique", "Critique", "Gives feedback on a chapter or story as a whole.", 130, "Others", true), outlook: false, label: "Premium"),
