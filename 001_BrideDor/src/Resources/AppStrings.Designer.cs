@@ -954,6 +954,24 @@ namespace BrideDor.Resources {
             }
         }
         
+        public static string ProductName_GalteTra {
+            get {
+                return ResourceManager.GetString("ProductName_GalteTra", resourceCulture);
+            }
+        }
+        
+        public static string ProductNameShort {
+            get {
+                return ResourceManager.GetString("ProductNameShort", resourceCulture);
+            }
+        }
+        
+        public static string ProductNameShort_GalteTra {
+            get {
+                return ResourceManager.GetString("ProductNameShort_GalteTra", resourceCulture);
+            }
+        }
+        
         public static string ProductSerialNumber {
             get {
                 return ResourceManager.GetString("ProductSerialNumber", resourceCulture);

@@ -1,0 +1,10 @@
+namespace BrideDor.ViewModels.SoftwareUpdate
+{
+    /// <summary>How updates are installed.</summary>
+    public enum UpdateMode
+    {
+        Automatic,
+        Manual,
+        Disabled
+    }
+}
