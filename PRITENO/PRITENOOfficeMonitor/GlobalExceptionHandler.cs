@@ -49,23 +49,4 @@ namespace PRITENOOfficeMonitor
             }
         }
     }
-
-    public static class TryCatch
-    {
-        /// <summary>Runs the action; an exception is logged (unless silent) and swallowed.</summary>
-        public static void Run(Action action, bool silent = false)
-        {
-            try
-            {
-                action();
-            }
-            catch (Exception e)
-            {
-                if (!silent)
-                {
-                    GlobalExceptionHandler.LogError(e);
-                }
-            }
-        }
-    }
 }
