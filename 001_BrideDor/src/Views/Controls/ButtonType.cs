@@ -1,0 +1,12 @@
+/*
+ * Emphasis of a dialog button.
+ */
+namespace BrideDor.Views.Controls
+{
+    public enum ButtonType
+    {
+        Primary,
+        Secondary,
+        Tertiary
+    }
+}
