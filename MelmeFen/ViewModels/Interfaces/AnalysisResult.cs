@@ -1,0 +1,17 @@
+namespace MelmeFen.ViewModels.Interfaces
+{
+    /// <summary>
+    /// How a full analysis of a document ended.
+    /// </summary>
+    public enum AnalysisResult
+    {
+        Success,
+        Ok,
+        AllDone,
+        DocumentEmpty,
+        Fault,
+        AuthorizationFailure,
+        Unauthorized,
+        LoginRequired
+    }
+}
