@@ -8,6 +8,7 @@ using ManagedOffice;
 using MelmeFen;
 using MelmeFen.TextPositionMaps;
 using MelmeFen.Utils;
+using MelmeFen.ViewModels.Interfaces;
 using MelmeFen.WordHighlights;
 using PRITENOOfficeMonitor;
 using TelroRia.SDK.Model;
