@@ -16,7 +16,7 @@ namespace BrideDor.ApplicationShared {
             Overlay = overlay;
         }
 
-        public AnalysisViewModel Model { get; set; }
+        public AnalysisViewModel Model { get; private set; }
 
         public IOverlaidWindow Window { get; private set; }
 
