@@ -26,7 +26,7 @@ namespace BrideDor
     /// Settings model that is loaded and saved through SettingsBase. JsonProperty names on several
     /// properties set the keys written to the file, and JsonIgnore keeps derived values out of it.
     /// </summary>
-    public class PritenoSettings : SettingsBase
+    public partial class PritenoSettings : SettingsBase
     {
         /// <summary>
         /// The shared instance is created on first access to Instance. It is the only one built

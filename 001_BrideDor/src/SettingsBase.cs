@@ -58,6 +58,8 @@ namespace BrideDor
 
         protected bool ReloadIfChanged { get; }
 
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
         #endregion
 
         #region Events

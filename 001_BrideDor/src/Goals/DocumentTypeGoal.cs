@@ -44,5 +44,52 @@ namespace BrideDor.Goals
          yield return Denominator;
          yield return Numerator;
       }
+
+      /// <summary>
+      /// The goal as the service describes it. A missing maximum is the upper bound, and a missing
+      /// upper bound is the maximum.
+      /// </summary>
+      public static DocumentTypeGoal FromSDKModel(TelroRia.SDK.Model.DocumentTypeGoalModel model)
+      {
+         var goal = new DocumentTypeGoal
+         {
+            Id = model.Id ?? 0,
+            DocumentTypeId = model.DocumentTypeId ?? 0,
+            DisplayName = model.DisplayName,
+            Numerator = model.NumeratorName,
+            Denominator = model.DenominatorName,
+            DenominatorDivider = model.DenominatorDivider ?? 0,
+            GoalCalculation = model.GoalCalculation switch
+            {
+               TelroRia.SDK.Model.DocumentTypeGoalModel.GoalCalculationEnum.RatioPer100W => GoalCalculationType.Percentage,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.GoalCalculationEnum.RatioPer10K => GoalCalculationType.Fraction,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.GoalCalculationEnum.FleschKincaid => GoalCalculationType.FleschKincaidGradeLevel,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.GoalCalculationEnum.SentenceVariety => GoalCalculationType.SentenceVariety,
+               _ => GoalCalculationType.Raw
+            },
+            ComparisonType = model.ComparisonType switch
+            {
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.BetweenInclusive => GoalStatComparison.Between,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.MoreThanInclusive => GoalStatComparison.GreaterThanOrEquals,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.MoreThanExclusive => GoalStatComparison.GreaterThan,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.LessThanExclusive => GoalStatComparison.LessThan,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.LessThanInclusive => GoalStatComparison.LessThanOrEquals,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.EqualTo => GoalStatComparison.Equals,
+               TelroRia.SDK.Model.DocumentTypeGoalModel.ComparisonTypeEnum.NotEqualTo => GoalStatComparison.NotEquals,
+               _ => GoalStatComparison.Informational
+            },
+            GoalMinBound = model.GoalMinBound ?? 0,
+            GoalLowerBound = model.GoalLowerBound ?? 0,
+            GoalLowerCloseBound = model.GoalLowerCloseBound ?? model.GoalLowerBound ?? 0,
+            GoalUpperCloseBound = model.GoalUpperCloseBound ?? model.GoalUpperBound ?? model.GoalMaxBound ?? 0,
+            DescriptionGood = model.DescriptionGood,
+            DescriptionTooLow = model.DescriptionTooLow,
+            DescriptionTooHigh = model.DescriptionTooHigh,
+            IsSummaryOnly = model.IsSummaryOnly ?? false,
+         };
+         goal.GoalMaxBound = model.GoalMaxBound ?? model.GoalUpperBound ?? 0;
+         goal.GoalUpperBound = model.GoalUpperBound ?? goal.GoalMaxBound;
+         return goal;
+      }
    }
 }
