@@ -1,0 +1,41 @@
+using GalaSoft.MvvmLight;
+
+namespace MelmeFen.ViewModels.Tags
+{
+    /// <summary>
+    /// One of the replacements a tag suggests.
+    /// </summary>
+    public class DocTagSuggestionViewModel : ObservableObject
+    {
+        private bool _isHovered;
+
+        public DocTagSuggestionViewModel(DocTagViewModel tag, string text, int index)
+        {
+            Tag = tag;
+            Text = text ?? "";
+            Index = index;
+        }
+
+        public DocTagViewModel Tag { get; }
+
+        public string Text { get; }
+
+        public int Index { get; }
+
+        public bool IsHovered
+        {
+            get => _isHovered;
+            set => Set(ref _isHovered, value);
+        }
+
+        public void Accept()
+        {
+            Tag.ApplySuggestion(this, false, false);
+        }
+
+        public void AcceptAndMoveNext()
+        {
+            Tag.ApplySuggestion(this, true, true);
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.Linq;
+using HostStandIns.Word;
+using ManagedOffice;
+using MelmeFen.HighlightsOverlay;
+using MelmeFen.Realtime;
+using MelmeFen.Realtime.Scores;
+using MelmeFen.ViewModels.Tags;
+using MelmeFen.WordHighlights;
+using WordRange = MelmeFen.WordHighlights.WordRange;
+using Xunit;
+
+namespace BrideDor.Tests
+{
+    public class TagsAndHighlightsTests
+    {
+        // Paragraphs: [0, 11) "First one.\r", [11, 12) "\r" (empty), [12, 38) "Me and him goes there ok.\r".
+        private const string Text = "First one.\r\rMe and him goes there ok.";
+
+        private static ExtendedDocTag Tag(string text, int start, params string[] suggestions)
+        {
+            return new ExtendedDocTag(text, start, start + text.Length - 1, "grammar", null, "grammargrammar", "", "", suggestions.ToList(),
+                "", System.Guid.NewGuid().ToString(), false, null, null, "Grammar", null, null, null, false, "1");
+        }
+
+        private static (ManagedDocument doc, HighlightTagCache cache, List<DocTagViewModel> tags) Show(params ExtendedDocTag[] tags)
+        {
+            var app = WordApplication.WithDocument(Text);
+            var doc = new ManagedDocument(app.ActiveDocument, false, "");
+            var wrapper = new WordDocumentWrapper(doc, null, false);
+            var block = wrapper.GetBlocks()[1];
+            var cache = new HighlightTagCache(null, null, false);
+            var text = block.GetInfo().Text;
+            var shown = cache.ApplyHighlights(wrapper.GetDocumentRange(block), tags, text, true, new Dictionary<string, ApiTextStat>(), null, null);
+            return (doc, cache, shown);
+        }
+
+        [Fact]
+        public void WrapperHandsTheCheckerTheNonEmptyParagraphsAndFollowsASplit()
+        {
+            var app = WordApplication.WithDocument(Text);
+            using var doc = new ManagedDocument(app.ActiveDocument, false, "");
+            var wrapper = new WordDocumentWrapper(doc, null, false);
+
+            var blocks = wrapper.GetBlocks();
+            Assert.Equal(new[] { "First one.", "Me and him goes there ok." }, blocks.Select(x => x.GetInfo().Text));
+
+            using (var range = doc.Range(2, 2))
+            {
+                range.Text = "\r";
+            }
+            var after = wrapper.GetBlocks();
+            Assert.Equal(new[] { "Fi", "rst one.", "Me and him goes there ok." }, after.Select(x => x.GetInfo().Text));
+            Assert.Same(blocks[1], after[2]);
+        }
+
+        [Fact]
+        public void AcceptingASuggestionReplacesTheTagsCharactersAndShiftsLaterTags()
+        {
+            var (doc, cache, tags) = Show(Tag("goes", 11, "go"), Tag("ok", 22, "okay"));
+            var first = tags[0];
+            var later = tags[1];
+
+            first.Suggestions[0].Accept();
+
+            using (var content = doc.Content)
+            {
+                Assert.Equal("First one.\r\rMe and him go there ok.\r", content.Text);
+            }
+            Assert.True(first.IsDisposed);
+            Assert.Equal("ok", later.Range.GetText(false));
+            Assert.Equal(12 + 20, later.Range.GetStart());
+            Assert.Equal(20, later.StartPos);
+            Assert.Equal(new[] { later }, cache.CurrentVisibleTags);
+        }
+
+        [Fact]
+        public void IgnoringATagHidesItAndLeavesTheText()
+        {
+            var (doc, cache, tags) = Show(Tag("goes", 11, "go"), Tag("ok", 22, "okay"));
+
+            tags[0].Ignore(false);
+
+            Assert.False(((WordRange)tags[0].Range).IsMarked);
+            Assert.True(((WordRange)tags[1].Range).IsMarked);
+            Assert.Equal(new[] { tags[1] }, cache.CurrentVisibleTags);
+            using (var content = doc.Content)
+            {
+                Assert.Equal("First one.\r\rMe and him goes there ok.\r", content.Text);
+            }
+        }
+    }
+}
