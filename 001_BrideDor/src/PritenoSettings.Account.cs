@@ -7,6 +7,7 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json;
+using MelmeFen;
 using PRITENOServiceShared;
 
 namespace BrideDor

@@ -19,7 +19,7 @@ namespace BrideDor
 
         protected override string? GetUserId()
         {
-            return PritenoService.Instance.AuthenticationService.Current.User.Details?.Id?.ToString();
+            return AuthenticationService.Current.User.Details?.Id?.ToString();
         }
     }
 }

@@ -1,6 +1,15 @@
 // One name for each thing spelled two ways in this assembly (Pwa… and Priteno…), and the namespaces some files import without using a type from them.
+global using PwaSettings = BrideDor.PritenoSettings;
+global using IPritenoService = BrideDor.PwaService.IPwaService;
+global using PritenoApiFactory = BrideDor.PwaService.PwaApiFactory;
+
+global using PwaConfig = MelmeFen.PritenoConfig;
+global using PWAProduct = PRITENOServiceShared.PRITENOProduct;
+global using PwaReport = PRITENOServiceShared.PritenoReport;
 global using BrideDor.PwaService;
 
+namespace BrideDor.Views.Controls { public class PritenoWebView2 : PwaWebView2 { } }
+namespace BrideDor { public partial class PritenoSettings { public string PwaServiceBasePath => PritenoServiceBasePath; public string PwaWebsitePath => PritenoWebsitePath; } }
 
 namespace BrideDor.Dashboard { }
 namespace BrideDor.FeatureGate { }
@@ -32,3 +41,11 @@ namespace BrideDor.Views.Office { }
 namespace BrideDor.Views.Onboarding.Ribbon { }
 namespace BrideDor.Views.Sidebar.Toolbox { }
 namespace BrideDor.Views.Wpf { }
+namespace MelmeFen.Models.Settings { }
+namespace MelmeFen.OptionsDialog { }
+namespace MelmeFen.SDK { }
+namespace MelmeFen.Utils.Extensions { }
+namespace MelmeFen.ViewModels.Rephrase { }
+namespace MelmeFen.ViewModels.TextSuggestions { }
+namespace MelmeFen.ViewModels.Writing { }
+namespace MelmeFen.Views { }

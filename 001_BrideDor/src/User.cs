@@ -111,6 +111,13 @@ namespace BrideDor
             }
         }
         public bool IsLoaded => _details != null;
+
+        /// <summary>The details of the signed-in user; the sign-in dialogs set them when a login succeeds.</summary>
+        public static AppUserDetails Current
+        {
+            get => AuthenticationService.Current.User.Details;
+            set => AuthenticationService.Current.User.Details = value;
+        }
         public bool? IsPremium => Details?.IsPremium;
         public PremiumLicenceType? PremiumType => (PremiumLicenceType?)Details?.PremiumType;
         public bool BlockSendingAngryEmails => _analysisSettings != null && (_analysisSettings.BlockSendingAngryEmails ?? true);

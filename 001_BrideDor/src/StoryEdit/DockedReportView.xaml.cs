@@ -89,7 +89,7 @@ namespace BrideDor.StoryEdit
         {
             if (e.IsSuccess)
             {
-                Views.PwaReports.Summary.HtmlReportHelper.PrepareWebView(WebView, () => _vm?.ContentState);
+                Views.PritenoReports.Summary.HtmlReportHelper.PrepareWebView(WebView, () => _vm?.ContentState);
             }
             else
             {

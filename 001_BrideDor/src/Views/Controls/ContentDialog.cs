@@ -335,7 +335,7 @@ public class ContentDialog : Window
         base.OnSourceInitialized(e: e);
         if (PlacementTargetHandle != IntPtr.Zero)
         {
-            this.CenterOn(placementTargetHandle: PlacementTargetHandle);
+            this.CenterOn(PlacementTargetHandle);
         }
         else if (WindowStartupLocation == WindowStartupLocation.CenterOwner)
         {

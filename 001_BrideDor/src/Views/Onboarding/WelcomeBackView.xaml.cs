@@ -14,7 +14,7 @@ namespace BrideDor.Views.Onboarding
 {
     public partial class WelcomeBackView : ICloseable
     {
-        public WelcomeBackView(PritenoService.IPritenoService pritenoService, System.Windows.Forms.IWin32Window owner)
+        public WelcomeBackView(IPritenoService pritenoService, System.Windows.Forms.IWin32Window owner)
         {
             InitializeComponent();
 			DataContext = new WelcomeBackViewModel(pritenoService, owner);

@@ -23,7 +23,6 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
-using BrideDor.TelroRia;
 using BrideDor.Real_Time;
 using BrideDor.Real_time;
 using BrideDor.Real_time.Spelling;
