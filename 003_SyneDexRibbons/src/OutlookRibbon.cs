@@ -24,7 +24,7 @@ namespace SyneDex.Ribbons
 {
     [ComVisible(true)]
     [LogAndIgnoreExceptionAttribute(AttributeTargetMemberAttributes = MulticastAttributes.Public)]
-    public class OutlookRibbon : RibbonBase, IRibbonExtensibility, IDisposable
+    public class OutlookRibbon : BrideDor.Ribbons.RibbonBase, IRibbonExtensibility, IDisposable
     {
         private readonly CustomUIBuilder _customUIBuilder;
         private IRibbonUI _ribbon;

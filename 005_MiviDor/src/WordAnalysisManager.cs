@@ -52,7 +52,7 @@ using BrideDor.Views.PwaReports.Summary;
 
 namespace MiviDor
 {
-    internal class WordAnalysisManager: IDisposable, ITaskPaneSettings
+    internal partial class WordAnalysisManager: IDisposable, ITaskPaneSettings
     {
         private readonly DocumentWindow _docWin;
         private readonly TaskPaneManager _taskPaneManager;

@@ -1,0 +1,204 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using BrideDor;
+using BrideDor.ApplicationShared;
+using BrideDor.InApp;
+using BrideDor.InlineAssistant;
+using BrideDor.Messages;
+using BrideDor.PwaService;
+using BrideDor.StoryEdit;
+using BrideDor.Utils;
+using BrideDor.ViewModels.SettingsPriteno;
+using BrideDor.ViewModels.SoftwareUpdate;
+using BrideDor.ViewModels.SummaryReport;
+using BrideDor.Views.Dialogs.SettingsControl;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using log4net;
+using ManagedOffice;
+using MelmeFen.Utils;
+using Microsoft.ApplicationInsights.Extensibility;
+using Microsoft.Office.Tools;
+using PRITENOOfficeMonitor;
+using PRITENOUtils;
+using PRITENOUtils.Settings;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace MiviDor
+{
+    /// <summary>
+    /// The Word add-in: starts the shared services on Word's main thread, keeps one analysis manager per
+    /// document window (through <see cref="DocumentWindowManager"/>) and answers sign-in and settings requests.
+    /// </summary>
+    public class WordAddIn : IDisposable, ITaskPaneSettings
+    {
+        private static readonly ILog _log = LogManager.GetLogger(typeof(WordAddIn));
+
+        private readonly TaskPaneManager _taskPaneManager;
+        private readonly IDisposable _dailyMetrics;
+        private bool _handlingLoginRequest;
+
+        public WordAddIn(Word.Application application, CustomTaskPaneCollection customTaskPanes)
+        {
+            Current = this;
+            LoggingInitializer.EnsureInitialized();
+            TaskRunner.Instance.Start();
+            ManagedApplication.Current = new ManagedApplication(application, false);
+
+            Configuration.Configure(false);
+            SimpleIoc.Default.Register<IDialogOwnerProvider>(() => new WordDialogOwnerProvider(application));
+            OfficeWindowHandleProvider.Current = new WordWindowHandleProvider(application);
+            if (LocalModels.Current != null)
+            {
+                SimpleIoc.Default.Unregister<ITextService>();
+                SimpleIoc.Default.Unregister<IDocumentTypeService>();
+                SimpleIoc.Default.Register<ITextService>(() => LocalModels.Current);
+                SimpleIoc.Default.Register<IDocumentTypeService>(() => LocalModels.Current);
+            }
+
+            TelemetryConfiguration.Active.TelemetryInitializers.Add(new OfficeTelemetryInitializer(application.Version));
+            new SystemDetails(application.Version, CommonUtils.GetCurrentAssemblyVersion(), typeof(WordAddIn).Assembly.GetName().Version.ToString(),
+                new ManagedCOMAddIns(application.COMAddIns, false)).Log(_log);
+
+            PwaService = new PwaService();
+            Messenger.Default.Register<LoginRequestedMessage>(this, m => OnLoginRequested());
+
+            App.EnsureApp();
+            KeyboardMonitor.Instance.Initialzie();
+
+            _taskPaneManager = new TaskPaneManager(customTaskPanes, this);
+            DocumentWindowManager.Current.Initialize(application, _taskPaneManager);
+            InlineAssistantManager.Instance.Initialize(() => DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.OverlaidWindow);
+
+            AuthenticationService.Current.User.BeginAutoLoad();
+            StartSessionTracker.Start();
+            InAppManager.Current.Initialize("word");
+            InAppManager.Current.RequestShowMessage += OnRequestShowInAppMessage;
+            ReportNotificationService.Instance.ReportReady += OnReportReady;
+            _dailyMetrics = DailyMetricsPoster.Start();
+            TaskRunner.Instance.BeginInvoke(() =>
+            {
+                AddInLoadTimeTracker.Track();
+                _ = UpdateChecker.Current.UpdateApp();
+            }, false);
+        }
+
+        public static WordAddIn Current { get; private set; }
+
+        public PwaService PwaService { get; }
+
+        public bool AuthenticateUser()
+        {
+            var firstRun = PwaSettings.Instance.IsFirstLoad ?? true;
+            var result = PRITENOOnboarding.Authenticator.Current.AuthenticateUser() == true;
+            if (result && firstRun)
+            {
+                PwaSettings.Instance.IsFirstLoad = false;
+                PwaSettings.Instance.Save();
+            }
+
+            return result;
+        }
+
+        public async void OnLoginRequested()
+        {
+            if (_handlingLoginRequest)
+            {
+                return;
+            }
+
+            _handlingLoginRequest = true;
+            try
+            {
+                PwaSettings.Instance.HasAccount = false;
+                await Task.Yield();
+                AuthenticateUser();
+            }
+            finally
+            {
+                _handlingLoginRequest = false;
+            }
+        }
+
+        public void ShowSettingsDialog()
+        {
+            new WinSettings
+            {
+                DataContext = new SettingsViewModel(PwaService),
+                Width = 700,
+                SizeToContent = SizeToContent.Height,
+            }.ShowDialog();
+        }
+
+        public int GetTaskPaneWidth(UserSettings userSettings)
+        {
+            return userSettings.TaskPaneWordWidth;
+        }
+
+        public void SetTaskPaneWidth(UserSettings userSettings, int value)
+        {
+            userSettings.TaskPaneWordWidth = value;
+        }
+
+        private void OnRequestShowInAppMessage(object sender, RequestShowMessageEventArgs e)
+        {
+            var target = DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.TaskPaneContent;
+            if (target != null)
+            {
+                _ = InAppManager.Current.TryShowMessageAsync(e.Message, target, PRITENO.UI.TeachingTipPlacementMode.Auto, null, null, default);
+            }
+        }
+
+        private void OnReportReady(object sender, System.ComponentModel.HandledEventArgs e)
+        {
+            var popup = new ReportReadyPopup(ReportNotificationService.Instance.GetReadyReport());
+            popup.OpenReportRequested += (s, item) => new ReportHistoryItemLoader(OfficeWindowHandleProvider.Current.GetOfficeWindowHandle()).LoadReport(item);
+            popup.Show();
+            e.Handled = true;
+        }
+
+        public void Dispose()
+        {
+            Messenger.Default.Unregister(this);
+            InAppManager.Current.RequestShowMessage -= OnRequestShowInAppMessage;
+            ReportNotificationService.Instance.ReportReady -= OnReportReady;
+            ReportNotificationService.Instance.AutoCheck = false;
+            DocumentWindowManager.Current.Shutdown();
+            InlineAssistantManager.Instance.Dispose();
+            KeyboardMonitor.Instance.Dispose();
+            MouseHookManager.Current.Dispose();
+            UpdateChecker.Current.Dispose();
+            _dailyMetrics?.Dispose();
+            _taskPaneManager.Dispose();
+        }
+    }
+
+    internal class WordDialogOwnerProvider : OfficeDialogOwnerProvider
+    {
+        private readonly Word.Application _application;
+
+        public WordDialogOwnerProvider(Word.Application application)
+        {
+            _application = application;
+        }
+
+        protected override IntPtr GetActiveWindowHandle() => new IntPtr(_application.ActiveWindow?.Hwnd ?? 0);
+
+        protected override string MainWindowClassName => "OpusApp";
+    }
+
+    internal class WordWindowHandleProvider : OfficeWindowHandleProvider
+    {
+        private readonly Word.Application _application;
+
+        public WordWindowHandleProvider(Word.Application application)
+        {
+            _application = application;
+        }
+
+        protected override IntPtr GetOfficeWindowHandleCore() => new IntPtr(_application.ActiveWindow?.Hwnd ?? 0);
+
+        protected override string OfficeWindowClassName => "OpusApp";
+    }
+}
