@@ -18,7 +18,7 @@ namespace MelmeFen.Utils
             if (dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.BeginInvoke(action, priority);
+                dispatcher.BeginInvoke(priority, action);
         }
     }
 }

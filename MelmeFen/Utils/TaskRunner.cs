@@ -46,7 +46,7 @@ namespace MelmeFen.Utils
         {
             if (!EnsureStarted(throwIfNotStarted))
                 return;
-            Dispatcher.BeginInvoke(action);
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         /// <summary>
@@ -76,7 +76,19 @@ namespace MelmeFen.Utils
                     return Task.FromException<T>(e);
                 }
             }
-            return Dispatcher.InvokeAsync(func).Task;
+            var tcs = new TaskCompletionSource<T>();
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                try
+                {
+                    tcs.SetResult(func());
+                }
+                catch (Exception e)
+                {
+                    tcs.SetException(e);
+                }
+            }));
+            return tcs.Task;
         }
 
         /// <summary>
@@ -127,7 +139,7 @@ namespace MelmeFen.Utils
 
             public bool IsCompleted => false;
 
-            public void OnCompleted(Action continuation) => _dispatcher.BeginInvoke(continuation, _priority);
+            public void OnCompleted(Action continuation) => _dispatcher.BeginInvoke(_priority, continuation);
 
             public void GetResult()
             {

@@ -45,7 +45,7 @@ namespace MelmeFen.Utils
 
             public bool IsCompleted => _dispatcher.CheckAccess();
 
-            public void OnCompleted(Action continuation) => _dispatcher.BeginInvoke(continuation, _priority);
+            public void OnCompleted(Action continuation) => _dispatcher.BeginInvoke(_priority, continuation);
 
             public void GetResult()
             {
