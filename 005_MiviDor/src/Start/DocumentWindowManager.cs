@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrideDor.ApplicationShared;
+using BrideDor;
 using BrideDor.StoryEdit;
 using ManagedOffice;
 using MelmeFen.Utils;
@@ -23,8 +24,6 @@ namespace MiviDor
         public static DocumentWindowManager Current { get; } = new DocumentWindowManager();
 
         public bool IsInitialized => _application != null;
-
-        public IReadOnlyList<DocumentWindow> Windows => _windows;
 
         public DocumentWindow ActiveWindow => _windows.FirstOrDefault(x => x.Window.Active);
 

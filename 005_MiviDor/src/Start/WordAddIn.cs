@@ -10,6 +10,7 @@ using BrideDor.PwaService;
 using BrideDor.StoryEdit;
 using BrideDor.Utils;
 using BrideDor.ViewModels.SettingsPriteno;
+using BrideDor.Rephrase;
 using BrideDor.ViewModels.SoftwareUpdate;
 using BrideDor.ViewModels.SummaryReport;
 using BrideDor.Views.Dialogs.SettingsControl;
@@ -152,9 +153,12 @@ namespace MiviDor
 
         private void OnReportReady(object sender, System.ComponentModel.HandledEventArgs e)
         {
-            var popup = new ReportReadyPopup(ReportNotificationService.Instance.GetReadyReport());
+            var popup = new ReportReadyPopup(ReportNotificationService.Instance.GetReadyReport())
+            {
+                Target = DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.TaskPaneContent,
+            };
             popup.OpenReportRequested += (s, item) => new ReportHistoryItemLoader(OfficeWindowHandleProvider.Current.GetOfficeWindowHandle()).LoadReport(item);
-            popup.Show();
+            popup.IsOpen = true;
             e.Handled = true;
         }
 
