@@ -2,6 +2,7 @@
  * Narrows the snippet popup's list by overriding the base view model's FilterPredicate.
  */
 using System.Collections.Generic;
+using TelroRia.SDK.Model;
 
 namespace BrideDor.InlineAssistant.Snippet;
 public class SnippetPopupViewModel : InlineAssistantPopupViewModel<SnippetFolderItemModel>
