@@ -8,6 +8,8 @@ using Xunit;
 
 namespace BrideDor.Tests
 {
+    using Configuration = TelroRia.SDK.Client.Configuration;
+
     public class SdkTests
     {
         private static TextAsyncApi TextApi(ApiServer server) =>

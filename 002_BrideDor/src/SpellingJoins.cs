@@ -21,3 +21,4 @@ namespace MelmeFen.RebindHighlights { }
 namespace MelmeFen.Spark.ViewModel { }
 namespace MelmeFen.TexteditorInterfaces { }
 namespace MelmeFen.Widgets { }
+namespace StrongGrammar.Modules.CheckApi.Api { }

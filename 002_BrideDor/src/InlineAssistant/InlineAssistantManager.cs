@@ -52,7 +52,7 @@ namespace BrideDor.InlineAssistant
 
         private static readonly Lazy<string> InsertHtmlTemplate = new Lazy<string>(() =>
             PRITENOUtils.ManifestResourceHelper.GetManifestResourceString(Assembly.GetExecutingAssembly(),
-                                                                      typeof(InlineAssistantManager),
+                                                                      typeof(InlineAssistantManager).Namespace + "." +
                                                                       "InsertHtmlTemplate.html"));
 
         protected override KeyboardHookManagerBase CreateKeyboardHookManager()

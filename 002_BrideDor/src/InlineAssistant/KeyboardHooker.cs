@@ -87,7 +87,7 @@ namespace BrideDor.InlineAssistant
 					{
 						if (_activeHandler.HandleKey(code2))
 						{
-							return SwallowKeyPtr;
+							return (LRESULT)SwallowKeyPtr;
 						}
 					}
 					else

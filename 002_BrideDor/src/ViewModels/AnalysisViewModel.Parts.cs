@@ -35,9 +35,9 @@ namespace BrideDor.ViewModels
         public string Token { get; } = Guid.NewGuid().ToString();
 
         /// <summary>
-        /// Runs the named reports (comma separated) over the document of this pane, then tells the views that the run finished.
+        /// Runs the named reports (comma separated) over the document of this pane, then tells the views how the run ended.
         /// </summary>
-        public async void RunReport(string reportNames, string label, bool refresh = false)
+        public async void RunReport(string reportNames, string label)
         {
             try
             {
@@ -49,17 +49,17 @@ namespace BrideDor.ViewModels
 
                 AnalysisResult result;
                 using (var doc = GetDocument())
-                using (var selection = new WordSelectionWrapper((ManagedWindow)Window.Window, LanguageFilter.CheckOnlyEnglish, ct, null, doc.GetSelectionMode()))
                 {
+                    var selection = new WordSelectionWrapper((ManagedWindow)Window.Window, MelmeFen.WordHighlights.LanguageFilter.CheckOnlyEnglish, ct, null, doc.GetSelectionMode());
                     result = await Analyze(null, selection, ct, reportNames.Split(',').ToList(), false).WithUIContext();
                 }
 
-                if (result == AnalysisResult.Ok)
+                if (result == AnalysisResult.Success)
                 {
                     SelectionChangeTracking = true;
                 }
 
-                Messenger.Default.Send(new RunReportMessage { Status = RunReportStatus.Finish, Refresh = refresh, Token = Token });
+                Messenger.Default.Send(new RunReportMessage { Status = result == AnalysisResult.Success ? RunReportStatus.Success : RunReportStatus.Finish, Token = Token });
             }
             catch (Exception e)
             {
