@@ -5,13 +5,21 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using BrideDor.Goals;
+using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.Utils;
+using GalaSoft.MvvmLight.Messaging;
+using MelmeFen.Utils;
 using MelmeFen.Realtime.Scores;
 using SdkServer;
 using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
 using Xunit;
+
+// The sign-in events run on the one main-thread dispatcher, which the core tests also rebind; test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrideDor.Tests
 {
@@ -33,6 +41,72 @@ namespace BrideDor.Tests
             settings.SessionId = sessionId;
             settings.SessionName = sessionName;
             settings.LicenceCode = licence;
+        }
+
+        // The sign-in events go to the main thread; another test may have shut its dispatcher down, so a fresh one is run.
+        private static void EnsureMainThread()
+        {
+            if (TaskRunner.Instance.Dispatcher is { HasShutdownStarted: false })
+                return;
+            var started = new ManualResetEventSlim();
+            new Thread(() => { TaskRunner.Instance.Start(); started.Set(); Dispatcher.Run(); }) { IsBackground = true }.Start();
+            started.Wait();
+        }
+
+        private static void SignIn(ApiServer server, ServerSession session)
+        {
+            EnsureMainThread();
+            PointSettingsAt(server, null, null, null);
+            AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
+        }
+
+        [Fact]
+        public void TheServerRefusesTheLicenceOfASignedInUserAndARejectedSessionSkipsTheCheck()
+        {
+            using (var server = new ApiServer().Start())
+            {
+                var session = server.AddSession("writer");
+                PointSettingsAt(server, session.Id, session.Name, "SOME-LICENCE");
+                var result = new PritenoService.PritenoService().ValidLicence(PritenoSettings.Instance, out var loggedIn);
+                Assert.True(loggedIn);
+                Assert.NotEqual(true, result.IsValid);
+                Assert.Equal("This licence is not valid.", result.Error);
+
+                PointSettingsAt(server, session.Id + 100, "someone else", "SOME-LICENCE");
+                result = new PritenoService.PritenoService().ValidLicence(PritenoSettings.Instance, out loggedIn);
+                Assert.False(loggedIn);
+                Assert.Equal("Login expired, please login again.", result.Error);
+            }
+        }
+
+        [Fact]
+        public void FeaturesFollowTheUserDetailsAndTheOverridesAndEachChangeIsAnnounced()
+        {
+            PritenoSettings.Instance.SessionId = null;
+            PritenoSettings.Instance.LicenceCode = null;
+            var changes = new List<string>();
+            var recipient = new object();
+            Messenger.Default.Register<FeatureStateChangedMessage>(recipient, m => changes.Add(m.FeatureName + "=" + m.IsOn));
+            try
+            {
+                PritenoSettings.Instance.FeatureOverrides = null;
+                var toggles = FeatureToggleManager.Instance;
+                User.Current = new AppUserDetails { Features = { "DevFeaturesWip" } };
+                Assert.True(toggles.IsFeatureEnabled("devfeatureswip"));
+
+                PritenoSettings.Instance.FeatureOverrides = new Dictionary<string, bool?> { ["DevFeaturesWip"] = false, ["CritiqueAI"] = true };
+                Assert.False(toggles.IsFeatureEnabled("DevFeaturesWip"));
+                Assert.True(toggles.IsFeatureEnabled("CritiqueAI"));
+
+                PritenoSettings.Instance.FeatureOverrides = null;
+                User.Current = null;
+                Assert.Equal(new[] { "DevFeaturesWip=True", "DevFeaturesWip=False", "CritiqueAI=True", "DevFeaturesWip=True", "CritiqueAI=False", "DevFeaturesWip=False" }, changes);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(recipient);
+                PritenoSettings.Instance.FeatureOverrides = null;
+            }
         }
 
         [Fact]
@@ -59,12 +133,11 @@ namespace BrideDor.Tests
             using (var server = new ApiServer().Start())
             {
                 var session = server.AddSession("writer");
-                PointSettingsAt(server, session.Id, session.Name, null);
-                var service = new BrideDor.Goals.DocumentTypeService();
+                SignIn(server, session);
+                var service = new DocumentTypeService();
 
                 var types = await service.GetDocumentTypesAsync();
-                var goals = (await service.GetGoalsAsync(types.Single(t => t.DisplayName == "Short story").Id.Value))
-                    .Select(DocumentTypeGoal.FromSDKModel).ToList();
+                var goals = await service.GetGoalsAsync(types.Single(t => t.DisplayName == "Short story").Id.Value);
 
                 ApiTextStats Stats(int syllables) => new ApiTextStats(new List<ApiTextStat>
                 {

@@ -9,6 +9,8 @@ namespace BrideDor
 
         public static bool InspirationAI => IsOn(nameof(InspirationAI));
 
+        public static bool Rephrase => IsOn(nameof(Rephrase));
+
         private static bool IsOn(string name) =>
             PwaSettings.Instance.ExperimentOverrides is { } overrides && overrides.TryGetValue(name, out var value) && value == true;
     }

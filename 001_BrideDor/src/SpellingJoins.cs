@@ -2,6 +2,9 @@
 global using PwaSettings = BrideDor.PritenoSettings;
 global using IPritenoService = BrideDor.PwaService.IPwaService;
 global using PritenoApiFactory = BrideDor.PwaService.PwaApiFactory;
+global using SettingsPritenoViewModel = BrideDor.ViewModels.SettingsPwa.SettingsPwaViewModel;
+global using BrideDor.ViewModels.SettingsPriteno;
+global using SettingsWordCloud = BrideDor.ViewModels.WordCloud.SettingsWordCloud;
 
 global using PwaConfig = MelmeFen.PritenoConfig;
 global using PWAProduct = PRITENOServiceShared.PRITENOProduct;
@@ -49,3 +52,5 @@ namespace MelmeFen.ViewModels.Rephrase { }
 namespace MelmeFen.ViewModels.TextSuggestions { }
 namespace MelmeFen.ViewModels.Writing { }
 namespace MelmeFen.Views { }
+namespace BrideDor.PritenoService { public class PritenoService : BrideDor.PwaService.PwaService { } }
+namespace BrideDor.Views.PopupWindow { public class RealtimeHighlightControl : BrideDor.Views.RealtimeHighlightControl { } }

@@ -7,7 +7,7 @@ namespace MelmeFen.SmartTemplate
     /// </summary>
     public class SmartTemplateOptions
     {
-        public SmartTemplateOptions(string templateName, Dictionary<string, string> context, string popupTitle, string featureName)
+        public SmartTemplateOptions(string templateName, Dictionary<string, string> context, string popupTitle, PRITENOOfficeMonitor.FeatureName featureName)
         {
             TemplateName = templateName;
             Context = context;
@@ -21,6 +21,6 @@ namespace MelmeFen.SmartTemplate
 
         public string PopupTitle { get; }
 
-        public string FeatureName { get; }
+        public PRITENOOfficeMonitor.FeatureName FeatureName { get; }
     }
 }

@@ -7,11 +7,19 @@ namespace MelmeFen.Utils
     {
         private static readonly ILog _log = LogManager.GetLogger("MelmeFen");
 
-        public static void LogException(this Exception ex, string context = null)
+        public static void LogException(Exception ex, string context = null)
         {
             if (ex == null)
                 return;
             _log.Error(context ?? ex.Message, ex);
+        }
+    }
+
+    public static class ExceptionExtensions
+    {
+        public static void LogException(this Exception ex, string context = null)
+        {
+            ExceptionUtils.LogException(ex, context);
         }
     }
 

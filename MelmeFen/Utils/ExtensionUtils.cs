@@ -18,6 +18,11 @@ namespace MelmeFen.Utils
             return text == null ? null : _newlines.Replace(text, newline);
         }
 
+        public static System.Windows.Rect ToRect(this System.Drawing.Rectangle rectangle)
+        {
+            return new System.Windows.Rect(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+        }
+
         public static int GetWordCount(this string text)
         {
             return string.IsNullOrEmpty(text) ? 0 : _words.Matches(text).Count;

@@ -62,6 +62,11 @@ namespace PRITENOOfficeMonitor
             });
         }
 
+        public static void TrackEvent(ProductMetricsType eventType, string eventName)
+        {
+            Track(client => client.TrackEvent(eventName, new Dictionary<string, string> { ["type"] = eventType.ToString() }));
+        }
+
         public static void TrackEvent(ProductMetricsType eventType, string eventName, ProductMetricsLocation location,
             Dictionary<string, string> eventData)
         {

@@ -151,7 +151,7 @@ namespace SdkServer
             DescriptionGood = "Easy to read for " + type.DisplayName + ".",
             DescriptionTooLow = "Hard to read: use shorter sentences and words.",
             DescriptionTooHigh = "Very simple: vary sentence length.",
-            IsSummaryOnly = false
+            IsSummaryOnly = false, Priority = 1, ReportNames = "readability"
         };
     }
 }

@@ -86,6 +86,13 @@ namespace BrideDor.Goals
             DescriptionTooLow = model.DescriptionTooLow,
             DescriptionTooHigh = model.DescriptionTooHigh,
             IsSummaryOnly = model.IsSummaryOnly ?? false,
+            HelpId = model.HelpId,
+            Priority = model.Priority ?? 0,
+            ReportNames = model.ReportNames,
+            AlertStat = model.AlertStat,
+            AlertText = model.AlertText,
+            AlertLink = model.AlertLink,
+            AlertCanShowAnyway = model.AlertCanShowAnyway ?? false,
          };
          goal.GoalMaxBound = model.GoalMaxBound ?? model.GoalUpperBound ?? 0;
          goal.GoalUpperBound = model.GoalUpperBound ?? goal.GoalMaxBound;

@@ -743,7 +743,7 @@ namespace BrideDor.ViewModels
                     var documentType = DocumentType?.Id;
                     var api = text.Text;
                     var formatting = text.GetFormatting();
-                    var predominantLanguage = text.PredominantLanguage ?? DefaultAnalysisLanguage;
+                    var predominantLanguage = LanguageUtils.IsLanguageEnUk(text.PredominantLanguage) ? ApiLanguageEnum.eLangEnUk : LanguageUtils.IsLanguageEnUs(text.PredominantLanguage) ? ApiLanguageEnum.eLangEnUs : DefaultAnalysisLanguage;
                     var textService = SimpleIoc.Default.GetInstanceWithoutCaching<ITextService>();
                     var request = new TextAnalysisRequest(
                         api,

@@ -33,6 +33,7 @@ namespace TelroRia.SDK.Model
         public int? PremiumType { get; set; }
         public int? PremiumPlanType { get; set; }
         public List<string> Features { get; set; } = new List<string>();
+        public string SnippetStartCharacter { get; set; }
     }
 
     public class SessionInfo

@@ -42,5 +42,12 @@ namespace TelroRia.SDK.Model
         public string DescriptionTooLow { get; set; }
         public string DescriptionTooHigh { get; set; }
         public bool? IsSummaryOnly { get; set; }
+        public long? HelpId { get; set; }
+        public int? Priority { get; set; }
+        public string ReportNames { get; set; }
+        public string AlertStat { get; set; }
+        public string AlertText { get; set; }
+        public string AlertLink { get; set; }
+        public bool? AlertCanShowAnyway { get; set; }
     }
 }

@@ -251,7 +251,7 @@ namespace BrideDor.ViewModels.Realtime {
 			};
 
 			((INotifyPropertyChanged)this._actuallyVisibleTagsInSidebar).PropertyChanged += (sender, args) => {
-				if (args.PropertyName == nameof(this._visibleTagsInSidebar!.IsEmpty)) {
+				if (args.PropertyName == nameof(this._visibleTagsInSidebar.IsEmpty)) {
 					this.OnVisualStateChanged();
 				}
 			};

@@ -417,7 +417,7 @@ namespace BrideDor.ViewModels.Sidebar
         {
             get
             {
-                return ParentGlobal?.AnalysisViewModel?.PritenoService;
+                return ParentGlobal?.AnalysisViewModel?.PwaService;
             }
         }
 

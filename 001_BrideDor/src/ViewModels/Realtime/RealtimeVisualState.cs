@@ -1,0 +1,11 @@
+namespace BrideDor.ViewModels.Realtime
+{
+    public enum RealtimeVisualState
+    {
+        VisibleErrors,
+        NoErrors,
+        InvisibleErrors,
+        NoFilteredErrors,
+        DocumentEmpty,
+    }
+}

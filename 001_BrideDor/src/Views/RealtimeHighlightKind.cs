@@ -1,0 +1,9 @@
+namespace BrideDor.Views
+{
+    public enum RealtimeHighlightKind
+    {
+        Default,
+        Consistency,
+        TermInformation,
+    }
+}
