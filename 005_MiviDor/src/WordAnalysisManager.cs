@@ -326,7 +326,7 @@ namespace MiviDor
                         true,
                         null, // Should not include corrected text for now
                         null, // Should not ignore anything
-                        vmMain?.WritingStyle.Value,
+                        vmMain?.WritingStyle,
                         vmMain?.DocumentType?.Id,
                         language);
 
@@ -372,7 +372,7 @@ namespace MiviDor
                             return;
                         }
 
-                        TaskRunner.Instance.BeginInvoke(() => vm.LoadReportData(response2.Text, response2.TOC), true);
+                        TaskRunner.Instance.BeginInvoke(() => vm.LoadReportData(response2.Text), true);
                     }
                     catch (ApiException e)
                     {
@@ -462,7 +462,7 @@ namespace MiviDor
                     request = new TelroRia.SDK.Model.CritiqueAnalysisRequest(
                         text,
                         true,
-                        style: vmMain?.WritingStyle.Value,
+                        style: vmMain?.WritingStyle,
                         doctype: vmMain?.DocumentType?.Id,
                         language: language);
 
@@ -489,7 +489,7 @@ namespace MiviDor
                             return;
                         }
 
-                        TaskRunner.Instance.BeginInvoke(() => vm.LoadReportData(response.Html, response.TOC), true);
+                        TaskRunner.Instance.BeginInvoke(() => vm.LoadReportData(response.Html), true);
                     }
                     catch (ApiException e)
                     {
@@ -555,7 +555,7 @@ namespace MiviDor
                         text,
                         inspirationMode,
                         false,
-                        style: vmMain?.WritingStyle.Value,
+                        style: vmMain?.WritingStyle,
                         doctype: vmMain?.DocumentType?.Id,
                         language: language);
 
@@ -583,7 +583,7 @@ namespace MiviDor
                         }
 
                         TaskRunner.Instance.BeginInvoke(() =>
-                            vm.LoadReportData(response.Html, response.TOC), true);
+                            vm.LoadReportData(response.Html), true);
                     }
                     catch (ApiException e)
                     {

@@ -76,9 +76,8 @@ namespace SyneDex.Project
 
         public void ShowSettingsDialog()
         {
-            new WinSettings
+            new WinSettings(new SettingsViewModel(PritenoService))
             {
-                DataContext = new SettingsViewModel(PritenoService),
                 Width = 700,
                 SizeToContent = SizeToContent.Height,
             }.ShowDialog();

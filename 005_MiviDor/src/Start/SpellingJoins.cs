@@ -1,4 +1,5 @@
 global using PwaSettings = BrideDor.PritenoSettings;
+global using LanguageFilter = MelmeFen.WordHighlights.LanguageFilter;
 global using MainRibbonMnu = PRITENOUtils.Common.MainRibbonMnu;
 global using BrideDor.Views.PritenoReports.Summary;
 

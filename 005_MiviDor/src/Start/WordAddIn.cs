@@ -124,9 +124,8 @@ namespace MiviDor
 
         public void ShowSettingsDialog()
         {
-            new WinSettings
+            new WinSettings(new SettingsViewModel(PwaService))
             {
-                DataContext = new SettingsViewModel(PwaService),
                 Width = 700,
                 SizeToContent = SizeToContent.Height,
             }.ShowDialog();
@@ -171,7 +170,6 @@ namespace MiviDor
             DocumentWindowManager.Current.Shutdown();
             InlineAssistantManager.Instance.Dispose();
             KeyboardMonitor.Instance.Dispose();
-            MouseHookManager.Current.Dispose();
             UpdateChecker.Current.Dispose();
             _dailyMetrics?.Dispose();
             _taskPaneManager.Dispose();
