@@ -44,7 +44,7 @@ namespace BrideDor.Tests
         }
 
         // The sign-in events go to the main thread; another test may have shut its dispatcher down, so a fresh one is run.
-        private static void EnsureMainThread()
+        internal static void EnsureMainThread()
         {
             if (TaskRunner.Instance.Dispatcher is { HasShutdownStarted: false })
                 return;

@@ -75,36 +75,20 @@ namespace BrideDor.Tests
         [Fact]
         public async Task TaskRunnerRunsWorkOnItsDispatcherThreadAndWithUIContextResumesThere()
         {
-            var started = new ManualResetEventSlim();
-            Dispatcher dispatcher = null;
-            var thread = new Thread(() =>
-            {
-                // Like Office's main thread: a dispatcher but no synchronization context.
-                SynchronizationContext.SetSynchronizationContext(null);
-                TaskRunner.Instance.Start();
-                dispatcher = Dispatcher.CurrentDispatcher;
-                started.Set();
-                Dispatcher.Run();
-            }) { IsBackground = true };
-            thread.Start();
-            started.Wait();
-            try
-            {
-                var ranOn = await TaskRunner.Instance.RunInWordMainThreadAsync(() => Thread.CurrentThread.ManagedThreadId);
-                Assert.Equal(thread.ManagedThreadId, ranOn);
+            // One main thread for the whole run (the sign-in tests use it too): a dispatcher but no synchronization context.
+            BrideDorTests.EnsureMainThread();
+            var mainThread = TaskRunner.Instance.Dispatcher.Thread.ManagedThreadId;
 
-                var resumedOn = new TaskCompletionSource<int>();
-                TaskRunner.Instance.BeginInvoke(async () =>
-                {
-                    await Task.Run(() => Thread.Sleep(10)).WithUIContext();
-                    resumedOn.SetResult(Thread.CurrentThread.ManagedThreadId);
-                });
-                Assert.Equal(thread.ManagedThreadId, await resumedOn.Task);
-            }
-            finally
+            var ranOn = await TaskRunner.Instance.RunInWordMainThreadAsync(() => Thread.CurrentThread.ManagedThreadId);
+            Assert.Equal(mainThread, ranOn);
+
+            var resumedOn = new TaskCompletionSource<int>();
+            TaskRunner.Instance.BeginInvoke(async () =>
             {
-                dispatcher.InvokeShutdown();
-            }
+                await Task.Run(() => Thread.Sleep(10)).WithUIContext();
+                resumedOn.SetResult(Thread.CurrentThread.ManagedThreadId);
+            });
+            Assert.Equal(mainThread, await resumedOn.Task);
         }
 
         [Fact]
