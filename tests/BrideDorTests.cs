@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
@@ -126,7 +127,8 @@ namespace BrideDor.Tests
         [Fact]
         public async Task GoalsOfADocumentTypeAreEvaluatedAgainstTheTextStatistics()
         {
-            var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ProWritingAid", "Cache");
+            var cache = (string)typeof(Cached<string>).GetField("_directoryPath", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(new Cached<string>(() => Task.FromResult(""), "any"));
             foreach (var name in new[] { "DocumentTypes.json", "Goals.json" })
                 File.Delete(Path.Combine(cache, name));
 
