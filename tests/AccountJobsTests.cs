@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using BrideDor.Goals;
+using BrideDor.Messages;
+using BrideDor.PwaService;
+using BrideDor.StoryEdit;
+using BrideDor.ViewModels.SummaryReport;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using HostStandIns.Word;
+using ManagedOffice;
+using MelmeFen.Realtime;
+using MelmeFen.Realtime.ApiClasses;
+using MelmeFen.Utils;
+using Newtonsoft.Json.Linq;
+using SdkServer;
+using TelroRia.SDK.Client;
+using TelroRia.SDK.Model;
+using Xunit;
+
+namespace BrideDor.Tests
+{
+    /// <summary>Account-side jobs below the views, against the server stand-in.</summary>
+    [Collection("Settings")]
+    public class AccountJobsTests
+    {
+        private const string Manuscript = StoryEditReportNames.ManuscriptAnalysis;
+
+        // Nothing listens there: the server is built, never started.
+        private static readonly string ClosedPort = new ApiServer().BaseUrl;
+
+        private static void PointAt(string baseUrl, long? sessionId = null, string sessionName = null)
+        {
+            var settings = PritenoSettings.Instance;
+            (settings.ApiBasePathOverride, settings.SessionId, settings.SessionName, settings.LicenceCode) = (baseUrl, sessionId, sessionName, null);
+        }
+
+        private static Type Part001(string type) => typeof(PritenoSettings).Assembly.GetType(type);
+
+        private static async Task<T> Within<T>(Task<T> task) =>
+            await Task.WhenAny(task, Task.Delay(5000)) == task ? await task : throw new TimeoutException();
+
+        private static StoredReportViewModel StoredReport(string blob) => new StoredReportViewModel(new ReportHistoryItemInfo(blob, Manuscript, false, false));
+
+        // As in Office, on the main thread: a test thread may hold a dispatcher that never runs.
+        private static Task OnMain(Func<Task> work) => TaskRunner.Instance.RunInWordMainThreadAsync(work).Unwrap();
+
+        // The settings file, document-type store and caches go to a fresh folder.
+        private sealed class FreshAppData : IDisposable
+        {
+            private readonly string _old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            public FreshAppData() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", _old);
+                Directory.Delete(Folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task RealtimeCheckGivesTagsAndA401OrAServerDownSetsTheConnectionStatus()
+        {
+            SimpleIoc.Default.Reset();
+            Configuration.Configure(isOutlook: false);
+            var statuses = new List<ConnectionStatus>();
+            using (var server = new ApiServer().Start())
+            using (var api = (IRealtimeApi)Activator.CreateInstance(Part001("BrideDor.Realtime.RealtimeApi"), null, false))
+            {
+                api.OnConnectionStatusChanged += (s, status) => statuses.Add(status);
+                Task<CheckResult> Check(string text) => api.CheckAsync(text, false, new ApiTextFormatting[0], ApiStyleEnum.Academic, null, ApiLanguageEnum.En);
+                var session = server.AddSession("writer");
+                PointAt(server.BaseUrl, session.Id, session.Name);
+                var result = await Check("The cat sat on on the mat.");
+                PointAt(server.BaseUrl, session.Id + 100, "stale");
+                Assert.Null(await Check("Some text."));
+                PointAt(ClosedPort, session.Id, session.Name);
+                Assert.Null(await Check("Some text."));
+
+                Assert.Equal(new[] { ("on on", 12) }, result.Tags.Select(t => (t.Text, t.StartPos)));
+                Assert.Equal(new[] { "InvalidCredentials", "ConnectionUnstable" }, statuses.Select(x => x.ToString()));
+            }
+        }
+
+        [Fact]
+        public async Task DocumentTypesWaitForAValidSessionAndAChoiceIsStoredPerDocument()
+        {
+            BrideDorTests.EnsureMainThread();
+            using (var server = new ApiServer().Start())
+            using (new FreshAppData())
+            {
+                var session = server.AddSession("writer");
+                PointAt(server.BaseUrl);
+                AuthenticationService.Current.SignIn(session.Id + 100, "stale", new AppUserDetails());
+                var types = new DocumentTypeService().GetDocumentTypesAsync();
+                await Task.Delay(1500);
+                Assert.False(types.IsCompleted || AuthenticationService.Current.HasValidSession);
+
+                AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
+                var chosen = (await Within(types)).Select(t => new DocumentTypeData { DocumentType = t }).ToList();
+
+                var app = new WordApplication();
+                object Store(string method, string path, params object[] args) => Part001("BrideDor.Goals.DocumentTypeStore").GetMethod(method)
+                    .Invoke(null, args.Prepend(new ManagedDocument(app.OpenDocument("Text.", path), false, "").FullName).ToArray());
+                Store("SaveDocumentTypeData", "/d/post.docx", chosen[0]);
+                Store("SaveDocumentTypeData", "/d/story.docx", chosen[1]);
+
+                var loaded = new[] { "/d/post.docx", "/d/story.docx", "/d/new.docx" }.Select(d => (DocumentTypeData)Store("LoadDocumentTypeData", d));
+                Assert.Equal(new[] { "General", "Short story", null }, loaded.Select(d => d?.DocumentType.DisplayName));
+            }
+        }
+
+        [Fact]
+        public async Task StoredReportsAreListedDiscardedAndOpenedAndA401AsksForLogin()
+        {
+            BrideDorTests.EnsureMainThread();
+            var viewed = new TaskCompletionSource<MarkedAsViewedMessage>();
+            var loginRequests = 0;
+            Messenger.Default.Register<MarkedAsViewedMessage>(this, m => viewed.TrySetResult(m));
+            Messenger.Default.Register<LoginRequestedMessage>(this, _ => loginRequests++);
+            using (var server = new ApiServer().Start())
+            {
+                var session = server.AddSession("writer");
+                var draft = server.AddStoredReport(session, Manuscript, null, "Draft", "<p>Draft</p>");
+                var novel = server.AddStoredReport(session, Manuscript, null, "Novel", "<p>Your novel</p>");
+                PointAt(server.BaseUrl, session.Id, session.Name);
+                var items = (await PwaApiFactory.ReportHistoryApi().GetReportHistoryItemsAsync()).Select(x => new ReportHistoryItemViewModel(x)).ToList();
+                await items[0].MarkAsViewedAsync();
+                var report = StoredReport(novel.BlobName);
+                await OnMain(report.LoadReportAsync);
+
+                Assert.Equal(novel.BlobName, (await Within(viewed.Task)).Item.BlobName);
+                Assert.Equal(new[] { "Draft", "Novel" }, items.Select(x => x.Name));
+                Assert.Equal("<p>Your novel</p>", report.Content);
+                Assert.True(items[0].IsViewed && draft.IsViewed && novel.IsViewed);
+
+                var refused = StoredReport(novel.BlobName);
+                PointAt(server.BaseUrl, session.Id + 100, "stale");
+                await OnMain(refused.LoadReportAsync);
+                Messenger.Default.Unregister(this);
+                Assert.True(refused.HasError && !refused.HasContent);
+                Assert.Equal(1, loginRequests);
+            }
+        }
+
+        [Fact]
+        public async Task AReadyReportIsAnnouncedOnceAndMarkingAllNotifiedClearsTheNotice()
+        {
+            BrideDorTests.EnsureMainThread();
+            var service = ReportNotificationService.Instance;
+            var ready = new TaskCompletionSource<bool>();
+            void OnReady(object s, System.ComponentModel.HandledEventArgs e) => ready.TrySetResult(true);
+            service.ReportReady += OnReady;
+            using (var server = new ApiServer().Start())
+            {
+                var session = server.AddSession("writer");
+                var item = server.AddStoredReport(session, Manuscript, null, "Draft", "");
+                PointAt(server.BaseUrl);
+                AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
+                PritenoSettings.Instance.FeatureOverrides = new Dictionary<string, bool?> { ["DevFeaturesWip"] = true };
+                await service.CheckForNotificationAsync();
+                var first = await Within(ready.Task) ? service.GetReadyReport() : null;
+                var notified = service.HasNotification && service.GetReadyReport() == null;
+                await service.MarkAllAsNotifiedAsync();
+                await service.CheckForNotificationAsync();
+                var cleared = !service.HasNotification;
+                PritenoSettings.Instance.FeatureOverrides = null;
+                service.ReportReady -= OnReady;
+
+                Assert.Equal((item.BlobName, Manuscript), (first.BlobName, first.ReportName));
+                Assert.True(notified && cleared && item.IsUserNotified);
+            }
+        }
+
+        [Fact]
+        public void SignInIsSignedWithTheServersKeyAndFactoryClientsTakeTheManualProxy()
+        {
+            BrideDorTests.EnsureMainThread();
+            using (var server = new ApiServer().Start())
+            {
+                var service = new PritenoService.PritenoService();
+                server.Users[service.GetUserName()] = null;
+                PointAt(server.BaseUrl);
+                Assert.True(server.Sessions.ContainsKey(service.AuthenticateEnterprise().SessionId.Value));
+                server.HmacKey = "another key";
+                Assert.Equal(401, Assert.Throws<ApiException>(() => service.AuthenticateEnterprise()).ErrorCode);
+            }
+
+            var settings = PritenoSettings.Instance;
+            var proxy = Part001("BrideDor.PwaService.PwaProxy");
+            void Setup() => proxy.GetMethod("SetupProxy", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(proxy.GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), new object[] { settings });
+            try
+            {
+                (settings.ProxyType, settings.ProxyServer, settings.Port) = (ProxyType.Manual, "proxy.example", "8080");
+                Setup();
+                var client = PwaApiFactory.ReportHistoryApi().Configuration.ApiClient.RestClient;
+                Assert.Equal(new Uri("http://proxy.example:8080/"), client.Proxy.GetProxy(new Uri("https://api.telroria.example/")));
+            }
+            finally
+            {
+                (settings.ProxyType, settings.ProxyServer, settings.Port) = (ProxyType.AutoDetect, null, null);
+                Setup();
+            }
+        }
+
+        [Fact]
+        public void SavedSettingsKeepAnApiOverrideButDropOneThatIsTheDefaultAddress()
+        {
+            using (var appData = new FreshAppData())
+            {
+                new PritenoSettings { ApiBasePathOverride = "https://api.staging.example/" }.Save();
+                Assert.Equal("https://api.staging.example/", new PritenoSettings().ApiBasePath);
+                new PritenoSettings { ApiBasePathOverride = "https://api.telroria.example" }.Save();
+                var loaded = new PritenoSettings();
+
+                Assert.Equal((null, "https://api.telroria.example/"), (loaded.ApiBasePathOverride, loaded.ApiBasePath));
+                Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(appData.Folder, "PRITENO", "wordaddin.settings")))["ApiBasePath"]);
+            }
+        }
+    }
+}
