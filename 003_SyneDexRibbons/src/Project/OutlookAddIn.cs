@@ -1,18 +1,13 @@
 using System;
-using System.Threading.Tasks;
-using System.Windows;
 using BrideDor;
 using BrideDor.ApplicationShared;
 using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.Utils;
-using BrideDor.ViewModels.SettingsPriteno;
-using BrideDor.Views.Dialogs.SettingsControl;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using MelmeFen.Utils;
 using Microsoft.Office.Tools;
-using PRITENOUtils.Settings;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace SyneDex.Project
@@ -21,10 +16,9 @@ namespace SyneDex.Project
     /// The Outlook add-in: starts the shared services on Outlook's main thread and gives every mail body
     /// (a Word document) its analysis manager through <see cref="OutlookWindowManager"/>.
     /// </summary>
-    public class OutlookAddIn : IDisposable, ITaskPaneSettings
+    public class OutlookAddIn : OfficeAddIn, IDisposable
     {
         private readonly TaskPaneManager _taskPaneManager;
-        private bool _handlingLoginRequest;
 
         public OutlookAddIn(Outlook.Application application, CustomTaskPaneCollection customTaskPanes)
         {
@@ -34,7 +28,6 @@ namespace SyneDex.Project
             Configuration.Configure(true);
             SimpleIoc.Default.Register<IDialogOwnerProvider>(() => new OutlookDialogOwnerProvider());
 
-            PritenoService = new PwaService();
             Messenger.Default.Register<LoginRequestedMessage>(this, m => OnLoginRequested());
             App.EnsureApp();
             KeyboardMonitor.Instance.Initialzie();
@@ -47,50 +40,9 @@ namespace SyneDex.Project
 
         public static OutlookAddIn Current { get; private set; }
 
-        public PwaService PritenoService { get; }
-
-        public bool AuthenticateUser()
+        public override bool AuthenticateUser()
         {
             return PRITENOOnboarding.Authenticator.Current.AuthenticateUser() == true;
-        }
-
-        public async void OnLoginRequested()
-        {
-            if (_handlingLoginRequest)
-            {
-                return;
-            }
-
-            _handlingLoginRequest = true;
-            try
-            {
-                PritenoSettings.Instance.HasAccount = false;
-                await Task.Yield();
-                AuthenticateUser();
-            }
-            finally
-            {
-                _handlingLoginRequest = false;
-            }
-        }
-
-        public void ShowSettingsDialog()
-        {
-            new WinSettings(new SettingsViewModel(PritenoService))
-            {
-                Width = 700,
-                SizeToContent = SizeToContent.Height,
-            }.ShowDialog();
-        }
-
-        public int GetTaskPaneWidth(UserSettings userSettings)
-        {
-            return userSettings.TaskPaneWordWidth;
-        }
-
-        public void SetTaskPaneWidth(UserSettings userSettings, int value)
-        {
-            userSettings.TaskPaneWordWidth = value;
         }
 
         public void Dispose()

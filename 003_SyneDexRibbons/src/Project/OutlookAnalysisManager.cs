@@ -53,7 +53,7 @@ namespace SyneDex.Project
 
             var pane = _taskPaneManager.CreateTaskPane(new ManagedObject(_taskPaneParent, false));
             var nativeWindow = new WordNativeWindow(_window);
-            var vm = new AnalysisViewModel(PritenoSettings.Instance, OutlookAddIn.Current.PritenoService,
+            var vm = new AnalysisViewModel(PritenoSettings.Instance, OutlookAddIn.Current.PwaService,
                 () => _taskPane?.Overlay?.ForceRedrawDebounced(), nativeWindow, false, true, _doc.FullName, "Microsoft Outlook");
             vm.RequestRefreshReport += OnRequestRefreshReport;
             vm.RequestClearAllHighlights += (s, e) => ClearAllHighlights();

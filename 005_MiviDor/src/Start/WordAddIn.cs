@@ -1,6 +1,4 @@
 using System;
-using System.Threading.Tasks;
-using System.Windows;
 using BrideDor;
 using BrideDor.ApplicationShared;
 using BrideDor.InApp;
@@ -9,11 +7,9 @@ using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.StoryEdit;
 using BrideDor.Utils;
-using BrideDor.ViewModels.SettingsPriteno;
 using BrideDor.Rephrase;
 using BrideDor.ViewModels.SoftwareUpdate;
 using BrideDor.ViewModels.SummaryReport;
-using BrideDor.Views.Dialogs.SettingsControl;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using log4net;
@@ -23,7 +19,6 @@ using Microsoft.ApplicationInsights.Extensibility;
 using Microsoft.Office.Tools;
 using PRITENOOfficeMonitor;
 using PRITENOUtils;
-using PRITENOUtils.Settings;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace MiviDor
@@ -32,13 +27,12 @@ namespace MiviDor
     /// The Word add-in: starts the shared services on Word's main thread, keeps one analysis manager per
     /// document window (through <see cref="DocumentWindowManager"/>) and answers sign-in and settings requests.
     /// </summary>
-    public class WordAddIn : IDisposable, ITaskPaneSettings
+    public class WordAddIn : OfficeAddIn, IDisposable
     {
         private static readonly ILog _log = LogManager.GetLogger(typeof(WordAddIn));
 
         private readonly TaskPaneManager _taskPaneManager;
         private readonly IDisposable _dailyMetrics;
-        private bool _handlingLoginRequest;
 
         public WordAddIn(Word.Application application, CustomTaskPaneCollection customTaskPanes)
         {
@@ -62,7 +56,6 @@ namespace MiviDor
             new SystemDetails(application.Version, CommonUtils.GetCurrentAssemblyVersion(), typeof(WordAddIn).Assembly.GetName().Version.ToString(),
                 new ManagedCOMAddIns(application.COMAddIns, false)).Log(_log);
 
-            PwaService = new PwaService();
             Messenger.Default.Register<LoginRequestedMessage>(this, m => OnLoginRequested());
 
             App.EnsureApp();
@@ -87,9 +80,7 @@ namespace MiviDor
 
         public static WordAddIn Current { get; private set; }
 
-        public PwaService PwaService { get; }
-
-        public bool AuthenticateUser()
+        public override bool AuthenticateUser()
         {
             var firstRun = PwaSettings.Instance.IsFirstLoad ?? true;
             var result = PRITENOOnboarding.Authenticator.Current.AuthenticateUser() == true;
@@ -100,45 +91,6 @@ namespace MiviDor
             }
 
             return result;
-        }
-
-        public async void OnLoginRequested()
-        {
-            if (_handlingLoginRequest)
-            {
-                return;
-            }
-
-            _handlingLoginRequest = true;
-            try
-            {
-                PwaSettings.Instance.HasAccount = false;
-                await Task.Yield();
-                AuthenticateUser();
-            }
-            finally
-            {
-                _handlingLoginRequest = false;
-            }
-        }
-
-        public void ShowSettingsDialog()
-        {
-            new WinSettings(new SettingsViewModel(PwaService))
-            {
-                Width = 700,
-                SizeToContent = SizeToContent.Height,
-            }.ShowDialog();
-        }
-
-        public int GetTaskPaneWidth(UserSettings userSettings)
-        {
-            return userSettings.TaskPaneWordWidth;
-        }
-
-        public void SetTaskPaneWidth(UserSettings userSettings, int value)
-        {
-            userSettings.TaskPaneWordWidth = value;
         }
 
         private void OnRequestShowInAppMessage(object sender, RequestShowMessageEventArgs e)
