@@ -30,15 +30,6 @@ namespace BrideDor.Tests
     {
         private const string Manuscript = StoryEditReportNames.ManuscriptAnalysis;
 
-        // Nothing listens there: the server is built, never started.
-        private static readonly string ClosedPort = new ApiServer().BaseUrl;
-
-        private static void PointAt(string baseUrl, long? sessionId = null, string sessionName = null)
-        {
-            var settings = PritenoSettings.Instance;
-            (settings.ApiBasePathOverride, settings.SessionId, settings.SessionName, settings.LicenceCode) = (baseUrl, sessionId, sessionName, null);
-        }
-
         private static Type Part001(string type) => typeof(PritenoSettings).Assembly.GetType(type);
 
         private static async Task<T> Within<T>(Task<T> task) =>
@@ -75,11 +66,11 @@ namespace BrideDor.Tests
                 api.OnConnectionStatusChanged += (s, status) => statuses.Add(status);
                 Task<CheckResult> Check(string text) => api.CheckAsync(text, false, new ApiTextFormatting[0], ApiStyleEnum.Academic, null, ApiLanguageEnum.En);
                 var session = server.AddSession("writer");
-                PointAt(server.BaseUrl, session.Id, session.Name);
+                BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id, session.Name);
                 var result = await Check("The cat sat on on the mat.");
-                PointAt(server.BaseUrl, session.Id + 100, "stale");
+                BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id + 100, "stale");
                 Assert.Null(await Check("Some text."));
-                PointAt(ClosedPort, session.Id, session.Name);
+                BrideDorTests.PointSettingsAt(BrideDorTests.ClosedPort(), session.Id, session.Name);
                 Assert.Null(await Check("Some text."));
 
                 Assert.Equal(new[] { ("on on", 12) }, result.Tags.Select(t => (t.Text, t.StartPos)));
@@ -95,7 +86,7 @@ namespace BrideDor.Tests
             using (new FreshAppData())
             {
                 var session = server.AddSession("writer");
-                PointAt(server.BaseUrl);
+                BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
                 AuthenticationService.Current.SignIn(session.Id + 100, "stale", new AppUserDetails());
                 var types = new DocumentTypeService().GetDocumentTypesAsync();
                 await Task.Delay(1500);
@@ -128,7 +119,7 @@ namespace BrideDor.Tests
                 var session = server.AddSession("writer");
                 var draft = server.AddStoredReport(session, Manuscript, null, "Draft", "<p>Draft</p>");
                 var novel = server.AddStoredReport(session, Manuscript, null, "Novel", "<p>Your novel</p>");
-                PointAt(server.BaseUrl, session.Id, session.Name);
+                BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id, session.Name);
                 var items = (await PwaApiFactory.ReportHistoryApi().GetReportHistoryItemsAsync()).Select(x => new ReportHistoryItemViewModel(x)).ToList();
                 await items[0].MarkAsViewedAsync();
                 var report = StoredReport(novel.BlobName);
@@ -140,7 +131,7 @@ namespace BrideDor.Tests
                 Assert.True(items[0].IsViewed && draft.IsViewed && novel.IsViewed);
 
                 var refused = StoredReport(novel.BlobName);
-                PointAt(server.BaseUrl, session.Id + 100, "stale");
+                BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id + 100, "stale");
                 await OnMain(refused.LoadReportAsync);
                 Messenger.Default.Unregister(this);
                 Assert.True(refused.HasError && !refused.HasContent);
@@ -160,7 +151,7 @@ namespace BrideDor.Tests
             {
                 var session = server.AddSession("writer");
                 var item = server.AddStoredReport(session, Manuscript, null, "Draft", "");
-                PointAt(server.BaseUrl);
+                BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
                 AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
                 PritenoSettings.Instance.FeatureOverrides = new Dictionary<string, bool?> { ["DevFeaturesWip"] = true };
                 await service.CheckForNotificationAsync();
@@ -185,7 +176,7 @@ namespace BrideDor.Tests
             {
                 var service = new PritenoService.PritenoService();
                 server.Users[service.GetUserName()] = null;
-                PointAt(server.BaseUrl);
+                BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
                 Assert.True(server.Sessions.ContainsKey(service.AuthenticateEnterprise().SessionId.Value));
                 server.HmacKey = "another key";
                 Assert.Equal(401, Assert.Throws<ApiException>(() => service.AuthenticateEnterprise()).ErrorCode);

@@ -35,14 +35,17 @@ namespace BrideDor.Tests
         private static List<GoalEvaluation> Evaluate(List<DocumentTypeGoal> goals, ApiTextStats stats) =>
             (List<GoalEvaluation>)Internal("BrideDor.Goals.GoalsEvaluator", "UpdateFromStats", goals, stats);
 
-        private static void PointSettingsAt(ApiServer server, long? sessionId, string sessionName, string licence)
+        internal static void PointSettingsAt(string baseUrl, long? sessionId, string sessionName, string licence = null)
         {
             var settings = PritenoSettings.Instance;
-            settings.ApiBasePathOverride = server.BaseUrl;
+            settings.ApiBasePathOverride = baseUrl;
             settings.SessionId = sessionId;
             settings.SessionName = sessionName;
             settings.LicenceCode = licence;
         }
+
+        // Nothing listens there: the server is built, never started.
+        internal static string ClosedPort() => new ApiServer().BaseUrl;
 
         // The sign-in events go to the main thread; another test may have shut its dispatcher down, so a fresh one is run.
         internal static void EnsureMainThread()
@@ -57,7 +60,7 @@ namespace BrideDor.Tests
         private static void SignIn(ApiServer server, ServerSession session)
         {
             EnsureMainThread();
-            PointSettingsAt(server, null, null, null);
+            PointSettingsAt(server.BaseUrl, null, null, null);
             AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
         }
 
@@ -67,13 +70,13 @@ namespace BrideDor.Tests
             using (var server = new ApiServer().Start())
             {
                 var session = server.AddSession("writer");
-                PointSettingsAt(server, session.Id, session.Name, "SOME-LICENCE");
+                PointSettingsAt(server.BaseUrl, session.Id, session.Name, "SOME-LICENCE");
                 var result = new PritenoService.PritenoService().ValidLicence(PritenoSettings.Instance, out var loggedIn);
                 Assert.True(loggedIn);
                 Assert.NotEqual(true, result.IsValid);
                 Assert.Equal("This licence is not valid.", result.Error);
 
-                PointSettingsAt(server, session.Id + 100, "someone else", "SOME-LICENCE");
+                PointSettingsAt(server.BaseUrl, session.Id + 100, "someone else", "SOME-LICENCE");
                 result = new PritenoService.PritenoService().ValidLicence(PritenoSettings.Instance, out loggedIn);
                 Assert.False(loggedIn);
                 Assert.Equal("Login expired, please login again.", result.Error);
@@ -116,10 +119,10 @@ namespace BrideDor.Tests
             using (var server = new ApiServer().Start())
             {
                 var session = server.AddSession("writer");
-                PointSettingsAt(server, session.Id, session.Name, "SOME-LICENCE");
+                PointSettingsAt(server.BaseUrl, session.Id, session.Name, "SOME-LICENCE");
                 Assert.NotNull(PwaApiFactory.SettingsApi().GetSettings());
 
-                PointSettingsAt(server, null, null, "SOME-LICENCE");
+                PointSettingsAt(server.BaseUrl, null, null, "SOME-LICENCE");
                 Assert.Equal(401, Assert.Throws<ApiException>(() => PwaApiFactory.SettingsApi().GetSettings()).ErrorCode);
             }
         }

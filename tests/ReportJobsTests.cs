@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using BrideDor.PwaService;
@@ -38,24 +36,11 @@ namespace BrideDor.Tests
 
         private static void PointAt(string basePath, ServerSession session)
         {
-            var settings = PritenoSettings.Instance;
-            settings.ApiBasePathOverride = basePath;
-            settings.PritenoWebsitePathOverride = basePath;
-            settings.SessionId = session?.Id;
-            settings.SessionName = session?.Name;
-            settings.LicenceCode = null;
+            BrideDorTests.PointSettingsAt(basePath, session?.Id, session?.Name);
+            PritenoSettings.Instance.PritenoWebsitePathOverride = basePath;
         }
 
         public void Dispose() => PointAt(null, null);
-
-        private static string ClosedPort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return $"http://127.0.0.1:{port}/";
-        }
 
         private static MethodInfo Internal(string type, string method) =>
             typeof(ITextService).Assembly.GetType(type).GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
@@ -194,7 +179,7 @@ namespace BrideDor.Tests
                     Assert.Equal(401, await Code(call));
                 Assert.Null(await Regenerate(new WordCloudSettingsViewModel { GetDocText = () => Text }));
             }
-            PointAt(ClosedPort(), null);
+            PointAt(BrideDorTests.ClosedPort(), null);
             foreach (var call in calls)
                 Assert.NotEqual(401, await Code(call));
             Assert.Null(await Regenerate(new WordCloudSettingsViewModel { GetDocText = () => Text }));

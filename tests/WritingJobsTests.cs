@@ -63,19 +63,10 @@ namespace BrideDor.Tests
         private static void PointAt(string baseUrl, ServerSession session)
         {
             BrideDorTests.EnsureMainThread();
-            PritenoSettings.Instance.ApiBasePathOverride = baseUrl;
-            PritenoSettings.Instance.SessionId = session?.Id;
-            PritenoSettings.Instance.SessionName = session?.Name;
-            PritenoSettings.Instance.LicenceCode = null;
+            BrideDorTests.PointSettingsAt(baseUrl, session?.Id, session?.Name);
         }
 
         public void Dispose() => PointAt(null, null);
-
-        private static string ClosedPort()
-        {
-            using var server = new ApiServer().Start();
-            return server.BaseUrl;
-        }
 
         private static List<T> Stored<T>(ServerSession session) => session.Get<List<T>>(typeof(List<T>).FullName);
 
@@ -206,7 +197,7 @@ namespace BrideDor.Tests
         {
             using var server = new ApiServer().Start();
             using var analysis = new Analysis();
-            PointAt(serverDown ? ClosedPort() : server.BaseUrl, serverDown ? server.AddSession("writer") : null);
+            PointAt(serverDown ? BrideDorTests.ClosedPort() : server.BaseUrl, serverDown ? server.AddSession("writer") : null);
 
             Assert.False(await new SnippetService().CreateNewSnippet("text"));
             var snippets = await new SnippetService().GetSnippets("some-etag");
