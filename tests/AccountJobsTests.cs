@@ -40,20 +40,6 @@ namespace BrideDor.Tests
         // As in Office, on the main thread: a test thread may hold a dispatcher that never runs.
         private static Task OnMain(Func<Task> work) => TaskRunner.Instance.RunInWordMainThreadAsync(work).Unwrap();
 
-        // The settings file, document-type store and caches go to a fresh folder.
-        private sealed class FreshAppData : IDisposable
-        {
-            private readonly string _old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            public readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            public FreshAppData() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable("XDG_DATA_HOME", _old);
-                Directory.Delete(Folder, true);
-            }
-        }
-
         [Fact]
         public async Task RealtimeCheckGivesTagsAndA401OrAServerDownSetsTheConnectionStatus()
         {
@@ -82,8 +68,8 @@ namespace BrideDor.Tests
         public async Task DocumentTypesWaitForAValidSessionAndAChoiceIsStoredPerDocument()
         {
             BrideDorTests.EnsureMainThread();
+            BrideDorTests.DropCachedDocumentTypes();
             using (var server = new ApiServer().Start())
-            using (new FreshAppData())
             {
                 var session = server.AddSession("writer");
                 BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
@@ -203,16 +189,13 @@ namespace BrideDor.Tests
         [Fact]
         public void SavedSettingsKeepAnApiOverrideButDropOneThatIsTheDefaultAddress()
         {
-            using (var appData = new FreshAppData())
-            {
-                new PritenoSettings { ApiBasePathOverride = "https://api.staging.example/" }.Save();
-                Assert.Equal("https://api.staging.example/", new PritenoSettings().ApiBasePath);
-                new PritenoSettings { ApiBasePathOverride = "https://api.telroria.example" }.Save();
-                var loaded = new PritenoSettings();
+            new PritenoSettings { ApiBasePathOverride = "https://api.staging.example/" }.Save();
+            Assert.Equal("https://api.staging.example/", new PritenoSettings().ApiBasePath);
+            new PritenoSettings { ApiBasePathOverride = "https://api.telroria.example" }.Save();
+            var loaded = new PritenoSettings();
 
-                Assert.Equal((null, "https://api.telroria.example/"), (loaded.ApiBasePathOverride, loaded.ApiBasePath));
-                Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(appData.Folder, "PRITENO", "wordaddin.settings")))["ApiBasePath"]);
-            }
+            Assert.Equal((null, "https://api.telroria.example/"), (loaded.ApiBasePathOverride, loaded.ApiBasePath));
+            Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(TestAppData.Folder, "local", "PRITENO", "wordaddin.settings")))["ApiBasePath"]);
         }
     }
 }

@@ -57,6 +57,15 @@ namespace BrideDor.Tests
             started.Wait();
         }
 
+        // The document types and goals are cached in files of the test run's app-data folder; tests that fetch them drop the files first.
+        internal static void DropCachedDocumentTypes()
+        {
+            var cache = (string)typeof(Cached<string>).GetField("_directoryPath", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(new Cached<string>(() => Task.FromResult(""), "any"));
+            foreach (var name in new[] { "DocumentTypes.json", "Goals.json" })
+                File.Delete(Path.Combine(cache, name));
+        }
+
         private static void SignIn(ApiServer server, ServerSession session)
         {
             EnsureMainThread();
@@ -130,11 +139,7 @@ namespace BrideDor.Tests
         [Fact]
         public async Task GoalsOfADocumentTypeAreEvaluatedAgainstTheTextStatistics()
         {
-            var cache = (string)typeof(Cached<string>).GetField("_directoryPath", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(new Cached<string>(() => Task.FromResult(""), "any"));
-            foreach (var name in new[] { "DocumentTypes.json", "Goals.json" })
-                File.Delete(Path.Combine(cache, name));
-
+            DropCachedDocumentTypes();
             using (var server = new ApiServer().Start())
             {
                 var session = server.AddSession("writer");
