@@ -63,7 +63,7 @@ namespace SdkServer
         }
 
         /// <summary>The licence server stand-in refuses every licence code.</summary>
-        public virtual bool LicenceAccepted(string licenceCode) => false;
+        private bool LicenceAccepted(string licenceCode) => false;
 
         public void Map(string method, string pattern, Func<ServerRequest, object> handler, Access access = Access.Session)
         {
