@@ -150,7 +150,7 @@ namespace MelmeFen.HighlightsOverlay
         private void PlaceOverEditor()
         {
             var editor = DocumentWindow.GetTextEditorHwnd();
-            if (_window == null || editor == IntPtr.Zero || !GetWindowRect(editor, out var rect))
+            if (_window == null || editor == IntPtr.Zero || !WindowsApi.GetWindowRect(editor, out var rect))
             {
                 return;
             }
@@ -181,15 +181,6 @@ namespace MelmeFen.HighlightsOverlay
             _window = null;
             base.Dispose();
         }
-
-        [StructLayout(LayoutKind.Sequential)]
-        private struct RECT
-        {
-            public int Left, Top, Right, Bottom;
-        }
-
-        [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hwnd, out RECT rect);
 
         private sealed class HighlightWindowImpl : Window, IHighlightWindow
         {

@@ -16,7 +16,6 @@ using Windows.Win32;
 using PRITENO.UI;
 using GalaSoft.MvvmLight.Ioc;
 using MelmeFen.UserInteractions;
-using ClippingBorder = PRITENO.UI.ClippingBorder;
 
 namespace BrideDor.SmartTemplate
 {

@@ -17,7 +17,6 @@ using MelmeFen;
 using MelmeFen.UserInteractions;
 using MelmeFen.Utils;
 using PRITENO.UI;
-using ClippingBorder = PRITENO.UI.ClippingBorder;
 
 namespace BrideDor.Spark;
 
