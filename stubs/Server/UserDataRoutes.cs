@@ -47,17 +47,8 @@ namespace SdkServer
                 return added;
             }));
             Map("GET", "/v1/termbase", r => Locked(r, (List<TermBaseItemModel> l) => WithETag(r, l)));
-            // The website's term page adds terms; this is its stand-in.
-            Map("POST", "/v1/termbase", r => Locked(r, (List<TermBaseItemModel> l) => Add(l, r.BodyAs<List<TermBaseItemModel>>())));
 
             Map("GET", "/v1/documenttypes", r => Locked(r, (List<DocumentTypeModel> l) => l.ToList(), NewDocumentTypes));
-            Map("POST", "/v1/documenttypes", r => Locked(r, (List<DocumentTypeModel> l) =>
-            {
-                var type = r.BodyAs<DocumentTypeModel>();
-                type.Id = l.Select(x => x.Id ?? 0).DefaultIfEmpty().Max() + 1;
-                l.Add(type);
-                return type;
-            }, NewDocumentTypes));
             Map("GET", "/v1/documenttypes/goals", r => Locked(r, (List<DocumentTypeModel> l) => l.Select(GoalOf).ToList(), NewDocumentTypes));
 
             Map("GET", "/v1/help/{helpId}", r => HelpArticles.TryGetValue(long.Parse(r.PathParams["helpId"]), out var article)
@@ -65,7 +56,6 @@ namespace SdkServer
                 : throw new HttpError(404, "No help article " + r.PathParams["helpId"]));
 
             Map("POST", "/v1/feedback", r => Locked(r, (List<JObject> l) => Add(l, new List<JObject> { JObject.Parse(r.Body) })));
-            Map("GET", "/v1/feedback", r => Locked(r, (List<JObject> l) => l.ToList()));
             Map("POST", "/v1/editactions/app", r => Locked(r, (List<JObject> l) => Add(l, new List<JObject> { JObject.Parse(r.Body) }), null, "appActions"));
             Map("POST", "/v1/editactions", r => Locked(r, (List<EditActionRequest> l) => Add(l, new List<EditActionRequest> { r.BodyAs<EditActionRequest>() })));
             Map("POST", "/v1/metrics/daily", r => Locked(r, (List<JObject> l) => Add(l, new List<JObject> { JObject.Parse(r.Body) }), null, "dailyMetrics"));

@@ -6,7 +6,7 @@ using System.Text;
 namespace PRITENOUtils.Priteno
 {
     /// <summary>
-    /// Encrypts a stored secret (the proxy password) with AES under a key derived from this
+    /// Decrypts a stored secret (the proxy password), encrypted with AES under a key derived from this
     /// machine's fingerprint; the text is base64 of the IV followed by the cipher text.
     /// </summary>
     public class AESEncrypt
@@ -16,31 +16,6 @@ namespace PRITENOUtils.Priteno
             using (var sha = SHA256.Create())
             {
                 return sha.ComputeHash(Encoding.UTF8.GetBytes(FingerPrint.Value()));
-            }
-        }
-
-        public string Encrypt(string plainText)
-        {
-            if (string.IsNullOrEmpty(plainText))
-            {
-                return plainText;
-            }
-
-            using (var aes = Aes.Create())
-            {
-                aes.Key = Key();
-                aes.GenerateIV();
-                using (var output = new MemoryStream())
-                {
-                    output.Write(aes.IV, 0, aes.IV.Length);
-                    using (var crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
-                    {
-                        var bytes = Encoding.UTF8.GetBytes(plainText);
-                        crypto.Write(bytes, 0, bytes.Length);
-                    }
-
-                    return Convert.ToBase64String(output.ToArray());
-                }
             }
         }
 
