@@ -29,7 +29,7 @@ using WordRange = MelmeFen.WordHighlights.WordRange;
 
 namespace BrideDor.Tests
 {
-    /// <summary>Snippets, term base, rephrase, sparks and server-side ignores (J13, J15, J22–J25), below their WPF popups.</summary>
+    /// <summary>Writing jobs below their WPF popups: snippets, term base, rephrase, sparks and the ignores kept on the server.</summary>
     [Collection("Settings")]
     public class WritingJobsTests : IDisposable
     {
