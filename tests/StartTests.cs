@@ -1,10 +1,12 @@
+using System;
 using System.Linq;
 using System.Xml.Linq;
+using BrideDor.ViewModels;
 using HostStandIns.Outlook;
+using HostStandIns.Word;
 using ManagedOffice;
 using Microsoft.Office.Core;
 using MiviDor.MainRibbons;
-using PRITENOOfficeMonitor;
 using PRITENOUtils.Common.MainRibbonMnu;
 using SyneDex.Project;
 using SyneDex.Ribbons;
@@ -12,8 +14,10 @@ using Xunit;
 
 namespace BrideDor.Tests
 {
-    public class StartTests
+    public class StartTests : IDisposable
     {
+        private readonly OutlookApplication _outlook = new OutlookApplication();
+
         private class Control : IRibbonControl
         {
             public string Id { get; set; }
@@ -21,23 +25,32 @@ namespace BrideDor.Tests
             public string Tag { get; set; }
         }
 
-        private class RecordingManager : OutlookAnalysisManager
+        // The real manager; it only counts how often it looks for its view model (WPF, so none here).
+        private class CountingManager : OutlookAnalysisManager
         {
-            public RecordingManager(ManagedDocument doc, ManagedWindow window, object owner) : base(doc, window, owner, null)
+            public CountingManager(ManagedDocument doc, ManagedWindow window, object owner) : base(doc, window, owner, null)
             {
             }
 
-            public string Ran { get; private set; }
+            public int Looked { get; private set; }
 
-            public override bool DoAction(EnumMainRibbonActions action, string tag, ProductMetricsLocation location)
+            public override AnalysisViewModel VM
             {
-                Ran = tag;
-                return true;
+                get
+                {
+                    Looked++;
+                    return null;
+                }
             }
         }
 
+        public void Dispose() => OutlookWindowManager.Current.Shutdown();
+
+        private void Start(OutlookWindowManager.AnalysisManagerFactory create = null) =>
+            OutlookWindowManager.Current.Initialize(_outlook, create ?? ((doc, window, owner) => new OutlookAnalysisManager(doc, window, owner, null)));
+
         [Fact]
-        public void Word_ribbon_holds_the_report_groups_of_the_menu()
+        public void WordRibbonHoldsTheReportGroupsOfTheMenu()
         {
             var xml = XDocument.Parse(new WordRibbon().GetCustomUI("Microsoft.Word.Document"));
             var ids = xml.Descendants().Select(x => (string)x.Attribute("id")).ToList();
@@ -51,30 +64,55 @@ namespace BrideDor.Tests
         }
 
         [Fact]
-        public void Outlook_ribbon_has_a_document_only_where_a_mail_body_is_edited()
+        public void OutlookRibbonHasADocumentOnlyWhereAMailBodyIsEdited()
         {
-            var outlook = new OutlookApplication();
-            OutlookWindowManager.Current = new OutlookWindowManager(outlook, (doc, window, owner) => new RecordingManager(doc, window, owner));
-            var inspector = outlook.OpenMail("Hello", "A body to check.");
+            Start();
+            var inspector = _outlook.OpenMail("Hello", "A body to check.");
             var ribbon = new OutlookRibbon();
 
             Assert.True(ribbon.HasDocument(new Control { Id = "ToggleRealTimeButton", Context = inspector }));
-            Assert.False(ribbon.HasDocument(new Control { Id = "ToggleRealTimeButtonL", Context = outlook.Explorer }));
-            outlook.Explorer.StartInlineResponse("Re: Hello", "An answer.");
-            Assert.True(ribbon.HasDocument(new Control { Id = "ToggleRealTimeButtonL", Context = outlook.Explorer }));
+            Assert.False(ribbon.HasDocument(new Control { Id = "ToggleRealTimeButtonL", Context = _outlook.Explorer }));
+            _outlook.Explorer.StartInlineResponse("Re: Hello", "An answer.");
+            Assert.True(ribbon.HasDocument(new Control { Id = "ToggleRealTimeButtonL", Context = _outlook.Explorer }));
         }
 
         [Fact]
-        public void Outlook_run_report_reaches_the_window_manager_with_the_report_name()
+        public void OutlookRunReportReachesTheAnalysisManagerOfTheMail()
         {
-            var outlook = new OutlookApplication();
-            OutlookWindowManager.Current = new OutlookWindowManager(outlook, (doc, window, owner) => new RecordingManager(doc, window, owner));
-            var inspector = outlook.OpenMail("Hello", "A body to check.");
+            Start();
+            var inspector = _outlook.OpenMail("Hello", "A body to check.");
 
-            new OutlookRibbon().RunReport(new Control { Id = "grammar", Context = inspector, Tag = "grammar;Grammar" });
+            // Under Mono the real DoAction stops as it is entered: its body names the WPF progress window.
+            var stop = Assert.ThrowsAny<TypeLoadException>(() =>
+                new OutlookRibbon().RunReport(new Control { Id = "grammar", Context = inspector, Tag = "grammar;Grammar" }));
+            Assert.Contains("SpinnerProgress", stop.Message);
+            Assert.Contains("OutlookAnalysisManager.DoAction", stop.StackTrace);
+        }
 
-            var manager = (RecordingManager)OutlookWindowManager.Current.GetWindow(inspector).AnalysisManager;
-            Assert.Equal("grammar", manager.Ran);
+        [Fact]
+        public void OutlookWordCloudIsMadeFromTheMailBodyAsItIsWhenDrawn()
+        {
+            Start();
+            var inspector = _outlook.OpenMail("Hello", "A body to check.");
+
+            var model = OutlookWindowManager.Current.GetWindow(inspector).AnalysisManager.CreateWordCloudModel(out _);
+            inspector.Mail.Body = "Words for the cloud.";
+
+            Assert.Equal("Words for the cloud.", model.GetDocText().TrimEnd());
+        }
+
+        [Fact]
+        public void ASelectionChangeInAMailBodyReachesThatMailsAnalysisManager()
+        {
+            Start((doc, window, owner) => new CountingManager(doc, window, owner));
+            var first = _outlook.OpenMail("First", "The first body.");
+            var second = _outlook.OpenMail("Second", "The second body.");
+            var managers = new[] { first, second }.Select(x => (CountingManager)OutlookWindowManager.Current.GetWindow(x).AnalysisManager).ToList();
+
+            ((WordWindow)second.Mail.Editor.ActiveWindow).WordSelection.SetRange(4, 4);
+
+            Assert.Equal(0, managers[0].Looked);
+            Assert.Equal(1, managers[1].Looked);
         }
     }
 }

@@ -118,6 +118,7 @@ namespace SyneDex.Ribbons
         {
             InvalidateControl("ToggleRealTimeButton");
             InvalidateControl("ToggleRealTimeButtonTabHome");
+            InvalidateControl("ToggleRealTimeButtonL");
         }
 
         private bool GetIsRealTimeOn(IRibbonControl control)

@@ -1,12 +1,9 @@
 using System;
 using BrideDor;
 using BrideDor.ApplicationShared;
-using BrideDor.Messages;
-using BrideDor.PwaService;
+using BrideDor.InlineAssistant;
 using BrideDor.Utils;
-using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using MelmeFen.Utils;
 using Microsoft.Office.Tools;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
@@ -23,19 +20,12 @@ namespace SyneDex.Project
         public OutlookAddIn(Outlook.Application application, CustomTaskPaneCollection customTaskPanes)
         {
             Current = this;
-            LoggingInitializer.EnsureInitialized();
-            TaskRunner.Instance.Start();
-            Configuration.Configure(true);
-            SimpleIoc.Default.Register<IDialogOwnerProvider>(() => new OutlookDialogOwnerProvider());
-
-            Messenger.Default.Register<LoginRequestedMessage>(this, m => OnLoginRequested());
-            App.EnsureApp();
-            KeyboardMonitor.Instance.Initialzie();
+            StartShared(true, new OutlookDialogOwnerProvider(), new OutlookWindowHandleProvider());
 
             _taskPaneManager = new TaskPaneManager(customTaskPanes, this);
-            OutlookWindowManager.Current = new OutlookWindowManager(application,
+            OutlookWindowManager.Current.Initialize(application,
                 (body, window, owner) => new OutlookAnalysisManager(body, window, owner, _taskPaneManager));
-            AuthenticationService.Current.User.BeginAutoLoad();
+            StartAssistant(() => OutlookWindowManager.Current.ActiveWindow?.AnalysisManager?.OverlaidWindow);
         }
 
         public static OutlookAddIn Current { get; private set; }
@@ -48,7 +38,8 @@ namespace SyneDex.Project
         public void Dispose()
         {
             Messenger.Default.Unregister(this);
-            OutlookWindowManager.Current?.Shutdown();
+            OutlookWindowManager.Current.Shutdown();
+            InlineAssistantManager.Instance.Dispose();
             KeyboardMonitor.Instance.Dispose();
             _taskPaneManager.Dispose();
         }
@@ -59,5 +50,12 @@ namespace SyneDex.Project
         protected override IntPtr GetActiveWindowHandle() => IntPtr.Zero;
 
         protected override string MainWindowClassName => "rctrl_renwnd32";
+    }
+
+    internal class OutlookWindowHandleProvider : OfficeWindowHandleProvider
+    {
+        protected override IntPtr GetOfficeWindowHandleCore() => IntPtr.Zero;
+
+        protected override string OfficeWindowClassName => "rctrl_renwnd32";
     }
 }

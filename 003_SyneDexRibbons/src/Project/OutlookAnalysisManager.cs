@@ -5,8 +5,11 @@ using System.Threading;
 using BrideDor;
 using BrideDor.ApplicationShared;
 using BrideDor.ViewModels;
+using BrideDor.Resources;
 using BrideDor.ViewModels.AACommon;
 using BrideDor.ViewModels.WordCloud.SettingsWordCloud;
+using BrideDor.Views.Controls;
+using BrideDor.Views.WordCloud;
 using ManagedOffice;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.TextPositionMaps;
@@ -15,6 +18,9 @@ using MelmeFen.ViewModels.Interfaces;
 using MelmeFen.WordHighlights;
 using PRITENOOfficeMonitor;
 using PRITENOUtils.Common.MainRibbonMnu;
+using LanguageFilter = MelmeFen.WordHighlights.LanguageFilter;
+using WordCloudRequest = TelroRia.SDK.Model.WordCloudRequest;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace SyneDex.Project
 {
@@ -40,6 +46,8 @@ namespace SyneDex.Project
 
         public override AnalysisViewModel VM => _taskPane?.Model;
 
+        public IOverlaidWindow OverlaidWindow => _taskPane?.Window;
+
         public bool IsRealtimeOn => VM?.RealtimeEnabled == true;
 
         public event EventHandler RealtimeChanged;
@@ -60,6 +68,84 @@ namespace SyneDex.Project
             vm.RequestStartRealtime += (s, e) => StartRealtime();
             vm.RequestViewReport += (s, e) => DoAction(EnumMainRibbonActions.NoAction, e.ReportNames, ProductMetricsLocation.RealtimeSidebarControls);
             _taskPane = _taskPaneManager.AddTaskPane(pane, vm, nativeWindow);
+            _taskPaneManager.TaskPaneVisibilityChanged += OnTaskPaneVisibilityChanged;
+        }
+
+        /// <summary>Hiding the pane pauses realtime checking and the caret-following; showing it again resumes them.</summary>
+        private void OnTaskPaneVisibilityChanged(object sender, TaskPaneVisibilityChangedEventArgs e)
+        {
+            if (!ReferenceEquals(e.Model, VM))
+            {
+                return;
+            }
+
+            if (e.IsVisible && VM.RealtimePaused)
+            {
+                StartRealtime();
+            }
+            else if (e.IsVisible && !VM.RealtimeEnabled && VM.SdkTags?.Any() == true)
+            {
+                VM.SelectionChangeTracking = true;
+                _taskPane.Overlay?.ForceRedrawAndShow();
+            }
+            else if (!e.IsVisible)
+            {
+                if (VM.RealtimeEnabled)
+                {
+                    VM.PauseRealtimeChecking();
+                    RealtimeChanged?.Invoke(this, EventArgs.Empty);
+                }
+
+                VM.SelectionChangeTracking = false;
+            }
+
+            if (_taskPane.Overlay != null)
+            {
+                _taskPane.Overlay.ShowTags = e.IsVisible;
+            }
+        }
+
+        /// <summary>Follows the caret in the mail body as Word's analysis manager does: the suggestion under it is selected.</summary>
+        public void CheckSelectionChange(ManagedSelection sel)
+        {
+            var vm = VM;
+            if (vm is not { SelectionChangeTracking: true })
+            {
+                return;
+            }
+
+            var start = sel.Start;
+            var paragraphEnd = -1;
+            try
+            {
+                paragraphEnd = vm.GetCurrentParagraphEnd(_doc);
+            }
+            catch
+            {
+            }
+
+            int documentEnd;
+            using (var content = _doc.Content)
+            {
+                documentEnd = content.End;
+            }
+
+            var previousStart = vm.SelectionStart;
+            if (start == previousStart && paragraphEnd == vm.CurrentParagraphEnd && documentEnd == vm.DocumentEnd)
+            {
+                return;
+            }
+
+            vm.SelectionStart = start;
+            vm.CurrentParagraphEnd = paragraphEnd;
+            vm.DocumentEnd = documentEnd;
+            if (previousStart != -1 && start == sel.End && sel.StoryType == Word.WdStoryType.wdMainTextStory)
+            {
+                using (var range = sel.Range)
+                {
+                    vm.SetCurrentPosition(new WordRange(range, true, ""), false);
+                }
+            }
         }
 
         public void ToggleRealtime()
@@ -89,11 +175,18 @@ namespace SyneDex.Project
                 return false;
             }
 
-            var wrapper = new WordDocumentWrapper(_doc, _taskPane.Window, true);
-            if (!VM.StartRealtimeChecking(wrapper).GetAwaiter().GetResult())
+            if (VM.RealtimePaused)
             {
-                wrapper.Dispose();
-                return false;
+                VM.ResumeRealtimeChecking();
+            }
+            else
+            {
+                var wrapper = new WordDocumentWrapper(_doc, _taskPane.Window, true);
+                if (!VM.StartRealtimeChecking(wrapper).GetAwaiter().GetResult())
+                {
+                    wrapper.Dispose();
+                    return false;
+                }
             }
 
             _taskPaneManager.ShowTaskPane(_taskPane.Pane, VM, false);
@@ -105,7 +198,7 @@ namespace SyneDex.Project
 
         public void StopRealtime()
         {
-            if (VM == null || !VM.RealtimeEnabled)
+            if (VM == null || !(VM.RealtimeEnabled || VM.RealtimePaused))
             {
                 return;
             }
@@ -142,6 +235,12 @@ namespace SyneDex.Project
                 return false;
             }
 
+            if (action == EnumMainRibbonActions.WORD_CLOUD)
+            {
+                RunWordCloud();
+                return true;
+            }
+
             AppInsights.TrackEvent(ProductMetricsType.Ribbon, "Run Report", location,
                 properties: new Dictionary<string, string> { ["report"] = tag });
 
@@ -172,10 +271,62 @@ namespace SyneDex.Project
             return true;
         }
 
+        /// <summary>The word cloud of the mail body in a window of its own, as Word's analysis manager makes it.</summary>
+        private void RunWordCloud()
+        {
+            var model = CreateWordCloudModel(out var length);
+            if (length > PritenoSettings.AnalysisTextLengthThreshold && new ContentDialog
+                {
+                    Title = AppStrings.Continue_with_large_text,
+                    Content = AppStrings.You_have_chosen_to_analyze_a_large_amount_of_text,
+                    PrimaryButtonText = "Yes",
+                    SecondaryButtonText = "No",
+                }.ShowDialog() != true)
+            {
+                return;
+            }
+
+            new WinWordCloud { Width = 800, Height = 600, MinWidth = 300, MinHeight = 300, DataContext = model }.Show();
+            model.CmdRegenerate.Execute(null);
+        }
+
+        /// <summary>The word cloud's settings for the mail body: its language, and the body's text when the cloud is made.</summary>
+        public WordCloudSettingsViewModel CreateWordCloudModel(out int length)
+        {
+            string language;
+            using (var map = GetBodyText(true))
+            {
+                length = map?.Text?.Length ?? 0;
+                language = map?.PredominantLanguage ?? "";
+            }
+
+            return new WordCloudSettingsViewModel
+            {
+                Language = LanguageUtils.IsLanguageEnUk(language) ? WordCloudRequest.LanguageEnum.Uk
+                    : LanguageUtils.IsLanguageEnUs(language) ? WordCloudRequest.LanguageEnum.Us : WordCloudRequest.LanguageEnum.BestFit,
+                GetDocText = () =>
+                {
+                    using (var map = GetBodyText(false))
+                    {
+                        return map.Text;
+                    }
+                },
+            };
+        }
+
+        private ITextPositionMap GetBodyText(bool isCheckOnly)
+        {
+            using (var selWrapper = new WordSelectionWrapper(_window, LanguageFilter.CheckOnlyEnglish, CancellationToken.None, null, _doc.GetSelectionMode()))
+            {
+                return selWrapper.GetText(new DummyProgress(), CancellationToken.None, isCheckOnly);
+            }
+        }
+
         public void Dispose()
         {
             if (_taskPane != null)
             {
+                _taskPaneManager.TaskPaneVisibilityChanged -= OnTaskPaneVisibilityChanged;
                 StopRealtime();
                 _taskPane.Model.ClearAll();
                 _taskPaneManager.RemoveTaskPane(_taskPane);

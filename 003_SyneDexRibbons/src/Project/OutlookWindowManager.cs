@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrideDor.ApplicationShared;
+using BrideDor;
 using ManagedOffice;
+using PRITENOOfficeMonitor;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Word = Microsoft.Office.Interop.Word;
 
@@ -17,17 +18,25 @@ namespace SyneDex.Project
 
     /// <summary>
     /// The Outlook windows the ribbon serves: each inspector, and the explorer while it holds an inline answer.
-    /// A window whose mail body is a Word document has an analysis manager.
+    /// A window whose mail body is a Word document has an analysis manager; the selection changes of the bodies'
+    /// Word go to the manager of the body they are in.
     /// </summary>
     public class OutlookWindowManager
     {
         public delegate OutlookAnalysisManager AnalysisManagerFactory(ManagedDocument body, ManagedWindow window, object owner);
 
         private readonly List<OutlookWindow> _windows = new List<OutlookWindow>();
-        private readonly AnalysisManagerFactory _createAnalysisManager;
+        private AnalysisManagerFactory _createAnalysisManager;
+        private Outlook.Application _application;
+        private Word.Application _word;
 
-        public OutlookWindowManager(Outlook.Application application, AnalysisManagerFactory createAnalysisManager)
+        public static OutlookWindowManager Current { get; } = new OutlookWindowManager();
+
+        public IOutlookWindow ActiveWindow => _windows.FirstOrDefault(x => x.Body?.ActiveWindow.Active == true);
+
+        public void Initialize(Outlook.Application application, AnalysisManagerFactory createAnalysisManager)
         {
+            _application = application;
             _createAnalysisManager = createAnalysisManager;
             application.Inspectors.NewInspector += OnNewInspector;
             foreach (Outlook.Inspector inspector in application.Inspectors)
@@ -45,8 +54,6 @@ namespace SyneDex.Project
             }
         }
 
-        public static OutlookWindowManager Current { get; set; }
-
         public event EventHandler WindowHasDocumentChanged;
 
         public event EventHandler WindowIsRealtimeOnChanged;
@@ -56,14 +63,27 @@ namespace SyneDex.Project
             return _windows.FirstOrDefault(x => ReferenceEquals(x.Owner, context));
         }
 
-        internal void Shutdown()
+        public void Shutdown()
         {
+            if (_application == null)
+            {
+                return;
+            }
+
+            _application.Inspectors.NewInspector -= OnNewInspector;
             foreach (var window in _windows.ToList())
             {
                 SetBody(window, null);
             }
 
             _windows.Clear();
+            if (_word != null)
+            {
+                _word.WindowSelectionChange -= OnWindowSelectionChange;
+            }
+
+            _application = null;
+            _word = null;
         }
 
         private void OnNewInspector(Outlook.Inspector inspector)
@@ -87,14 +107,40 @@ namespace SyneDex.Project
                 window.AnalysisManager = null;
             }
 
-            if (wordEditor is Word.Document body)
+            window.Body = wordEditor as Word.Document;
+            if (window.Body != null)
             {
-                var doc = new ManagedDocument(body, false);
+                var doc = new ManagedDocument(window.Body, false);
                 window.AnalysisManager = _createAnalysisManager(doc, doc.ActiveWindow, window.Owner);
                 window.AnalysisManager.RealtimeChanged += OnRealtimeChanged;
+                if (_word == null)
+                {
+                    _word = window.Body.Application;
+                    _word.WindowSelectionChange += OnWindowSelectionChange;
+                }
+
+                if (PritenoSettings.Instance.AutoStartRealtimeOutlook == true)
+                {
+                    window.AnalysisManager.StartRealtime();
+                }
             }
 
             WindowHasDocumentChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        [LogAndIgnoreException]
+        private void OnWindowSelectionChange(Word.Selection selection)
+        {
+            var window = _windows.FirstOrDefault(x => x.Body != null && ReferenceEquals(x.Body, selection.Document));
+            if (window == null)
+            {
+                return;
+            }
+
+            using (var sel = new ManagedSelection(selection, false))
+            {
+                window.AnalysisManager.CheckSelectionChange(sel);
+            }
         }
 
         private void OnRealtimeChanged(object sender, EventArgs e)
@@ -112,6 +158,8 @@ namespace SyneDex.Project
             public object Owner { get; }
 
             public OutlookAnalysisManager AnalysisManager { get; set; }
+
+            public Word.Document Body { get; set; }
 
             public bool IsRealtimeOn => AnalysisManager?.IsRealtimeOn == true;
         }

@@ -37,35 +37,16 @@ namespace MiviDor
         public WordAddIn(Word.Application application, CustomTaskPaneCollection customTaskPanes)
         {
             Current = this;
-            LoggingInitializer.EnsureInitialized();
-            TaskRunner.Instance.Start();
+            StartShared(false, new WordDialogOwnerProvider(application), new WordWindowHandleProvider(application));
             ManagedApplication.Current = new ManagedApplication(application, false);
-
-            Configuration.Configure(false);
-            SimpleIoc.Default.Register<IDialogOwnerProvider>(() => new WordDialogOwnerProvider(application));
-            OfficeWindowHandleProvider.Current = new WordWindowHandleProvider(application);
-            if (LocalModels.Current != null)
-            {
-                SimpleIoc.Default.Unregister<ITextService>();
-                SimpleIoc.Default.Unregister<IDocumentTypeService>();
-                SimpleIoc.Default.Register<ITextService>(() => LocalModels.Current);
-                SimpleIoc.Default.Register<IDocumentTypeService>(() => LocalModels.Current);
-            }
 
             TelemetryConfiguration.Active.TelemetryInitializers.Add(new OfficeTelemetryInitializer(application.Version));
             new SystemDetails(application.Version, CommonUtils.GetCurrentAssemblyVersion(), typeof(WordAddIn).Assembly.GetName().Version.ToString(),
                 new ManagedCOMAddIns(application.COMAddIns, false)).Log(_log);
 
-            Messenger.Default.Register<LoginRequestedMessage>(this, m => OnLoginRequested());
-
-            App.EnsureApp();
-            KeyboardMonitor.Instance.Initialzie();
-
             _taskPaneManager = new TaskPaneManager(customTaskPanes, this);
             DocumentWindowManager.Current.Initialize(application, _taskPaneManager);
-            InlineAssistantManager.Instance.Initialize(() => DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.OverlaidWindow);
-
-            AuthenticationService.Current.User.BeginAutoLoad();
+            StartAssistant(() => DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.OverlaidWindow);
             StartSessionTracker.Start();
             InAppManager.Current.Initialize("word");
             InAppManager.Current.RequestShowMessage += OnRequestShowInAppMessage;
