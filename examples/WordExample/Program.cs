@@ -1,5 +1,6 @@
-// Example host: does Word's part in loading the Word add-in (part 005) against the Word and server stand-ins.
-// Usage: WordExample [--api <baseUrl>] [--file <path> | text...]
+// Example host: does Word's part in loading the Word add-in (part 005) against the Word and server stand-ins, or with
+// --outlook Outlook's part in loading the Outlook add-in (part 003) against the Outlook stand-in.
+// Usage: WordExample [--outlook] [--api <baseUrl>] [--file <path> | text...]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,12 +10,14 @@ using System.Xml.Linq;
 using BrideDor;
 using BrideDor.PwaService;
 using GalaSoft.MvvmLight.Ioc;
+using HostStandIns.Outlook;
 using HostStandIns.Word;
 using MelmeFen.Realtime.ApiClasses;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
 using MiviDor.MainRibbons;
 using PRITENOUtils.Common.MainRibbonMnu;
+using SyneDex.Ribbons;
 using TelroRia.SDK.Model;
 
 namespace WordExample
@@ -41,10 +44,12 @@ namespace WordExample
         public static int Main(string[] args)
         {
             string api = null, file = null;
+            var outlook = false;
             var words = new List<string>();
             for (var i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--api" && i + 1 < args.Length) api = args[++i];
+                if (args[i] == "--outlook") outlook = true;
+                else if (args[i] == "--api" && i + 1 < args.Length) api = args[++i];
                 else if (args[i] == "--file" && i + 1 < args.Length) file = args[++i];
                 else words.Add(args[i]);
             }
@@ -58,6 +63,21 @@ namespace WordExample
             settings.ApiBasePathOverride = baseUrl;
             settings.PritenoWebsitePathOverride = baseUrl;
 
+            if (outlook) RunOutlook(text);
+            else RunWord(text, settings);
+
+            // Leaves the user's settings file as it was, not pointing at a server that is about to stop.
+            if (AuthenticationService.Current.IsSignedIn) AuthenticationService.Current.SignOut();
+            settings.ApiBasePathOverride = oldApi;
+            settings.PritenoWebsitePathOverride = oldWebsite;
+            settings.Save();
+            server?.Dispose();
+            Console.WriteLine("Done.");
+            return 0;
+        }
+
+        private static void RunWord(string text, PritenoSettings settings)
+        {
             var word = WordApplication.WithDocument(text);
             var document = (WordDocument)word.ActiveDocument;
             var window = word.ActiveWindow;
@@ -65,28 +85,16 @@ namespace WordExample
 
             var addIn = new MiviDor.ThisAddIn(word, new CustomTaskPaneCollection());
             var ribbon = (WordRibbon)addIn.CreateRibbonExtensibilityObject();
-            PrintRibbon(ribbon.GetCustomUI("Microsoft.Word.Document"));
+            PrintRibbon("Microsoft.Word.Document", ribbon.GetCustomUI("Microsoft.Word.Document"));
             Step("Word calls OnRibbonLoad", () => ribbon.OnRibbonLoad(new RibbonUI()));
             var report = MainRibbonMenuUtil.GetDynMenuItems(settings.IsEnterprise, settings.ShowFinancialReport, true, false).First();
             Control On(string id, string tag = null) => new Control { Id = id, Context = window, Tag = tag };
             PrintGetters(ribbon, On);
 
-            Console.WriteLine("\n== ThisAddIn_Startup");
-            var started = true;
-            try
-            {
-                addIn.ThisAddIn_Startup(null, EventArgs.Empty);
-                Console.WriteLine("  ThisAddIn_Startup: returned");
-            }
-            catch (Exception ex) when (Chain(ex).Any(IsMissingWpf))
-            {
-                started = false;
-                Console.WriteLine("  ThisAddIn_Startup: " + Describe(ex));
-                Console.WriteLine("The start stops there: WordAddIn's constructor never runs, so there is no window manager,\n" +
-                                  "no analysis manager for the Word window, no task pane. The jobs whose next step is a WPF view\n" +
-                                  "stop with it: realtime checking, reports into the sidebar, summary/critique/inspiration windows,\n" +
-                                  "word cloud, settings, sign-in dialogs.");
-            }
+            var started = Startup(() => addIn.ThisAddIn_Startup(null, EventArgs.Empty),
+                Stops + "no analysis manager for the Word window, no task pane. The jobs whose next step is a WPF view\n" +
+                "stop with it: realtime checking, reports into the sidebar, summary/critique/inspiration windows,\n" +
+                "word cloud, settings, sign-in dialogs.");
 
             Console.WriteLine("\n== The user presses ribbon buttons" + (started ? "" : " (no started window manager: each finds no analysis manager and does nothing)"));
             Step($"RunReportFromPwaTab '{report.id};{report.name}'", () => ribbon.RunReportFromPwaTab(On(report.id, report.id + ";" + report.name)));
@@ -99,20 +107,74 @@ namespace WordExample
 
             Console.WriteLine("\n== ThisAddIn_Shutdown");
             Step("ThisAddIn_Shutdown", () => addIn.ThisAddIn_Shutdown(null, EventArgs.Empty));
-
-            // Leaves the user's settings file as it was, not pointing at a server that is about to stop.
-            if (AuthenticationService.Current.IsSignedIn) AuthenticationService.Current.SignOut();
-            settings.ApiBasePathOverride = oldApi;
-            settings.PritenoWebsitePathOverride = oldWebsite;
-            settings.Save();
-            server?.Dispose();
-            Console.WriteLine("Done.");
-            return 0;
         }
 
-        private static void PrintRibbon(string customUI)
+        // Outlook's part: a mail open in an inspector, its body a Word document holding the text.
+        private static void RunOutlook(string text)
         {
-            Console.WriteLine("\n== GetCustomUI(\"Microsoft.Word.Document\")");
+            var outlook = new OutlookApplication();
+            var inspector = outlook.OpenMail("Example mail", text);
+            Console.WriteLine($"Outlook stand-in: '{inspector.Caption}' open in an inspector, its body a Word document of {inspector.Mail.Editor.Length} characters");
+
+            var addIn = new SyneDex.Project.ThisAddIn(outlook, new CustomTaskPaneCollection());
+            var ribbon = (OutlookRibbon)addIn.CreateRibbonExtensibilityObject();
+            foreach (var id in new[] { "Microsoft.Outlook.Mail.Compose", "Microsoft.Outlook.Explorer" })
+                PrintRibbon(id, ribbon.GetCustomUI(id));
+            Step("Outlook calls Ribbon_Load", () => ribbon.Ribbon_Load(new RibbonUI()));
+            Control On(string id, string tag = null) => new Control { Id = id, Context = inspector, Tag = tag };
+
+            Console.WriteLine("\n== Getters Outlook calls to draw the ribbons (Context = the inspector, or the explorer)");
+            var getters = new (string, Func<object>)[]
+            {
+                ("GetRibbonLabel", () => ribbon.GetRibbonLabel(On("AddInTab"))),
+                ("HasDocument (inspector)", () => ribbon.HasDocument(On("ToggleRealTimeButton"))),
+                ("HasDocument (explorer, no inline answer)", () => ribbon.HasDocument(new Control { Id = "ToggleRealTimeButtonL", Context = outlook.Explorer })),
+                ("GetToggleRealTimeLabel", () => ribbon.GetToggleRealTimeLabel(On("ToggleRealTimeButton"))),
+                ("GetWordCloudButtonVisible", () => ribbon.GetWordCloudButtonVisible(On("WordCloudReportButton"))),
+                ("GetSendFeedbackButtonVisible", () => ribbon.GetSendFeedbackButtonVisible(On("SendFeedbackButton"))),
+                ("Plagiarism_GetVisible", () => ribbon.Plagiarism_GetVisible(On("plagiarism"))),
+            };
+            foreach (var (name, get) in getters)
+                Step(name, () => Console.WriteLine($"  {name} -> {get()}"), quiet: true);
+
+            var started = Startup(() => addIn.ThisAddIn_Startup(null, EventArgs.Empty),
+                Stops + "no analysis manager for the mail body, no task pane. The jobs whose next step is a WPF view stop\n" +
+                "with it: realtime checking, reports into the sidebar, word cloud, settings, sign-in dialogs.");
+
+            Console.WriteLine("\n== The user presses ribbon buttons" + (started ? "" : " (no started window manager: each finds no analysis manager and does nothing)"));
+            Step("RunReport 'grammar;Grammar'", () => ribbon.RunReport(On("grammar", "grammar;Grammar")));
+            Step("RunReport 'wordcloud;Word Cloud'", () => ribbon.RunReport(On("WordCloudReportButton", "wordcloud;Word Cloud")));
+            Step("ToggleRealTime", () => ribbon.ToggleRealTime(On("ToggleRealTimeButton")));
+            Step("ClearHighlights", () => ribbon.ClearHighlights(On("ClearReportButton")));
+
+            Console.WriteLine("\n== ThisAddIn_Shutdown");
+            Step("ThisAddIn_Shutdown", () => addIn.ThisAddIn_Shutdown(null, EventArgs.Empty));
+        }
+
+        private const string Stops = "The start stops there: Mono can't compile OfficeAddIn.StartShared, the start both add-ins share\n" +
+                                     "(it makes the WPF application), so the add-in's constructor goes no further: no window manager,\n";
+
+        // Runs ThisAddIn_Startup; where it stops for want of WPF, says so and what stops with it.
+        private static bool Startup(Action startup, string stops)
+        {
+            Console.WriteLine("\n== ThisAddIn_Startup");
+            try
+            {
+                startup();
+                Console.WriteLine("  ThisAddIn_Startup: returned");
+                return true;
+            }
+            catch (Exception ex) when (Chain(ex).Any(IsMissingWpf))
+            {
+                Console.WriteLine("  ThisAddIn_Startup: " + Describe(ex));
+                Console.WriteLine(stops);
+                return false;
+            }
+        }
+
+        private static void PrintRibbon(string ribbonId, string customUI)
+        {
+            Console.WriteLine($"\n== GetCustomUI(\"{ribbonId}\")");
             var xml = XDocument.Parse(customUI);
             // The add-in reads the Office version off the running executable, which here is not Word.
             Console.WriteLine($"(host executable version {ManagedOffice.OfficeVersion.Version}: customUI schema {xml.Root.Name.NamespaceName})");
@@ -132,7 +194,8 @@ namespace WordExample
                     }
                 }
             }
-            Console.WriteLine($"contextMenus: {xml.Descendants().Count(e => e.Name.LocalName == "contextMenu")} menus with 'Create Snippet' -> CreateSnippet");
+            if (ribbonId == "Microsoft.Word.Document")
+                Console.WriteLine($"contextMenus: {xml.Descendants().Count(e => e.Name.LocalName == "contextMenu")} menus with 'Create Snippet' -> CreateSnippet");
         }
 
         private static void PrintGetters(WordRibbon ribbon, Func<string, string, Control> on)
