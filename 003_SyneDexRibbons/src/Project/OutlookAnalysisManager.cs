@@ -122,6 +122,12 @@ namespace SyneDex.Project
             }
             catch
             {
+                using (var paragraphs = sel.Paragraphs)
+                using (var paragraph = paragraphs.First)
+                using (var paragraphRange = paragraph?.Range)
+                {
+                    paragraphEnd = paragraphRange?.End ?? -1;
+                }
             }
 
             int documentEnd;
