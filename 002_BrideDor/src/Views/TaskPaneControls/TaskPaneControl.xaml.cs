@@ -94,6 +94,11 @@ namespace BrideDor.Views.TaskPaneControls
             }
         }
 
+        private void ReportsArchive_BackRequested(object sender, EventArgs e)
+        {
+            this.AnalysisViewModel.CloseFeedbackHistory();
+        }
+
         private void ReportsArchive_OpenReportRequested(object sender, ReportHistoryItemInfo item)
         {
             this.AnalysisViewModel.OpenReportHistoryItem(item);
