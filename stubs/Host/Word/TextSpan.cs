@@ -54,6 +54,17 @@ namespace HostStandIns.Word
             }
         }
 
+        /// <summary>The language of the span's characters; wdUndefined when they differ.</summary>
+        public WdLanguageID LanguageID
+        {
+            get
+            {
+                var ids = Enumerable.Range(S, Math.Max(1, E - S)).Select(Doc.LanguageAt).Distinct().ToList();
+                return ids.Count == 1 ? ids[0] : WdLanguageID.wdUndefined;
+            }
+            set => Doc.Languages.Add((new WordRange(Doc, S, E), value));
+        }
+
         public void SetRange(int Start, int End) => Set(Start, End);
 
         public void Collapse(ref object Direction)

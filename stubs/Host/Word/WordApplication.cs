@@ -1,6 +1,7 @@
 // Stand-in for the host: the Word application — its documents, their windows and selections, the styles and
 // templates the add-in touches, and the application events, raised when the stand-in's documents are opened,
-// activated, saved or closed and when a selection moves.
+// activated, saved or closed and when a selection moves. A window measures ranges on the screen in a plain fixed
+// layout computed from the text.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -116,6 +117,9 @@ namespace HostStandIns.Word
 
     public class WordWindow : Window
     {
+        /// <summary>The plain fixed layout: the text area's top-left on the screen, the size of a line and of a character,
+        /// the characters a line holds and the lines the window shows.</summary>
+        public const int TextLeft = 100, TextTop = 200, LineHeight = 20, CharWidth = 8, CharsPerLine = 60, LinesShown = 30;
         private readonly WordApplication _app;
 
         public WordWindow(WordApplication application, WordDocument document, int hwnd)
@@ -136,6 +140,32 @@ namespace HostStandIns.Word
         public Application Application => _app;
         public void Activate() => _app.ActivateWindow(this);
         public void SetFocus() => _app.ActivateWindow(this);
+
+        /// <summary>The first line shown.</summary>
+        public int ScrollLine { get; set; }
+
+        /// <summary>The screen rectangle of a range: its part of a line, or the full width of the lines it runs over.</summary>
+        public void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj)
+        {
+            var span = (TextSpan)obj;
+            var starts = span.Doc.LineStarts(CharsPerLine);
+            int first = LineOf(starts, span.S), last = LineOf(starts, Math.Max(span.S, span.E - 1));
+            ScreenPixelsLeft = TextLeft + (first == last ? (span.S - starts[first]) * CharWidth : 0);
+            ScreenPixelsTop = TextTop + (first - ScrollLine) * LineHeight;
+            ScreenPixelsWidth = (first == last ? span.E - span.S : CharsPerLine) * CharWidth;
+            ScreenPixelsHeight = (last - first + 1) * LineHeight;
+        }
+
+        /// <summary>Scrolls a range not shown to the top of the window (Start true, the default) or to its bottom.</summary>
+        public void ScrollIntoView(object obj, ref object Start)
+        {
+            var span = (TextSpan)obj;
+            var line = LineOf(span.Doc.LineStarts(CharsPerLine), span.S);
+            if (line < ScrollLine || line >= ScrollLine + LinesShown)
+                ScrollLine = Args.Int(Start, 1) != 0 ? line : Math.Max(0, line - LinesShown + 1);
+        }
+
+        private static int LineOf(List<int> starts, int position) => starts.FindLastIndex(s => s <= position);
     }
 
     public class DocumentList : Documents

@@ -1,5 +1,6 @@
 // Stand-in for the host: an in-memory Word document that holds real text (paragraphs end with '\r', as in Word),
-// keeps every range, selection and bookmark on it up to date when the text changes, and knows paragraph styles.
+// keeps every range, selection and bookmark on it up to date when the text changes, and knows paragraph styles,
+// the languages set on its text and where its lines break in the stand-in's plain fixed layout.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,8 @@ namespace HostStandIns.Word
         private readonly Dictionary<WdUnits, List<(int s, int e)>> _units = new Dictionary<WdUnits, List<(int s, int e)>>();
         internal readonly List<WordBookmark> UserBookmarks = new List<WordBookmark>();
         internal readonly List<WordWindow> OwnWindows = new List<WordWindow>();
+        /// <summary>Languages set on ranges; the ranges are live, so they follow the edits.</summary>
+        internal readonly List<(TextSpan span, WdLanguageID id)> Languages = new List<(TextSpan span, WdLanguageID id)>();
 
         public WordDocument(WordApplication application, string text, string fullName, bool readOnly = false)
         {
@@ -112,6 +115,33 @@ namespace HostStandIns.Word
                 owner.E = Clamp(start + text.Length);
             }
             Saved = false;
+        }
+
+        /// <summary>The language of the character at p: the last one set over it, else English (US).</summary>
+        internal WdLanguageID LanguageAt(int p)
+        {
+            var set = Languages.FindLastIndex(l => l.span.S <= p && p < l.span.E);
+            return set < 0 ? WdLanguageID.wdEnglishUS : Languages[set].id;
+        }
+
+        /// <summary>Where the lines start: a paragraph starts a line, and a line breaks after the last space that keeps it
+        /// within charsPerLine characters (within a longer word, after charsPerLine characters).</summary>
+        internal List<int> LineStarts(int charsPerLine)
+        {
+            var starts = new List<int> { 0 };
+            for (int i = 0, lineStart = 0; i < _text.Length; i++)
+            {
+                if (_text[i] == '\r')
+                {
+                    if (i + 1 < _text.Length) starts.Add(lineStart = i + 1);
+                }
+                else if (i - lineStart >= charsPerLine)
+                {
+                    var space = _text.LastIndexOf(' ', i - 1, i - lineStart);
+                    starts.Add(lineStart = space > lineStart ? space + 1 : i);
+                }
+            }
+            return starts;
         }
 
         internal static string Normalize(string text) => text.Replace("\r\n", "\r").Replace('\n', '\r');

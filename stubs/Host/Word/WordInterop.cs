@@ -18,6 +18,8 @@ namespace Microsoft.Office.Interop.Word
 
     public enum WdSelectionType { wdNoSelection = 0, wdSelectionIP = 1, wdSelectionNormal = 2 }
 
+    public enum WdLanguageID { wdLanguageNone = 0, wdNoProofing = 1024, wdEnglishUS = 1033, wdFrench = 1036, wdGerman = 1031, wdEnglishUK = 2057, wdUndefined = 9999999 }
+
     public delegate void ApplicationEvents4_DocumentOpenEventHandler(Document Doc);
     public delegate void ApplicationEvents4_NewDocumentEventHandler(Document Doc);
     public delegate void ApplicationEvents4_DocumentChangeEventHandler();
@@ -101,6 +103,7 @@ namespace Microsoft.Office.Interop.Word
         Characters Characters { get; }
         Tables Tables { get; }
         object Style { get; set; }
+        WdLanguageID LanguageID { get; set; }
         void SetRange(int Start, int End);
         void Select();
         void Collapse([Optional] ref object Direction);
@@ -168,6 +171,8 @@ namespace Microsoft.Office.Interop.Word
         Application Application { get; }
         void Activate();
         void SetFocus();
+        void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj);
+        void ScrollIntoView(object obj, [Optional] ref object Start);
     }
 
     [ComImport, Guid("B8B9306B-ED0D-4B1B-AC28-2DD3BA0E4CA5")]
