@@ -89,5 +89,22 @@ namespace BrideDor.Tests
                 Assert.Equal("First one.\r\rMe and him goes there ok.\r", content.Text);
             }
         }
+
+        [Fact]
+        public void ATagsRangeIsMeasuredLineByLineInTheWordWindowsLayout()
+        {
+            // The second paragraph wraps after "onto " (60 characters to a line); the first line is scrolled away.
+            var app = WordApplication.WithDocument("Title.\rThe checker underlines words that wrap from one line onto the next line here.");
+            var wrapper = new WordDocumentWrapper(new ManagedDocument(app.ActiveDocument, false, ""), null, false);
+            var block = wrapper.GetBlocks()[1];
+            var tag = new HighlightTagCache(null, null, false).ApplyHighlights(wrapper.GetDocumentRange(block), new[] { Tag("onto the next", 53) },
+                block.GetInfo().Text, true, new Dictionary<string, ApiTextStat>(), null, null)[0];
+            var window = (WordWindow)app.ActiveWindow;
+            window.ScrollLine = 1;
+
+            ((WordRange)tag.Range).UpdatePositions(window, new System.Windows.Point(WordWindow.TextLeft, WordWindow.TextTop), new System.Windows.Vector(1, 1));
+
+            Assert.Equal(new[] { new System.Windows.Rect(53 * 8, 0, 5 * 8, 20), new System.Windows.Rect(0, 20, 8 * 8, 20) }, tag.Range.Positions.Select(p => p.Position));
+        }
     }
 }

@@ -12,7 +12,8 @@ namespace MelmeFen.HighlightsOverlay
 {
     /// <summary>
     /// A document window of the editor, subclassed (WinForms NativeWindow) to follow its messages: scrolling hides
-    /// the popups, deactivation and destruction are passed on as events.
+    /// the popups, deactivation and destruction are passed on as events. Its text area can be subclassed too, for
+    /// the clicks, typing and scrolling that the text gets.
     /// </summary>
     public class BaseNativeWindow : NativeWindow, IOverlaidWindow, ITextEditor
     {
@@ -22,8 +23,11 @@ namespace MelmeFen.HighlightsOverlay
         private const int WM_HSCROLL = 0x0114;
         private const int WM_MOUSEWHEEL = 0x020A;
         private const int WM_CHAR = 0x0102;
+        private const int WM_LBUTTONDOWN = 0x0201;
+        private const int WM_LBUTTONUP = 0x0202;
 
         private readonly ManagedWindow _window;
+        private EditorWindow _editor;
 
         public BaseNativeWindow(ManagedWindow window)
         {
@@ -40,6 +44,11 @@ namespace MelmeFen.HighlightsOverlay
         public event EventHandler RequestHidePopupsOnScroll;
 
         public event EventHandler TextTyped;
+
+        /// <summary>The left button went down in the text area, at a point of its client area (pixels).</summary>
+        public event EventHandler<Point> EditorMouseDown;
+
+        public event EventHandler<Point> EditorMouseUp;
 
         public ManagedWindow Window => _window;
 
@@ -84,6 +93,16 @@ namespace MelmeFen.HighlightsOverlay
         }
 
         public IntPtr GetDpiAwarenessContext() => GetWindowDpiAwarenessContext(Handle);
+
+        /// <summary>Subclasses the text area (once) to pass on its clicks, typing and scrolling.</summary>
+        public void WatchTextEditor()
+        {
+            var editor = _editor == null ? GetTextEditorHwnd() : IntPtr.Zero;
+            if (editor != IntPtr.Zero)
+            {
+                _editor = new EditorWindow(this, editor);
+            }
+        }
 
         public void HidePopupsOnScroll()
         {
@@ -182,8 +201,44 @@ namespace MelmeFen.HighlightsOverlay
                 return;
             }
             IsDisposed = true;
+            _editor?.ReleaseHandle();
             ReleaseHandle();
             Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
+        private sealed class EditorWindow : NativeWindow
+        {
+            private readonly BaseNativeWindow _owner;
+
+            public EditorWindow(BaseNativeWindow owner, IntPtr hwnd)
+            {
+                _owner = owner;
+                AssignHandle(hwnd);
+            }
+
+            protected override void WndProc(ref Message m)
+            {
+                var point = new Point((short)((long)m.LParam & 0xFFFF), (short)(((long)m.LParam >> 16) & 0xFFFF));
+                if (m.Msg == WM_LBUTTONDOWN)
+                {
+                    _owner.EditorMouseDown?.Invoke(_owner, point);
+                }
+                base.WndProc(ref m);
+                switch (m.Msg)
+                {
+                    case WM_LBUTTONUP:
+                        _owner.EditorMouseUp?.Invoke(_owner, point);
+                        break;
+                    case WM_CHAR:
+                        _owner.TextTyped?.Invoke(_owner, EventArgs.Empty);
+                        break;
+                    case WM_VSCROLL:
+                    case WM_HSCROLL:
+                    case WM_MOUSEWHEEL:
+                        _owner.HidePopupsOnScroll();
+                        break;
+                }
+            }
         }
     }
 }

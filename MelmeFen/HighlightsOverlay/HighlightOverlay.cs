@@ -16,7 +16,8 @@ namespace MelmeFen.HighlightsOverlay
 {
     /// <summary>
     /// A transparent WPF window laid over the text area of a document window, drawing the highlighted tags of the
-    /// cache under their text and passing clicks on them to the tags.
+    /// cache under their text (measured through the editor) and passing clicks on them, and on the text, to the tags.
+    /// The window is made when it is first shown.
     /// </summary>
     public class HighlightOverlay : HighlightOverlayBase
     {
@@ -27,6 +28,7 @@ namespace MelmeFen.HighlightsOverlay
         private HighlightWindowImpl _window;
         private bool _hidden;
         private bool _showTags = true;
+        private Point _origin;
 
         public HighlightOverlay(IOverlaidWindow documentWindow, HighlightTagCache tagCache, IUserInteractions interactions)
             : this(documentWindow, tagCache, null, interactions)
@@ -41,6 +43,14 @@ namespace MelmeFen.HighlightsOverlay
             Key = key;
             _tagCache.VisibleTagsUpdated += OnVisibleTagsUpdated;
             documentWindow.Deactivated += OnDocumentWindowDeactivated;
+            if (documentWindow is BaseNativeWindow native)
+            {
+                native.EditorMouseDown += OnEditorMouseDown;
+                native.EditorMouseUp += OnEditorMouseUp;
+                // Scrolling and typing move the text under the highlights: measure them again.
+                native.RequestHidePopupsOnScroll += OnVisibleTagsUpdated;
+                native.TextTyped += OnVisibleTagsUpdated;
+            }
         }
 
         public event EventHandler MouseLeftButtonDown;
@@ -72,6 +82,7 @@ namespace MelmeFen.HighlightsOverlay
                 return;
             }
             _window = new HighlightWindowImpl(this);
+            (DocumentWindow as BaseNativeWindow)?.WatchTextEditor();
             new WindowInteropHelper(_window) { Owner = DocumentWindow.GetHwnd() };
             _window.Show();
             PlaceOverEditor();
@@ -103,19 +114,27 @@ namespace MelmeFen.HighlightsOverlay
         public void UnHide()
         {
             _hidden = false;
-            _window?.SetContentVisible(_showTags);
+            Create();
+            _window.SetContentVisible(_showTags);
         }
 
         public void ForceRedrawAndShow()
         {
             _hidden = false;
-            if (_window == null)
-            {
-                return;
-            }
+            Create();
             PlaceOverEditor();
+            foreach (var range in _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked))
+            {
+                Measure(range);
+            }
             _window.SetContentVisible(_showTags);
             _window.Redraw();
+        }
+
+        /// <summary>Measures a range's lines through the editor, in this overlay's units.</summary>
+        public void Measure(WordRange range)
+        {
+            range.UpdatePositions(DocumentWindow.Window.ManagedObject, _origin, DocumentWindow.GetScale());
         }
 
         public void ForceRedrawDebounced()
@@ -159,11 +178,23 @@ namespace MelmeFen.HighlightsOverlay
             _window.Top = rect.Top / scale.Y;
             _window.Width = (rect.Right - rect.Left) / scale.X;
             _window.Height = (rect.Bottom - rect.Top) / scale.Y;
+            _origin = new Point(rect.Left, rect.Top);
         }
 
         private void OnVisibleTagsUpdated(object sender, EventArgs e)
         {
             ForceRedrawDebounced();
+        }
+
+        private void OnEditorMouseDown(object sender, System.Drawing.Point point)
+        {
+            var scale = DocumentWindow.GetScale();
+            OnMouseDown(new Point(point.X / scale.X, point.Y / scale.Y));
+        }
+
+        private void OnEditorMouseUp(object sender, System.Drawing.Point point)
+        {
+            OnMouseUp();
         }
 
         private void OnDocumentWindowDeactivated(object sender, EventArgs e)
@@ -176,6 +207,13 @@ namespace MelmeFen.HighlightsOverlay
         {
             _tagCache.VisibleTagsUpdated -= OnVisibleTagsUpdated;
             DocumentWindow.Deactivated -= OnDocumentWindowDeactivated;
+            if (DocumentWindow is BaseNativeWindow native)
+            {
+                native.EditorMouseDown -= OnEditorMouseDown;
+                native.EditorMouseUp -= OnEditorMouseUp;
+                native.RequestHidePopupsOnScroll -= OnVisibleTagsUpdated;
+                native.TextTyped -= OnVisibleTagsUpdated;
+            }
             _redraw.Dispose();
             _window?.Close();
             _window = null;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using ManagedOffice;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Office;
@@ -52,7 +54,7 @@ namespace MelmeFen.WordHighlights
         /// <summary>The highlight of the current tag is drawn stronger.</summary>
         public bool IsStrong => _isStrong;
 
-        /// <summary>Rectangles of the range's lines on the overlay, as last measured by the overlay.</summary>
+        /// <summary>Rectangles of the range's lines on the overlay, as last measured by the overlay (UpdatePositions).</summary>
         public RangePosition[] Positions { get; set; }
 
         public ManagedRange ManagedRange => _range;
@@ -123,10 +125,39 @@ namespace MelmeFen.WordHighlights
             HighlightChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        /// <summary>Word scrolls to what it selects (the stand-in Word window has no scroll call of its own).</summary>
         public void ScrollIntoView()
         {
-            _range.ManagedObject.Select();
+            object start = true;
+            _range.ManagedObject.Document.ActiveWindow?.ScrollIntoView(_range.ManagedObject, ref start);
+        }
+
+        /// <summary>
+        /// Measures the range's lines through Word's window, word by word, one rectangle per line: AbsolutePosition in
+        /// screen pixels, Position on the overlay whose top-left is at origin (screen pixels) with scale pixels per unit.
+        /// </summary>
+        public void UpdatePositions(Window window, System.Windows.Point origin, System.Windows.Vector scale)
+        {
+            var lines = new List<System.Windows.Rect>();
+            int start = _range.Start, end = _range.End;
+            foreach (Range word in _range.ManagedObject.Words)
+            {
+                using (var part = new ManagedRange(word, true))
+                {
+                    part.ManagedObject.SetRange(Math.Max(part.Start, start), Math.Min(part.End, end));
+                    window.GetPoint(out var left, out var top, out var width, out var height, part.ManagedObject);
+                    var rect = new System.Windows.Rect(left, top, width, height);
+                    if (lines.Count > 0 && lines[lines.Count - 1].Top == top)
+                    {
+                        lines[lines.Count - 1] = System.Windows.Rect.Union(lines[lines.Count - 1], rect);
+                    }
+                    else
+                    {
+                        lines.Add(rect);
+                    }
+                }
+            }
+            Positions = lines.Select(r => new RangePosition(
+                new System.Windows.Rect((r.X - origin.X) / scale.X, (r.Y - origin.Y) / scale.Y, r.Width / scale.X, r.Height / scale.Y), r)).ToArray();
         }
 
         public void Select()

@@ -47,7 +47,9 @@ namespace BrideDor.UserInteractions
 
         protected override IOfficeRange CreateRephraseTargetRange(IRange range)
         {
-            return new WordRange((ManagedRange)range, false, range.Text);
+            var target = new WordRange((ManagedRange)range, false, range.Text);
+            (HighlightOverlayBase.FromDocumentWindow(Window) as HighlightOverlay)?.Measure(target);
+            return target;
         }
 
         protected override void OnPopupIsOpenChanged(DependencyPropertyChangedEventArgs e)
