@@ -1,8 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using HostStandIns.Word;
+using ManagedOffice;
+using MelmeFen;
+using MelmeFen.HighlightsOverlay;
 using MelmeFen.Realtime;
+using MelmeFen.Realtime.ApiClasses;
+using MelmeFen.Utils;
+using MelmeFen.ViewModels;
+using MelmeFen.WordHighlights;
+using PRITENOServiceShared;
 using Xunit;
 
 namespace BrideDor.Tests
@@ -128,6 +138,99 @@ namespace BrideDor.Tests
             checker.Check(initial: false);
             await checker.ProcessQueuedChangesAsync();
             Assert.Equal("teh one!", checker.Checked.Last());
+        }
+
+        [Fact]
+        public async Task AParagraphTypedIntoInWordIsCheckedAgainWithoutASelectionChange()
+        {
+            BrideDorTests.EnsureMainThread();
+            var api = new RecordingApi();
+            var app = WordApplication.WithDocument("One teh.\rTwo.");
+            app.Selection.SetRange(8, 8);
+            await TaskRunner.Instance.RunInWordMainThreadAsync(() => Checker(app, api, null).Check(initial: true));
+            Thread.Sleep(700);
+
+            await TaskRunner.Instance.RunInWordMainThreadAsync(() => app.Selection.TypeText(" Ok."));
+
+            for (var waited = 0; waited < 3000 && api.Checked.Count < 3; waited += 100)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Equal(new[] { "One teh.", "Two.", "One teh. Ok." }, api.Checked.Select(x => x.Text));
+        }
+
+        [Fact]
+        public void ACheckCarriesTheDocumentsStyleAndTypeAndAChangedTypeChecksAgain()
+        {
+            var api = new RecordingApi();
+            var settings = new Settings { WritingStyle = (ApiStyleEnum)WritingStyleShared.Web, DocumentType = 5 };
+            var checker = Checker(WordApplication.WithDocument("One teh."), api, settings);
+            checker.Check(initial: true);
+
+            settings.DocumentType = 7;
+            settings.RaiseChanged();
+
+            var web = (ApiStyleEnum)WritingStyleShared.Web;
+            Assert.Equal(new[] { ("One teh.", web, (long?)5), ("One teh.", web, (long?)7) }, api.Checked);
+        }
+
+        [Fact]
+        public async Task ABlockQueuedWhilePausedIsCheckedOnResume()
+        {
+            var block = new TestBlock(0, 10) { Text = "teh one" };
+            var checker = new TestChecker(block);
+            checker.Start();
+            checker.Check(initial: true);
+            await checker.ProcessQueuedChangesAsync();
+
+            checker.Pause();
+            block.Text = "teh one!";
+            checker.Check(initial: false);
+            Assert.Equal(new[] { "teh one" }, checker.Checked);
+            checker.Start();
+
+            Assert.Equal(new[] { "teh one", "teh one!" }, checker.Checked);
+        }
+
+        private static RealtimeGrammarChecker Checker(WordApplication app, IRealtimeApi api, IDocumentSettings settings)
+        {
+            var wrapper = new WordDocumentWrapper(new ManagedDocument(app.ActiveDocument, false), null, false);
+            var checker = new RealtimeGrammarChecker(wrapper, "doc", new HighlightTagCache(null, null, false), api, settings);
+            checker.Start();
+            return checker;
+        }
+
+        private class Settings : IDocumentSettings
+        {
+            public event EventHandler Changed;
+            public ApiStyleEnum WritingStyle { get; set; }
+            public long? DocumentType { get; set; }
+            public void RaiseChanged() => Changed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Answers every check with no tags and keeps the paragraph, style and type of each light check.</summary>
+        private class RecordingApi : IRealtimeApi
+        {
+            public List<(string Text, ApiStyleEnum Style, long? Type)> Checked { get; } = new List<(string, ApiStyleEnum, long?)>();
+            public event EventHandler<ConnectionStatus> OnConnectionStatusChanged { add { } remove { } }
+
+            public Task<CheckResult> CheckAsync(string paragraph, bool heavyGrammar, ApiTextFormatting[] formatting, ApiStyleEnum style, long? documentType, ApiLanguageEnum language)
+            {
+                if (!heavyGrammar)
+                {
+                    Checked.Add((paragraph, style, documentType));
+                }
+                return Task.FromResult(new CheckResult { Tags = new IExtendedDocTag[0] });
+            }
+
+            public void CancelPendingRequests() { }
+            public HelpPageViewModel GetHelpForError(long tagHelpId) => null;
+            public void GetHelpForErrorQueued(long helpId, Action<HelpPageViewModel> callback) { }
+            public Task AddIgnorePatternAsync(string report, string category, string subCat, string term, string tagHelpId) => Task.CompletedTask;
+            public void SendUserAction(ApiActionTypeEnum editActionType, string category, string text, string suggestedText, string tagHelpId, string tagReport,
+                int? suggestionIndex, bool? alsoMoveNext, ApiActionSourceEnum? actionSource, long? documentTypeId, bool? premiumSuggestion = null, bool? hiddenSuggestion = null) { }
+            public Task IgnoreTagAsync(IExtendedDocTag tag) => Task.CompletedTask;
+            public void Dispose() { }
         }
 
         internal static IExtendedDocTag Tag(string text, int start, int end, string category, string hashId) =>

@@ -38,8 +38,8 @@ namespace MelmeFen.Realtime
         }
 
         /// <summary>
-        /// Queues every block of the document whose tags don't match its text; an initial check queues all of them.
-        /// Tags of blocks that left the document are dropped.
+        /// Queues every block of the document whose tags don't match its text; an initial check queues all of them
+        /// and asks again for answers given before. Tags of blocks that left the document are dropped.
         /// </summary>
         public void Check(bool initial)
         {
@@ -51,6 +51,7 @@ namespace MelmeFen.Realtime
             if (initial)
             {
                 _checkedText.Clear();
+                _cache.Clear();
             }
 
             IsDocumentEmpty = blocks.All(x => string.IsNullOrWhiteSpace(x.GetInfo().Text));

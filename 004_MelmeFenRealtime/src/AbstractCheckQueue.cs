@@ -23,9 +23,11 @@ namespace MelmeFen.Realtime
 
         public bool IsRunning => _running;
 
+        /// <summary>Runs the queue, checking the blocks queued while it was paused.</summary>
         public void Start()
         {
             _running = true;
+            ProcessQueuedChanges();
         }
 
         public void Pause()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using MelmeFen.HighlightsOverlay;
@@ -10,6 +11,7 @@ namespace MelmeFen.Realtime
 {
     /// <summary>
     /// Checks an editor's paragraphs in the background through the realtime API and shows their tags in the tag cache.
+    /// The writing style and document type are the document's settings; when they change, the document is checked again.
     /// </summary>
     public class RealtimeGrammarChecker : AbstractBlockChecker
     {
@@ -17,9 +19,10 @@ namespace MelmeFen.Realtime
         private readonly string _documentName;
         private readonly HighlightTagCache _tagCache;
         private readonly IRealtimeApi _api;
+        private readonly IDocumentSettings _settings;
         private readonly Dictionary<IDocumentBlock, List<DocTagViewModel>> _shown = new Dictionary<IDocumentBlock, List<DocTagViewModel>>();
 
-        public RealtimeGrammarChecker(IEditorWrapper editor, string documentName, HighlightTagCache tagCache, IRealtimeApi api)
+        public RealtimeGrammarChecker(IEditorWrapper editor, string documentName, HighlightTagCache tagCache, IRealtimeApi api, IDocumentSettings settings = null)
         {
             _editor = editor;
             _documentName = documentName;
@@ -29,6 +32,12 @@ namespace MelmeFen.Realtime
             _editor.BlockChanged += EditorBlockChanged;
             _editor.BlockRemoved += EditorBlockRemoved;
             _editor.VisibleBlocksChanged += EditorVisibleBlocksChanged;
+            _settings = settings;
+            if (_settings != null)
+            {
+                TakeSettings();
+                _settings.Changed += SettingsChanged;
+            }
         }
 
         public ApiStyleEnum WritingStyle { get; set; } = ApiStyleEnum.Academic;
@@ -92,6 +101,18 @@ namespace MelmeFen.Realtime
             ProcessQueuedChanges();
         }
 
+        private void TakeSettings()
+        {
+            WritingStyle = _settings.WritingStyle;
+            DocumentType = _settings.DocumentType;
+        }
+
+        private void SettingsChanged(object sender, EventArgs e)
+        {
+            TakeSettings();
+            Check(initial: true);
+        }
+
         private void EditorBlockRemoved(object sender, IDocumentBlock block)
         {
             BlockRemoved(block);
@@ -109,6 +130,10 @@ namespace MelmeFen.Realtime
             _editor.BlockChanged -= EditorBlockChanged;
             _editor.BlockRemoved -= EditorBlockRemoved;
             _editor.VisibleBlocksChanged -= EditorVisibleBlocksChanged;
+            if (_settings != null)
+            {
+                _settings.Changed -= SettingsChanged;
+            }
             _api.CancelPendingRequests();
             base.Dispose();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Threading;
 using ManagedOffice;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Office;
@@ -13,7 +14,9 @@ namespace MelmeFen.WordHighlights
     /// <summary>
     /// A Word document as the realtime checker sees it: its non-empty paragraphs are the blocks. Each block holds
     /// a live range of its paragraph, so blocks follow the edits of the document; asking for the blocks brings them
-    /// up to date with the paragraphs (split, joined, new and removed paragraphs).
+    /// up to date with the paragraphs (split, joined, new and removed paragraphs). Word raises no event while the user
+    /// types, so while the checker listens, the paragraph at the caret is looked at every half second (as the older
+    /// add-in bases did with their selection timer): a changed or new paragraph raises BlockChanged.
     /// </summary>
     public class WordDocumentWrapper : VirtualDocument, IEditorWrapper
     {
@@ -23,6 +26,10 @@ namespace MelmeFen.WordHighlights
         private readonly ManagedDocument _document;
         private readonly IOverlaidWindow _window;
         private readonly bool _isOutlook;
+        private readonly DispatcherTimer _editTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(500) };
+        private EventHandler<IDocumentBlock> _blockChanged;
+        private IDocumentBlock _caretBlock;
+        private string _caretText;
 
         public WordDocumentWrapper(IDocument document, IOverlaidWindow window, bool isOutlook)
             : base(true)
@@ -30,11 +37,27 @@ namespace MelmeFen.WordHighlights
             _document = (ManagedDocument)document;
             _window = window;
             _isOutlook = isOutlook;
+            _editTimer.Tick += OnEditTimerTick;
         }
 
         public event EventHandler<bool> OnAllBlocksChecked;
 
-        public event EventHandler<IDocumentBlock> BlockChanged;
+        public event EventHandler<IDocumentBlock> BlockChanged
+        {
+            add
+            {
+                _blockChanged += value;
+                _editTimer.Start();
+            }
+            remove
+            {
+                _blockChanged -= value;
+                if (_blockChanged == null)
+                {
+                    _editTimer.Stop();
+                }
+            }
+        }
 
         public event EventHandler<IReadOnlyList<IDocumentBlock>> VisibleBlocksChanged;
 
@@ -101,6 +124,52 @@ namespace MelmeFen.WordHighlights
         public void NotifyAllBlocksChecked(bool cancelled)
         {
             OnAllBlocksChecked?.Invoke(this, cancelled);
+        }
+
+        private void OnEditTimerTick(object sender, EventArgs e)
+        {
+            var last = _caretBlock;
+            var lastText = _caretText;
+            _caretBlock = GetCaretBlock(out var isNew);
+            _caretText = _caretBlock?.GetInfo().Text;
+            if (last != null && !last.IsDisposed && (last == _caretBlock ? _caretText : last.GetInfo().Text) != lastText)
+            {
+                _blockChanged?.Invoke(this, last);
+            }
+            if (isNew)
+            {
+                _blockChanged?.Invoke(this, _caretBlock);
+            }
+        }
+
+        /// <summary>The block of the paragraph at the caret; new when that paragraph only now got text.</summary>
+        private IDocumentBlock GetCaretBlock(out bool isNew)
+        {
+            isNew = false;
+            using (var window = _document.ActiveWindow)
+            using (var selection = window?.Selection)
+            using (var paragraphs = selection?.Paragraphs)
+            using (var paragraph = paragraphs?.First)
+            using (var range = paragraph?.Range)
+            {
+                if (range == null)
+                {
+                    return null;
+                }
+                int start = range.Start, end = range.End;
+                WordParagraphBlock block;
+                lock (Blocks)
+                {
+                    block = FindBlock(start, end);
+                }
+                if (block != null || end - start <= 1)
+                {
+                    return block;
+                }
+                block = GetBlocks().OfType<WordParagraphBlock>().FirstOrDefault(x => x.Range.Start == start);
+                isNew = block != null;
+                return block;
+            }
         }
 
         /// <summary>

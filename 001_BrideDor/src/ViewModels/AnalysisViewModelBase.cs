@@ -509,7 +509,7 @@ namespace BrideDor.ViewModels
                     ClearAll();
 
                     wrapper.OnAllBlocksChecked += RealtimeAllBlocksChecked;
-                    _realtimeChecker = new RealtimeGrammarChecker(wrapper, _documentName, TagCache, _realtimeApi);
+                    _realtimeChecker = new RealtimeGrammarChecker(wrapper, _documentName, TagCache, _realtimeApi, _documentSettings);
                     _realtimeChecker.OnConnectionStatusChanged += HandleRealtimeConnectionStatusChanged;
                     _realtimeChecker.PropertyChanged += OnRealtimeCheckerPropertyChanged;
 
