@@ -9,6 +9,7 @@ using MelmeFen.Office;
 using MelmeFen.Realtime.ApiClasses;
 using MelmeFen.ViewModels.Interfaces;
 using MelmeFen.WordHighlights;
+using Microsoft.Office.Interop.Word;
 
 namespace MelmeFen.TextPositionMaps
 {
@@ -16,14 +17,17 @@ namespace MelmeFen.TextPositionMaps
     /// The text of a stretch of a Word document, paragraph by paragraph, with the way back from a position in the
     /// text to a position in the document. Paragraph marks become line feeds. Each paragraph's place is taken from
     /// Word, so the text stays in step with the document even where Word's text and positions differ in length.
+    /// Paragraphs keep Word's language: the filter may leave out those in another language than English.
     /// </summary>
     public class WordTextPositionMap : ITextPositionMap
     {
         private readonly ManagedDocument _document;
         private readonly List<Segment> _segments = new List<Segment>();
         private readonly List<ApiTextFormatting> _formatting = new List<ApiTextFormatting>();
+        private readonly Dictionary<WdLanguageID, int> _languageLengths = new Dictionary<WdLanguageID, int>();
 
-        public WordTextPositionMap(ManagedDocument document, int start, int end, CancellationToken ct)
+        public WordTextPositionMap(ManagedDocument document, int start, int end, CancellationToken ct,
+            LanguageFilter languageFilter = LanguageFilter.None, IProgress progress = null)
         {
             _document = document;
             var text = new StringBuilder();
@@ -38,12 +42,15 @@ namespace MelmeFen.TextPositionMaps
                     {
                         var docStart = Math.Max(range.Start, start);
                         var docEnd = Math.Min(range.End, end);
-                        if (docEnd <= docStart)
+                        progress?.UpdateStatus(null, 0, 100.0 * (docEnd - start) / Math.Max(1, end - start));
+                        var language = range.ManagedObject.LanguageID;
+                        if (docEnd <= docStart || (languageFilter == LanguageFilter.CheckOnlyEnglish && IsOtherThanEnglish(language)))
                         {
                             continue;
                         }
                         var paragraphText = range.Text.Substring(docStart - range.Start, Math.Min(docEnd - docStart, range.Text.Length - (docStart - range.Start)));
                         var body = paragraphText.TrimEnd('\r');
+                        _languageLengths[language] = (_languageLengths.TryGetValue(language, out var length) ? length : 0) + body.Length;
                         _segments.Add(new Segment(text.Length, docStart, body.Length));
                         _formatting.Add(new ApiTextFormatting { Start = text.Length, End = text.Length + body.Length, FormattingType = ApiFormattingTypeEnum.Paragraph });
                         text.Append(body);
@@ -59,8 +66,16 @@ namespace MelmeFen.TextPositionMaps
 
         public string Text { get; }
 
-        /// <summary>Unknown: the document carries no language here.</summary>
-        public string PredominantLanguage => null;
+        /// <summary>The Word language id (as text, e.g. "2057") of most of the text's characters; null when unknown.</summary>
+        public string PredominantLanguage => _languageLengths.Where(x => x.Key != WdLanguageID.wdUndefined)
+            .OrderByDescending(x => x.Value).Select(x => ((int)x.Key).ToString()).FirstOrDefault();
+
+        /// <summary>One language, known, and not English (a mix of languages, or none, counts as English).</summary>
+        private static bool IsOtherThanEnglish(WdLanguageID language)
+        {
+            var primary = (int)language & 0x3FF;
+            return language != WdLanguageID.wdUndefined && primary != 0 && primary != 9;
+        }
 
         public ApiTextFormatting[] GetFormatting() => _formatting.ToArray();
 

@@ -31,16 +31,17 @@ namespace MelmeFen.WordHighlights
             {
                 ct = _ct;
             }
+            progress ??= _progress;
             using (var selection = _window.Selection)
             {
                 var document = selection.Document;
                 if (_mode == SelectionMode.Selection)
                 {
-                    return new WordTextPositionMap(document, selection.Start, selection.End, ct);
+                    return new WordTextPositionMap(document, selection.Start, selection.End, ct, _languageFilter, progress);
                 }
                 using (var content = document.Content)
                 {
-                    return new WordTextPositionMap(document, content.Start, content.End, ct);
+                    return new WordTextPositionMap(document, content.Start, content.End, ct, _languageFilter, progress);
                 }
             }
         }
