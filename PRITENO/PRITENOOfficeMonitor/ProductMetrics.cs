@@ -72,13 +72,14 @@ namespace PRITENOOfficeMonitor
     public enum FeatureName
     {
         ChapterCritique,
-        Continue,
-        ContinueRephrase,
         Rephrase,
         RephraseCopy,
-        Spark,
         SparksComplete,
         SparksEditor,
+        // Older names of the sparks features: the same values as the names above.
+        Continue = SparksComplete,
+        ContinueRephrase = SparksComplete,
+        Spark = SparksEditor,
     }
 
     public static class AnalyticEvents

@@ -1,3 +1,4 @@
+using System.Windows.Input;
 using GalaSoft.MvvmLight;
 
 namespace MelmeFen.ViewModels.Tags
@@ -8,6 +9,7 @@ namespace MelmeFen.ViewModels.Tags
     public class DocTagSuggestionViewModel : ObservableObject
     {
         private bool _isHovered;
+        private ICommand _acceptCommand;
 
         public DocTagSuggestionViewModel(DocTagViewModel tag, string text, int index)
         {
@@ -21,6 +23,8 @@ namespace MelmeFen.ViewModels.Tags
         public string Text { get; }
 
         public int Index { get; }
+
+        public ICommand AcceptCommand => _acceptCommand ?? (_acceptCommand = new DelegateCommand(_ => Accept()));
 
         public bool IsHovered
         {

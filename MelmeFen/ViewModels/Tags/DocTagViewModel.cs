@@ -9,6 +9,7 @@ using MelmeFen.Office;
 using MelmeFen.Realtime;
 using MelmeFen.Realtime.ApiClasses;
 using MelmeFen.UserInteractions;
+using MelmeFen.Utils;
 using MelmeFen.WordHighlights;
 using PRITENOTextObjectModel;
 
@@ -34,6 +35,7 @@ namespace MelmeFen.ViewModels.Tags
         private bool _isApplied;
         private Rect _helpLocation;
         private ICommand _helpCommand;
+        private ICommand _reportIncorrectCommand;
 
         public DocTagViewModel(IExtendedDocTag tag, IOfficeRange range, IUserInteractions interactions, bool canScrollIntoView,
             Action<DocTagViewModel> onSelect, IRealtimeApi api)
@@ -108,6 +110,12 @@ namespace MelmeFen.ViewModels.Tags
         public ICommand HelpCommand => _helpCommand ?? (_helpCommand = new DelegateCommand(_ => ShowHelp()));
 
         public bool IsHelpAvailable => _api != null && Tag.HelpArticleId.HasValue;
+
+        /// <summary>Opens the report-incorrect dialog for the tag, where the window's interactions allow it.</summary>
+        public ICommand ReportIncorrectCommand => _reportIncorrectCommand ?? (_reportIncorrectCommand =
+            new DelegateCommand(_ => _interactions.ReportIncorrectSuggestion(this, true), _ => AllowReportIncorrect));
+
+        public bool AllowReportIncorrect => _interactions?.AllowReportIncorrect == true;
 
         public bool IsTermInformation => Tag.Category == "TERM_INFORMATION";
 
@@ -325,7 +333,7 @@ namespace MelmeFen.ViewModels.Tags
                 return;
             }
             var location = _helpLocation;
-            _api.GetHelpForErrorQueued(Tag.HelpArticleId.Value, help => _interactions?.HelpPopup(help, location));
+            _api.GetHelpForErrorQueued(Tag.HelpArticleId.Value, help => TaskRunner.Instance.BeginInvoke(() => _interactions?.HelpPopup(help, location), false));
         }
 
         private void OnRangeClicked(object sender, RangeClickedEventArgs e)
