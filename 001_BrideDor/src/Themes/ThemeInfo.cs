@@ -1,4 +1,4 @@
 using System.Windows;
 
-// Default styles of the assembly's own controls (ContentDialog, the sidebar items) live in Themes/Generic.xaml.
+// Default styles of the assembly's own controls (ContentDialog, the sidebar items, the suggestion card and the other templated controls) live in Themes/Generic.xaml.
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
