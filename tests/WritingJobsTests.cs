@@ -4,12 +4,15 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.PritenoService;
 using BrideDor.PwaService;
 using BrideDor.Rephrase;
 using BrideDor.Resources;
 using BrideDor.SmartTemplate;
+using BrideDor.Spark;
+using BrideDor.ViewModels;
 using HostStandIns.Word;
 using ManagedOffice;
 using MelmeFen;
@@ -20,6 +23,10 @@ using MelmeFen.Rephrase;
 using MelmeFen.SmartTemplate;
 using MelmeFen.UserInteractions;
 using MelmeFen.Utils;
+using MelmeFen.Utils.Extensions;
+using MelmeFen.ViewModels;
+using MelmeFen.ViewModels.Tags;
+using MelmeFen.Office;
 using PRITENOOfficeMonitor;
 using PRITENOTextObjectModel;
 using SdkServer;
@@ -209,6 +216,87 @@ namespace BrideDor.Tests
             Assert.Equal(RephraseViewState.Error, rephrase.State);
             Assert.Equal("Rephrasing Error Content", rephrase.ErrorMessage);
             Assert.Equal(SmartTemplatePopupViewState.Error, (await Sparks(analysis)).State);
+        }
+
+        // The window's popups as a tag reaches them: report incorrect does what its dialog does, help records its thread.
+        private sealed class Interactions : IUserInteractions
+        {
+            public readonly TaskCompletionSource<Thread> HelpShownOn = new TaskCompletionSource<Thread>();
+            public ReportIncorrectSuggestionViewModel Report;
+            public event EventHandler<HidePopupEventArgs> HidingPopup { add { } remove { } }
+            public event EventHandler RephraseTargetChanged { add { } remove { } }
+            public IOverlaidWindow Window => null;
+            public bool ShowPopupWindow => false;
+            public bool AllowReportIncorrect => true;
+            public bool AllowViewReportForGoal => false;
+            public bool IsMouseOverSuggestionsPopup => false;
+            public IOfficeRange RephraseTarget => null;
+            public void ConfirmWithUser(object message, string caption, Action<bool> onResponse, string primaryButtonText = null, string secondaryButtonText = null) { }
+            public void ShowExclamation(string message, string caption) { }
+            public void ShowSuggestionsPopup(DocTagViewModel docTagViewModel, System.Drawing.Point point) { }
+            public Task ShowRephrasePopupAsync(IRange targetRange, RephraseOptionsBase options, CancellationToken cancellationToken = default) => Task.CompletedTask;
+            public bool PopupIsVisible() => false;
+            public void HelpPopup(HelpPageViewModel help, System.Windows.Rect helpLocation) => HelpShownOn.TrySetResult(Thread.CurrentThread);
+            public void HidePopup(HidePopupReason reason = HidePopupReason.Other) { }
+            public void ReportIncorrectSuggestion(DocTagViewModel tag, bool moveNext) =>
+                Report = new ReportIncorrectSuggestionViewModel(tag, moveNext, new CorrectionContextExtractor(new WordTextUtils()));
+            public void NotifyEditorLostFocus() { }
+        }
+
+        private static ExtendedDocTag Goes(long? helpArticleId) => new ExtendedDocTag("goes", 15, 18, "grammar", null, "grammargrammar", "", "",
+            new List<string> { "go", "went" }, "AGREEMENT", Guid.NewGuid().ToString(), false, null, helpArticleId, "Grammar", null, null, null, false, "4242");
+
+        [Fact]
+        public void SparksOptionsAndTheContinueButtonGetTheTitlesOfTheirFeature()
+        {
+            var titles = new SparkOptionsListViewModel().ListItems.OfType<ActionListActionItem>().Select(x =>
+                SmartTemplateHelper.GetPopupTitle(x.Kind == ActionItemKind.Continue ? FeatureName.Continue : FeatureName.Spark, x.Name)).ToList();
+
+            Assert.Equal(23, titles.Count);
+            Assert.Equal(("Edit: Readability", "Continue: Continue writing"), (titles[0], titles[10]));
+            Assert.Equal("Continue: Quote", SmartTemplateHelper.GetPopupTitle(FeatureName.ContinueRephrase, "Quote"));
+        }
+
+        [Fact]
+        public async Task ReportingATagIncorrectPostsItsSentenceAndSuggestions()
+        {
+            using var server = new ApiServer().Start();
+            var session = server.AddSession("writer");
+            PointAt(server.BaseUrl, session);
+            var interactions = new Interactions();
+
+            // The document's ranges belong to Office's main thread, where the tag's card runs the command.
+            await TaskRunner.Instance.RunInWordMainThreadAsync(() =>
+            {
+                var range = new WordRange(new ManagedDocument(WordApplication.WithDocument("Hi. Me and him goes there ok. Bye.").ActiveDocument, false, "").Range(15, 19));
+                new DocTagViewModel(Goes(null), range, interactions, false, null, null).ReportIncorrectCommand.Execute(null);
+            });
+            var report = interactions.Report;
+            // Under Mono the command's requery (a WPF call) fails once the sentence is read.
+            await Task.WhenAny(report.Initialization);
+            var sent = new TaskCompletionSource<SendFeedbackCompletedEventArgs>();
+            report.SendFeedbackCompleted += (s, e) => sent.TrySetResult(e);
+            await TaskRunner.Instance.RunInWordMainThreadAsync(() => report.SendFeedbackCommand.Execute(null));
+
+            Assert.Null((await sent.Task).Error);
+            var feedback = Stored<Newtonsoft.Json.Linq.JObject>(session).Single();
+            Assert.Equal(("Me and him goes there ok. ", 11, 14, "go~went", "AGREEMENT", "grammar"),
+                ((string)feedback["Sentence"], (int)feedback["Start"], (int)feedback["End"], (string)feedback["Suggestions"], (string)feedback["HelpId"], (string)feedback["Report"]));
+        }
+
+        [Fact]
+        public void HelpOfATagOpensOnTheTaskRunnersThread()
+        {
+            using var server = new ApiServer().Start();
+            using var analysis = new Analysis();
+            PointAt(server.BaseUrl, server.AddSession("writer"));
+            server.HelpArticles[77] = new ExtendedHelpModel { Title = "Agreement", Html = "<p>Subject and verb agree.</p>" };
+            var interactions = new Interactions();
+
+            new DocTagViewModel(Goes(77), null, interactions, false, null, analysis.RealtimeApi).HelpCommand.Execute(null);
+
+            Assert.True(interactions.HelpShownOn.Task.Wait(10000));
+            Assert.Same(TaskRunner.Instance.Dispatcher.Thread, interactions.HelpShownOn.Task.Result);
         }
     }
 }
