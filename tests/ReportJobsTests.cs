@@ -184,5 +184,13 @@ namespace BrideDor.Tests
                 Assert.NotEqual(401, await Code(call));
             Assert.Null(await Regenerate(new WordCloudSettingsViewModel { GetDocText = () => Text }));
         }
+
+        [Fact]
+        public void TheSecondOpinionCritiqueAndInspirationWindowsTrackTheReportTheyStandForWhenClosed()
+        {
+            Assert.Equal("summary2n", new SummaryReportViewModel(SummaryReportKind.Summary_2nd_Opinion).ReportId);
+            Assert.Equal("critique", new SummaryReportViewModel(SummaryReportKind.Sentences_To_Replace).ReportId);
+            new SummaryReportViewModel(SummaryReportKind.Inspiration).TrackUIAction("Close Summary");
+        }
     }
 }

@@ -4,10 +4,10 @@ namespace BrideDor.ViewModels.SummaryReport
     public enum SummaryReportKind
     {
         Summary,
-        Summary_2nd_Opinion,
+        Summary_2nd_Opinion = Summary,
         Critique,
-        Inspiration,
-        ManuscriptAnalysis,
-        Sentences_To_Replace
+        Inspiration = Summary,
+        ManuscriptAnalysis = Critique + 1,
+        Sentences_To_Replace = Critique
     }
 }
