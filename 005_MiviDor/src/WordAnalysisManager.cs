@@ -1291,6 +1291,7 @@ namespace MiviDor
                 _summary2nWin?.Close();
                 _critiqueWin?.Close();
                 _inspirationWin?.Close();
+                ReportLoader?.Dispose();
             }
             finally
             {

@@ -108,7 +108,8 @@ namespace MiviDor
             {
                 Target = DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.TaskPaneContent,
             };
-            popup.OpenReportRequested += (s, item) => new ReportHistoryItemLoader(OfficeWindowHandleProvider.Current.GetOfficeWindowHandle()).LoadReport(item);
+            popup.OpenReportRequested += (s, item) => (DocumentWindowManager.Current.ActiveWindow?.AnalysisManager.ReportLoader
+                ?? new ReportHistoryItemLoader(OfficeWindowHandleProvider.Current.GetOfficeWindowHandle())).LoadReport(item);
             popup.IsOpen = true;
             e.Handled = true;
         }
