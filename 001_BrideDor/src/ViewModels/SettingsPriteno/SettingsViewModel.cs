@@ -472,7 +472,7 @@ namespace BrideDor.ViewModels.SettingsPriteno
 
             if (PritenoConfig.IsOffice)
             {
-                AutoStartRealtimeChecking = PritenoConfig.Product == PRITENOProduct.Word
+                AutoStartRealtimeChecking = PritenoConfig.IsWord
                     ? _pritenoSettings.AutoStartRealtimeWord.GetValueOrDefault()
                     : _pritenoSettings.AutoStartRealtimeOutlook.GetValueOrDefault();
             }
