@@ -24,7 +24,7 @@ namespace BrideDor.Utils
                     {
                         var oac = authApi.CreateOneTimeAccessCode(PwaApiFactory.CreateSessionInfo(settings.SessionId, settings.SessionName));
                         oac = oac.Trim('\"');
-                        url += "?oac=" + oac;
+                        url += PRITENOUtils.CommonUtils.GetUrlSeparator(url) + "oac=" + oac;
                     }
                     catch
                     {
