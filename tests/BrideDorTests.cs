@@ -203,5 +203,19 @@ namespace BrideDor.Tests
 
             Assert.Equal(new[] { 1, 2 }, cancelled.OrderBy(x => x).ToArray());
         }
+
+        [Fact]
+        public void ASessionTheLicenceCheckFindsExpiredIsNoLongerAValidSession()
+        {
+            using (var server = new ApiServer().Start())
+            {
+                SignIn(server, new ServerSession(99, "expired"));
+                var before = AuthenticationService.Current.HasValidSession;
+                new PritenoService.PritenoService().ValidLicence(PritenoSettings.Instance, out _);
+
+                Assert.True(before);
+                Assert.False(AuthenticationService.Current.HasValidSession);
+            }
+        }
     }
 }

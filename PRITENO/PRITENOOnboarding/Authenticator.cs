@@ -37,6 +37,8 @@ namespace PRITENOOnboarding
             }
 
             if (IsLicenceValid(settings)) return true;
+            // The licence check found the stored session expired: sign in again.
+            if (!settings.IsEnterprise && !AuthenticationService.Current.HasValidSession) return AuthenticateUser();
 
             var welcome = new WelcomeBackView(_service, new OwnerWindow(owner));
             welcome.SetOwner(owner);

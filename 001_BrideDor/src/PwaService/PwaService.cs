@@ -183,6 +183,8 @@ namespace BrideDor.PwaService
                         // A 401 means the stored session was rejected, and any other API error is
                         // reported as a connection problem. In both cases licence validation is
                         // skipped.
+                        if (e.ErrorCode == 401 && AuthenticationService.Current.Session is { } session)
+                            session.IsInvalid = true;
                         return new LicenceValidateResponse(null, null, null, null, null, null, null, null)
                         {
                             Error = e.ErrorCode == 401
