@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.Goals;
 using BrideDor.Messages;
@@ -212,6 +213,33 @@ namespace BrideDor.Tests
 
                 Assert.Equal((null, "https://api.telroria.example/"), (loaded.ApiBasePathOverride, loaded.ApiBasePath));
                 Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(appData.Folder, "PRITENO", "wordaddin.settings")))["ApiBasePath"]);
+            }
+        }
+
+        [Fact]
+        public async Task EachDocumentTypesGoalAndTheTonesAreEvaluatedFromTheStatsOfTheRealtimeCheck()
+        {
+            using (var server = new ApiServer().Start())
+            using (new FreshAppData())
+            {
+                var cache = await TagsAndHighlightsTests.CheckedInRealtime(server, "Thank you for your kind invitation to the conference next month. " +
+                    "We are delighted to attend and would gladly present our recent findings on regional transport planning.");
+                var stats = cache.GetTextStats();
+                AuthenticationService.Current.SignIn(PritenoSettings.Instance.SessionId.Value, PritenoSettings.Instance.SessionName, new AppUserDetails());
+                var service = new DocumentTypeService();
+                var evaluator = Part001("BrideDor.Goals.GoalsEvaluator");
+                async Task<GoalEvaluation> Goal(string type) => ((List<GoalEvaluation>)evaluator.GetMethod("UpdateFromStats").Invoke(null, new object[]
+                    { await service.GetGoalsAsync((await Within(service.GetDocumentTypesAsync())).Single(t => t.DisplayName == type).Id.Value), stats })).Single();
+                var general = await Goal("General");
+                var story = await Goal("Short story");
+                var tones = Part001("BrideDor.Goals.ToneGoalEvaluator");
+                var mainTones = await (Task<IReadOnlyList<string>>)tones.GetMethod("EvaluateAsync")
+                    .Invoke(Activator.CreateInstance(tones, true), new object[] { stats, CancellationToken.None });
+
+                Assert.Equal((true, "8", "Easy to read for General: grade 9 or below."), (general.IsAchieved, general.DisplayValue, general.Description));
+                Assert.True(!story.IsAchieved && story.IsClose);
+                Assert.Equal("Decrease", evaluator.GetMethod("GetActionToResolve").Invoke(null, new object[] { story }));
+                Assert.Equal(new[] { "ToneJoy", "TonePoliteness" }, mainTones.OrderBy(x => x));
             }
         }
     }

@@ -147,21 +147,21 @@ namespace BrideDor.Tests
                 ApiTextStats Stats(int syllables) => new ApiTextStats(new List<ApiTextStat>
                 {
                     new ApiTextStat("WordCount", new double[] { 100 }, null),
-                    new ApiTextStat("SentenceCount", new double[] { 1 }, null),
+                    new ApiTextStat("SentenceCount", new double[] { 10 }, null),
                     new ApiTextStat("SyllableCount", new double[] { syllables }, null),
                 }, null);
 
-                var met = Evaluate(goals, Stats(400)).Single();
-                var low = Evaluate(goals, Stats(150)).Single();
+                var met = Evaluate(goals, Stats(150)).Single();
+                var hard = Evaluate(goals, Stats(200)).Single();
 
                 Assert.True(met.IsAchieved);
-                Assert.Equal("Easy to read for Short story.", met.Description);
-                Assert.Equal("71", met.DisplayValue);
-                Assert.False(low.IsAchieved);
-                Assert.False(low.IsClose);
-                Assert.Equal("Hard to read: use shorter sentences and words.", low.Description);
-                Assert.Equal("Increase", Internal("BrideDor.Goals.GoalsEvaluator", "GetActionToResolve", low));
-                Assert.True(low.ScaledValue < low.ScaledLowerBound);
+                Assert.Equal("Easy to read for Short story: grade 7 or below.", met.Description);
+                Assert.Equal("6", met.DisplayValue);
+                Assert.False(hard.IsAchieved);
+                Assert.False(hard.IsClose);
+                Assert.Equal("Hard to read: use shorter sentences and words.", hard.Description);
+                Assert.Equal("Decrease", Internal("BrideDor.Goals.GoalsEvaluator", "GetActionToResolve", hard));
+                Assert.True(hard.ScaledValue > hard.ScaledUpperBound);
             }
         }
 

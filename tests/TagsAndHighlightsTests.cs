@@ -1,12 +1,21 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using HostStandIns.Word;
 using ManagedOffice;
 using MelmeFen.HighlightsOverlay;
+using MelmeFen.Office;
 using MelmeFen.Realtime;
 using MelmeFen.Realtime.Scores;
+using MelmeFen.Rephrase;
+using MelmeFen.UserInteractions;
+using MelmeFen.ViewModels;
 using MelmeFen.ViewModels.Tags;
 using MelmeFen.WordHighlights;
+using PRITENOTextObjectModel;
+using SdkServer;
 using WordRange = MelmeFen.WordHighlights.WordRange;
 using Xunit;
 
@@ -88,6 +97,67 @@ namespace BrideDor.Tests
             {
                 Assert.Equal("First one.\r\rMe and him goes there ok.\r", content.Text);
             }
+        }
+
+        // Only the help popup is seen: it records the article it is asked to show.
+        private sealed class HelpPopupSeen : IUserInteractions
+        {
+            public readonly TaskCompletionSource<HelpPageViewModel> Help = new TaskCompletionSource<HelpPageViewModel>();
+            public void HelpPopup(HelpPageViewModel help, System.Windows.Rect helpLocation) => Help.TrySetResult(help);
+            public event EventHandler<HidePopupEventArgs> HidingPopup { add { } remove { } }
+            public event EventHandler RephraseTargetChanged { add { } remove { } }
+            public IOverlaidWindow Window => null;
+            public bool ShowPopupWindow => false;
+            public bool AllowReportIncorrect => false;
+            public bool AllowViewReportForGoal => false;
+            public bool IsMouseOverSuggestionsPopup => false;
+            public IOfficeRange RephraseTarget => null;
+            public void ConfirmWithUser(object message, string caption, Action<bool> onResponse, string primaryButtonText = null, string secondaryButtonText = null) { }
+            public void ShowExclamation(string message, string caption) { }
+            public void ShowSuggestionsPopup(DocTagViewModel docTagViewModel, System.Drawing.Point point) { }
+            public Task ShowRephrasePopupAsync(IRange targetRange, RephraseOptionsBase options, CancellationToken cancellationToken = default) => Task.CompletedTask;
+            public bool PopupIsVisible() => false;
+            public void HidePopup(HidePopupReason reason = HidePopupReason.Other) { }
+            public void ReportIncorrectSuggestion(DocTagViewModel tag, bool moveNext) { }
+            public void NotifyEditorLostFocus() { }
+        }
+
+        // The realtime check of a Word document as the add-in runs it against the server stand-in: the checker sends each
+        // paragraph through part 001's realtime API and shows the tags (and keeps the statistics) in the tag cache.
+        internal static async Task<HighlightTagCache> CheckedInRealtime(ApiServer server, string text, IUserInteractions interactions = null)
+        {
+            BrideDorTests.EnsureMainThread();
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Reset();
+            Configuration.Configure(isOutlook: false);
+            var session = server.AddSession("writer");
+            BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id, session.Name);
+            var api = (IRealtimeApi)Activator.CreateInstance(typeof(PritenoSettings).Assembly.GetType("BrideDor.Realtime.RealtimeApi"), null, false);
+            var doc = new ManagedDocument(WordApplication.WithDocument(text).ActiveDocument, false, "");
+            var cache = new HighlightTagCache(null, interactions, false);
+            var checker = new RealtimeGrammarChecker(new WordDocumentWrapper(doc, null, false), "", cache, api);
+            var checkedAll = new TaskCompletionSource<bool>();
+            checker.OnQueueEmpty += (s, e) => checkedAll.TrySetResult(true);
+            checker.Start();
+            checker.Check(initial: true);
+            await Task.WhenAny(checkedAll.Task, Task.Delay(5000));
+            return cache;
+        }
+
+        [Fact]
+        public async Task ATagOfTheRealtimeCheckOpensTheHelpArticleOfItsRule()
+        {
+            using var server = new ApiServer().Start();
+            var popups = new HelpPopupSeen();
+            var cache = await CheckedInRealtime(server, "The cat sat on on the mat.", popups);
+            var tag = cache.GetCurrentTagsUnordered().First(t => t.HelpId == "doubledword");
+
+            Assert.True(tag.IsHelpAvailable);
+            tag.HelpCommand.Execute(null);
+            var help = await Task.WhenAny(popups.Help.Task, Task.Delay(5000)) == popups.Help.Task ? popups.Help.Task.Result : null;
+            BrideDorTests.PointSettingsAt(null, null, null);
+
+            Assert.Equal("Doubled word", help?.Title);
+            Assert.Contains("twice in a row", help.Html);
         }
     }
 }

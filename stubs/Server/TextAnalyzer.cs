@@ -1,5 +1,6 @@
 // Stand-in for the vendor's web API server: the text checks it runs. Tags come from the text
 // itself: a word written twice in a row, a word echoed close by, a long sentence, a doubled space.
+// Each rule has one help article; the statistics give counts, syllables and word-list tones.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +20,46 @@ namespace SdkServer
              "i you he she we they me him her us them my your his our their not no so do does did have has had will would can could " +
              "should there here what which who when where why how all any some than then too very just also into about over out up")
             .Split(' '), StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The rules checked here (the readability goal's too), each with its help article; the article id is the place in this list plus one.</summary>
+        public static readonly (string HelpId, string Title, string Body)[] Rules =
+        {
+            ("doubledword", "Doubled word", "The same word twice in a row, with only spaces between, whatever its case (\"the The\"). " +
+                "It is almost always a slip: delete one of them."),
+            ("repeatedword", "Repeated word", $"A word of {EchoMinLength} letters or more, other than the most common words, used again " +
+                $"within {EchoDistance} characters of its last use. Close echoes catch the reader's ear: use another word, a pronoun, or recast the sentence."),
+            ("longsentence", "Long sentence", $"A sentence of more than {LongSentenceWords} words. Long sentences are hard to follow: " +
+                "split it where the thought turns, or cut words that add nothing."),
+            ("doublespace", "Double space", "Two or more spaces in a row. One space is enough; the suggestion puts a single space in their place."),
+            ("readability", "Readability", "The grade level of the text: 0.39 × words per sentence + 11.8 × syllables per word − 15.59, " +
+                "about the years of school a reader needs to follow it. Shorter sentences and shorter words lower it. " +
+                "Each document type sets the highest grade it aims for."),
+        };
+
+        /// <summary>Words that carry each tone; a paragraph's tone is the share of its words in the list, per 100 words.</summary>
+        private static readonly Dictionary<string, HashSet<string>> ToneWords = new Dictionary<string, string>
+        {
+            ["TonePoliteness"] = "please thank thanks kindly appreciate appreciated grateful sorry welcome",
+            ["ToneConfidence"] = "will certainly definitely sure clearly confident know always must",
+            ["TonePositivity"] = "good great excellent wonderful happy glad pleased love best success",
+            ["ToneNegativity"] = "bad poor wrong failed failure problem worst unfortunately never hate",
+            ["ToneJoy"] = "joy delighted thrilled excited celebrate fun laugh happy",
+            ["ToneSadness"] = "sad unhappy miss lost grief alone cry tears",
+            ["ToneAnger"] = "angry furious annoyed outrageous unacceptable rage",
+            ["ToneFear"] = "afraid scared worried fear anxious nervous danger",
+        }.ToDictionary(p => p.Key, p => new HashSet<string>(p.Value.Split(' '), StringComparer.OrdinalIgnoreCase));
+
+        public static long ArticleOf(string helpId) => Array.FindIndex(Rules, r => r.HelpId == helpId) + 1;
+
+        /// <summary>Syllables of a word: its runs of vowels, less a silent final e (not in "-le"), at least one.</summary>
+        public static int Syllables(string word)
+        {
+            var w = word.ToLowerInvariant();
+            var count = Regex.Matches(w, "[aeiouy]+").Count;
+            if (count > 1 && w.EndsWith("e") && !w.EndsWith("le"))
+                count--;
+            return Math.Max(1, count);
+        }
 
         public TextAnalyzer(string text)
         {
@@ -112,6 +153,7 @@ namespace SdkServer
                 Hint = hint,
                 Suggestions = suggestion == null ? new List<string>() : new List<string> { suggestion },
                 HelpId = helpId,
+                HelpArticleId = ArticleOf(helpId),
                 HashId = Hash(report + "|" + helpId + "|" + text.ToLowerInvariant()).ToString(),
                 RealtimeCategory = report == Grammar ? "Grammar" : "Style",
                 RealtimeColor = color,
@@ -140,13 +182,14 @@ namespace SdkServer
                 Stat("WordCount", words.Count),
                 Stat("SentenceCount", sentences.Count),
                 Stat("CharacterCount", span.Text.Length),
+                Stat("SyllableCount", words.Sum(w => Syllables(w.Text))),
                 new ExternalTextStat
                 {
                     StatTypeString = "SentenceLength",
                     Values = sentences.Select(s => (double?)WordsIn(s).Count).ToList(),
                     RealtimeTagsCategories = new List<string> { "Style" }
                 }
-            };
+            }.Concat(ToneWords.Select(t => Stat(t.Key, words.Count == 0 ? 0 : words.Count(w => t.Value.Contains(w.Text)) * 100.0 / words.Count))).ToList();
         }
 
         private static ExternalTextStat Stat(string name, double value) =>

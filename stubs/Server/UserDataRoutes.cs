@@ -1,10 +1,11 @@
 // Stand-in for the vendor's web API server: the data each signed-in user keeps on the server
 // (analysis settings, patterns, overused words, ignores, snippets, term base, document types,
-// feedback, usage events, in-app messages) held per session, plus the help-article registry.
+// feedback, usage events, in-app messages) held per session, plus the help articles of the rules.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -15,8 +16,13 @@ namespace SdkServer
 {
     public partial class ApiServer
     {
-        /// <summary>Help articles by help id, as the analysis routes register them for their tags.</summary>
-        public ConcurrentDictionary<long, ExtendedHelpModel> HelpArticles { get; } = new ConcurrentDictionary<long, ExtendedHelpModel>();
+        /// <summary>Help articles by help id: one for each rule of the text checks, whose tags and goals carry its id.</summary>
+        public ConcurrentDictionary<long, ExtendedHelpModel> HelpArticles { get; } = new ConcurrentDictionary<long, ExtendedHelpModel>(
+            TextAnalyzer.Rules.Select(rule => new KeyValuePair<long, ExtendedHelpModel>(TextAnalyzer.ArticleOf(rule.HelpId),
+                new ExtendedHelpModel { Title = rule.Title, Html = "<p>" + WebUtility.HtmlEncode(rule.Body) + "</p>" })));
+
+        /// <summary>Highest grade level each category of document type aims for; a category not listed aims as General does.</summary>
+        private static readonly Dictionary<string, int> GradeByCategory = new Dictionary<string, int> { ["General"] = 9, ["Creative"] = 7 };
 
         [Routes]
         private void MapUserDataRoutes()
@@ -141,17 +147,23 @@ namespace SdkServer
             new DocumentTypeModel { Id = 2, DisplayName = "Short story", CategoryDisplayName = "Creative", StyleString = "SHORTSTORIES" }
         };
 
-        /// <summary>Each document type's readability goal: a Flesch reading ease between 60 and 80.</summary>
-        private static DocumentTypeGoalModel GoalOf(DocumentTypeModel type) => new DocumentTypeGoalModel
+        /// <summary>
+        /// Each document type's readability goal, on the client's scale: the grade level (which it counts from 5) at most
+        /// the grade the type's category aims for, close up to two grades above.
+        /// </summary>
+        private static DocumentTypeGoalModel GoalOf(DocumentTypeModel type)
         {
-            Id = type.Id, DocumentTypeId = type.Id, DisplayName = "Readability",
-            GoalCalculation = DocumentTypeGoalModel.GoalCalculationEnum.FleschKincaid,
-            ComparisonType = DocumentTypeGoalModel.ComparisonTypeEnum.BetweenInclusive,
-            GoalMinBound = 0, GoalMaxBound = 100, GoalLowerBound = 60, GoalUpperBound = 80, GoalLowerCloseBound = 50, GoalUpperCloseBound = 90,
-            DescriptionGood = "Easy to read for " + type.DisplayName + ".",
-            DescriptionTooLow = "Hard to read: use shorter sentences and words.",
-            DescriptionTooHigh = "Very simple: vary sentence length.",
-            IsSummaryOnly = false, Priority = 1, ReportNames = "readability"
-        };
+            var grade = GradeByCategory.TryGetValue(type.CategoryDisplayName ?? "", out var g) ? g : GradeByCategory["General"];
+            return new DocumentTypeGoalModel
+            {
+                Id = type.Id, DocumentTypeId = type.Id, DisplayName = "Readability",
+                GoalCalculation = DocumentTypeGoalModel.GoalCalculationEnum.FleschKincaid,
+                ComparisonType = DocumentTypeGoalModel.ComparisonTypeEnum.LessThanInclusive,
+                GoalMinBound = 5, GoalMaxBound = 18, GoalUpperBound = grade, GoalUpperCloseBound = grade + 2,
+                DescriptionGood = $"Easy to read for {type.DisplayName}: grade {grade} or below.",
+                DescriptionTooHigh = "Hard to read: use shorter sentences and words.",
+                IsSummaryOnly = false, Priority = 1, ReportNames = "readability", HelpId = TextAnalyzer.ArticleOf("readability")
+            };
+        }
     }
 }
