@@ -184,5 +184,20 @@ namespace BrideDor.Tests
                 Assert.NotEqual(401, await Code(call));
             Assert.Null(await Regenerate(new WordCloudSettingsViewModel { GetDocText = () => Text }));
         }
+
+        [Fact]
+        public async Task ACritiqueIsFiledInTheReportHistoryAndOpensFromIt()
+        {
+            using var server = new ApiServer().Start();
+            PointAt(server.BaseUrl, server.AddSession("writer"));
+            var critique = await PwaApiFactory.CritiqueApi().PostAsync(new CritiqueAnalysisRequest(Text, true));
+
+            var item = new StoryEdit.ReportHistoryItemViewModel((await PwaApiFactory.ReportHistoryApi().GetReportHistoryItemsAsync()).Single());
+            var report = new StoredReportViewModel(new StoryEdit.ReportHistoryItemInfo(item.BlobName, item.ReportName, item.IsViewed, false));
+            await MelmeFen.Utils.TaskRunner.Instance.RunInWordMainThreadAsync(report.LoadReportAsync).Unwrap();
+
+            Assert.Equal(("A garden path.", SummaryReportKind.Critique), (item.Name, item.ReportKind));
+            Assert.Equal(critique.Html, report.Content);
+        }
     }
 }

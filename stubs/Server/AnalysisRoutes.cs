@@ -1,6 +1,6 @@
-// Stand-in for the vendor's web API server: text analysis (polled jobs), summary, critique and
-// inspiration reports, and the word cloud with the image it then serves. Every answer is worked
-// out from the text in the request.
+// Stand-in for the vendor's web API server: text analysis (polled jobs), summary, critique (filed
+// in the report history) and inspiration reports, and the word cloud with the image it then
+// serves. Every answer is worked out from the text in the request.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,7 +26,15 @@ namespace SdkServer
             Map("POST", "/v1/summary/async", r => StartJob<AsyncResponseSummaryAnalysisResponse, SummaryAnalysisResponse>(r,
                 () => Reports.Summary(r.BodyAs<SummaryAnalysisRequest>())));
             Map("GET", "/v1/summary/async/{id}", PollJob);
-            Map("POST", "/v1/critique", r => Reports.Critique(r.BodyAs<CritiqueAnalysisRequest>()));
+            Map("POST", "/v1/critique", r =>
+            {
+                var request = r.BodyAs<CritiqueAnalysisRequest>();
+                var critique = Reports.Critique(request);
+                // Each critique is filed in the session's report history, named after the text's first sentence.
+                var name = new TextAnalyzer(request.Text).Sentences.FirstOrDefault()?.Text ?? "Critique";
+                AddStoredReport(r.Session, "Critique", null, name.Length > 50 ? name.Substring(0, 50) + "…" : name, critique.Html);
+                return critique;
+            });
             Map("POST", "/v1/inspiration", r => Reports.Inspiration(r.BodyAs<InspirationAnalysisRequest>()));
             Map("POST", "/v1/wordcloud", r => WordCloud(r.BodyAs<WordCloudRequest>()));
             Map("GET", "/wordcloud/{name}", r => _wordCloudImages.TryGetValue(r.PathParams["name"], out var image)
