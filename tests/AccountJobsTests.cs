@@ -2,13 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.Goals;
 using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.StoryEdit;
+using BrideDor.ViewModels.Login;
+using BrideDor.ViewModels.Onboarding;
 using BrideDor.ViewModels.SummaryReport;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -240,6 +245,42 @@ namespace BrideDor.Tests
                 Assert.True(!story.IsAchieved && story.IsClose);
                 Assert.Equal("Decrease", evaluator.GetMethod("GetActionToResolve").Invoke(null, new object[] { story }));
                 Assert.Equal(new[] { "ToneJoy", "TonePoliteness" }, mainTones.OrderBy(x => x));
+            }
+        }
+
+        // The browser's side of a posted form: the cookies the answer sets, as the page's document.cookie lists them.
+        private static string PostForm(string url, string form)
+        {
+            var uri = new Uri(url);
+            using (var tcp = new TcpClient(uri.Host, uri.Port))
+            {
+                var stream = tcp.GetStream();
+                var request = Encoding.ASCII.GetBytes($"POST {uri.PathAndQuery} HTTP/1.0\r\nHost: {uri.Authority}\r\n" +
+                    $"Content-Type: application/x-www-form-urlencoded\r\nContent-Length: {form.Length}\r\n\r\n{form}");
+                stream.Write(request, 0, request.Length);
+                return string.Join("; ", new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n" }, StringSplitOptions.None)
+                    .Where(l => l.StartsWith("Set-Cookie: ")).Select(l => l.Substring(12).Split(';')[0]));
+            }
+        }
+
+        [Fact]
+        public void TheSignInPagesRefuseAWrongPasswordAndSetTheCookiesTheLoginDialogReads()
+        {
+            using (var server = new ApiServer().Start())
+            using (new FreshAppData())
+            {
+                server.Users["reader@example.com"] = "secret";
+                PritenoSettings.Instance.PritenoWebsitePathOverride = server.BaseUrl;
+                var login = new LoginViewModel(null);
+                var page = new WebClient().DownloadString(login.LoginUrl + "?email=reader%40example.com");
+                var refused = PostForm(login.LoginUrl, "email=reader%40example.com&password=wrong");
+                var signedUp = PostForm(new SignupViewModel().RegisterUrl, "email=reader%40example.com&password=secret");
+                PritenoSettings.Instance.PritenoWebsitePathOverride = null;
+
+                Assert.Contains("value=\"reader@example.com\"", page);
+                Assert.Null(login.CheckLogin(refused));
+                Assert.Equal("reader@example.com", login.CheckLogin(signedUp)?.Email);
+                Assert.Equal(server.Sessions[PritenoSettings.Instance.SessionId.Value].Name, PritenoSettings.Instance.SessionName);
             }
         }
     }

@@ -133,6 +133,8 @@ namespace SdkServer
                 response.StatusCode = result.Status;
                 foreach (var h in result.Headers)
                     response.Headers[h.Key] = h.Value;
+                foreach (var cookie in result.Cookies)
+                    response.Headers.Add("Set-Cookie", cookie);
                 response.ContentType = result.ContentType;
                 response.ContentLength64 = result.Body.Length;
                 response.OutputStream.Write(result.Body, 0, result.Body.Length);

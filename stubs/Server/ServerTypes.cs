@@ -68,6 +68,9 @@ namespace SdkServer
         public string ContentType { get; }
         public Dictionary<string, string> Headers { get; } = new Dictionary<string, string>();
 
+        /// <summary>Set-Cookie values, one header each.</summary>
+        public List<string> Cookies { get; } = new List<string>();
+
         public static HttpResult Json(object value, int status = 200) =>
             new HttpResult(status, Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value, ApiClient.SerializerSettings)), "application/json; charset=utf-8");
 
