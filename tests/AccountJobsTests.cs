@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.Goals;
+using BrideDor.InApp;
 using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.StoryEdit;
@@ -281,6 +282,30 @@ namespace BrideDor.Tests
                 Assert.Null(login.CheckLogin(refused));
                 Assert.Equal("reader@example.com", login.CheckLogin(signedUp)?.Email);
                 Assert.Equal(server.Sessions[PritenoSettings.Instance.SessionId.Value].Name, PritenoSettings.Instance.SessionName);
+            }
+        }
+
+        [Fact]
+        public async Task AnInAppMessageOfTheServersSettingIsRaisedOnceAndGoneWhenConsumed()
+        {
+            BrideDorTests.EnsureMainThread();
+            using (var server = new ApiServer().Start())
+            {
+                server.InAppMessages.Add(JObject.FromObject(new { MessageId = "goals", Html = "<p>Set goals per document</p>", Payload = "{}" }));
+                var session = server.AddSession("writer");
+                BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
+                AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
+                var raised = new TaskCompletionSource<InAppMessageInfo>();
+                void OnShow(object s, RequestShowMessageEventArgs e) => raised.TrySetResult(e.Message);
+                InAppManager.Current.RequestShowMessage += OnShow;
+                InAppManager.Current.Initialize("word");
+                await InAppManager.Current.CheckForMessageAsync();
+                var message = await Within(raised.Task);
+                InAppManager.Current.RequestShowMessage -= OnShow;
+                await InAppManager.Current.ConsumeAsync(message.MessageId);
+
+                Assert.Equal("<p>Set goals per document</p>", message.Html);
+                Assert.Null(await PwaApiFactory.InAppApi().GetNextMessageForAUserAsync("word"));
             }
         }
     }

@@ -21,6 +21,12 @@ namespace SdkServer
             TextAnalyzer.Rules.Select(rule => new KeyValuePair<long, ExtendedHelpModel>(TextAnalyzer.ArticleOf(rule.HelpId),
                 new ExtendedHelpModel { Title = rule.Title, Html = "<p>" + WebUtility.HtmlEncode(rule.Body) + "</p>" })));
 
+        /// <summary>
+        /// The in-app messages each new session finds queued (objects with MessageId, Html and Payload, the JSON text
+        /// of the message's conditions), filled from the JSON array in SDKSERVER_INAPP_MESSAGES.
+        /// </summary>
+        public List<JObject> InAppMessages { get; } = JArray.Parse(Environment.GetEnvironmentVariable("SDKSERVER_INAPP_MESSAGES") ?? "[]").Cast<JObject>().ToList();
+
         /// <summary>Highest grade level each category of document type aims for; a category not listed aims as General does.</summary>
         private static readonly Dictionary<string, int> GradeByCategory = new Dictionary<string, int> { ["General"] = 9, ["Creative"] = 7 };
 
@@ -76,18 +82,20 @@ namespace SdkServer
             Map("POST", "/v1/editactions", r => Locked(r, (List<EditActionRequest> l) => Add(l, new List<EditActionRequest> { r.BodyAs<EditActionRequest>() })));
             Map("POST", "/v1/metrics/daily", r => Locked(r, (List<JObject> l) => Add(l, new List<JObject> { JObject.Parse(r.Body) }), null, "dailyMetrics"));
 
-            // In-app messages: the session's queue (empty until one is queued); events are recorded.
-            Map("GET", "/v1/inapp/next", r => Locked(r, (Queue<JObject> q) => q.Count > 0 ? q.Peek() : null));
+            // In-app messages: the session's queue (InAppMessages when it began); events are recorded.
+            Map("GET", "/v1/inapp/next", r => Locked(r, (Queue<JObject> q) => q.Count > 0 ? q.Peek() : null, NewInAppQueue));
             foreach (var action in new[] { "open", "click", "close" })
                 Map("POST", "/v1/inapp/" + action, r => Locked(r, (List<InAppMessageActionRequest> l) => Add(l, new List<InAppMessageActionRequest> { r.BodyAs<InAppMessageActionRequest>() }), null, "inapp-" + action));
             Map("POST", "/v1/inapp/consume", r => Locked(r, (Queue<JObject> q) =>
             {
                 var id = r.BodyAs<InAppMessageActionRequest>().MessageId;
-                if (q.Count > 0 && (string)q.Peek()["Id"] == id)
+                if (q.Count > 0 && (string)q.Peek()["MessageId"] == id)
                     q.Dequeue();
                 return null;
-            }));
+            }, NewInAppQueue));
         }
+
+        private Queue<JObject> NewInAppQueue() => new Queue<JObject>(InAppMessages.Select(m => (JObject)m.DeepClone()));
 
         /// <summary>Runs an action on one piece of the caller's session state under its lock.</summary>
         private static object Locked<T>(ServerRequest r, Func<T, object> action, Func<T> create = null, string key = null) where T : class, new()
