@@ -2,12 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.Goals;
+using BrideDor.InApp;
 using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.StoryEdit;
+using BrideDor.ViewModels.Login;
+using BrideDor.ViewModels.Onboarding;
 using BrideDor.ViewModels.SummaryReport;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -196,6 +203,93 @@ namespace BrideDor.Tests
 
             Assert.Equal((null, "https://api.telroria.example/"), (loaded.ApiBasePathOverride, loaded.ApiBasePath));
             Assert.Null(JObject.Parse(File.ReadAllText(Path.Combine(TestAppData.Folder, "local", "PRITENO", "wordaddin.settings")))["ApiBasePath"]);
+        }
+
+        [Fact]
+        public async Task EachDocumentTypesGoalAndTheTonesAreEvaluatedFromTheStatsOfTheRealtimeCheck()
+        {
+            using (var server = new ApiServer().Start())
+            using (new FreshAppData())
+            {
+                var cache = await TagsAndHighlightsTests.CheckedInRealtime(server, "Thank you for your kind invitation to the conference next month. " +
+                    "We are delighted to attend and would gladly present our recent findings on regional transport planning.");
+                var stats = cache.GetTextStats();
+                AuthenticationService.Current.SignIn(PritenoSettings.Instance.SessionId.Value, PritenoSettings.Instance.SessionName, new AppUserDetails());
+                var service = new DocumentTypeService();
+                var evaluator = Part001("BrideDor.Goals.GoalsEvaluator");
+                async Task<GoalEvaluation> Goal(string type) => ((List<GoalEvaluation>)evaluator.GetMethod("UpdateFromStats").Invoke(null, new object[]
+                    { await service.GetGoalsAsync((await Within(service.GetDocumentTypesAsync())).Single(t => t.DisplayName == type).Id.Value), stats })).Single();
+                var general = await Goal("General");
+                var story = await Goal("Short story");
+                var tones = Part001("BrideDor.Goals.ToneGoalEvaluator");
+                var mainTones = await (Task<IReadOnlyList<string>>)tones.GetMethod("EvaluateAsync")
+                    .Invoke(Activator.CreateInstance(tones, true), new object[] { stats, CancellationToken.None });
+
+                Assert.Equal((true, "8", "Easy to read for General: grade 9 or below."), (general.IsAchieved, general.DisplayValue, general.Description));
+                Assert.True(!story.IsAchieved && story.IsClose);
+                Assert.Equal("Decrease", evaluator.GetMethod("GetActionToResolve").Invoke(null, new object[] { story }));
+                Assert.Equal(new[] { "ToneJoy", "TonePoliteness" }, mainTones.OrderBy(x => x));
+            }
+        }
+
+        // The browser's side of a posted form: the cookies the answer sets, as the page's document.cookie lists them.
+        private static string PostForm(string url, string form)
+        {
+            var uri = new Uri(url);
+            using (var tcp = new TcpClient(uri.Host, uri.Port))
+            {
+                var stream = tcp.GetStream();
+                var request = Encoding.ASCII.GetBytes($"POST {uri.PathAndQuery} HTTP/1.0\r\nHost: {uri.Authority}\r\n" +
+                    $"Content-Type: application/x-www-form-urlencoded\r\nContent-Length: {form.Length}\r\n\r\n{form}");
+                stream.Write(request, 0, request.Length);
+                return string.Join("; ", new StreamReader(stream).ReadToEnd().Split(new[] { "\r\n" }, StringSplitOptions.None)
+                    .Where(l => l.StartsWith("Set-Cookie: ")).Select(l => l.Substring(12).Split(';')[0]));
+            }
+        }
+
+        [Fact]
+        public void TheSignInPagesRefuseAWrongPasswordAndSetTheCookiesTheLoginDialogReads()
+        {
+            using (var server = new ApiServer().Start())
+            using (new FreshAppData())
+            {
+                server.Users["reader@example.com"] = "secret";
+                PritenoSettings.Instance.PritenoWebsitePathOverride = server.BaseUrl;
+                var login = new LoginViewModel(null);
+                var page = new WebClient().DownloadString(login.LoginUrl + "?email=reader%40example.com");
+                var refused = PostForm(login.LoginUrl, "email=reader%40example.com&password=wrong");
+                var signedUp = PostForm(new SignupViewModel().RegisterUrl, "email=reader%40example.com&password=secret");
+                PritenoSettings.Instance.PritenoWebsitePathOverride = null;
+
+                Assert.Contains("value=\"reader@example.com\"", page);
+                Assert.Null(login.CheckLogin(refused));
+                Assert.Equal("reader@example.com", login.CheckLogin(signedUp)?.Email);
+                Assert.Equal(server.Sessions[PritenoSettings.Instance.SessionId.Value].Name, PritenoSettings.Instance.SessionName);
+            }
+        }
+
+        [Fact]
+        public async Task AnInAppMessageOfTheServersSettingIsRaisedOnceAndGoneWhenConsumed()
+        {
+            BrideDorTests.EnsureMainThread();
+            using (var server = new ApiServer().Start())
+            {
+                server.InAppMessages.Add(JObject.FromObject(new { MessageId = "goals", Html = "<p>Set goals per document</p>", Payload = "{}" }));
+                var session = server.AddSession("writer");
+                BrideDorTests.PointSettingsAt(server.BaseUrl, null, null);
+                AuthenticationService.Current.SignIn(session.Id, session.Name, new AppUserDetails());
+                var raised = new TaskCompletionSource<InAppMessageInfo>();
+                void OnShow(object s, RequestShowMessageEventArgs e) => raised.TrySetResult(e.Message);
+                InAppManager.Current.RequestShowMessage += OnShow;
+                InAppManager.Current.Initialize("word");
+                await InAppManager.Current.CheckForMessageAsync();
+                var message = await Within(raised.Task);
+                InAppManager.Current.RequestShowMessage -= OnShow;
+                await InAppManager.Current.ConsumeAsync(message.MessageId);
+
+                Assert.Equal("<p>Set goals per document</p>", message.Html);
+                Assert.Null(await PwaApiFactory.InAppApi().GetNextMessageForAUserAsync("word"));
+            }
         }
     }
 }

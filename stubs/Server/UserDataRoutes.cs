@@ -1,10 +1,11 @@
 // Stand-in for the vendor's web API server: the data each signed-in user keeps on the server
 // (analysis settings, patterns, overused words, ignores, snippets, term base, document types,
-// feedback, usage events, in-app messages) held per session, plus the help-article registry.
+// feedback, usage events, in-app messages) held per session, plus the help articles of the rules.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
@@ -15,8 +16,19 @@ namespace SdkServer
 {
     public partial class ApiServer
     {
-        /// <summary>Help articles by help id, as the analysis routes register them for their tags.</summary>
-        public ConcurrentDictionary<long, ExtendedHelpModel> HelpArticles { get; } = new ConcurrentDictionary<long, ExtendedHelpModel>();
+        /// <summary>Help articles by help id: one for each rule of the text checks, whose tags and goals carry its id.</summary>
+        public ConcurrentDictionary<long, ExtendedHelpModel> HelpArticles { get; } = new ConcurrentDictionary<long, ExtendedHelpModel>(
+            TextAnalyzer.Rules.Select(rule => new KeyValuePair<long, ExtendedHelpModel>(TextAnalyzer.ArticleOf(rule.HelpId),
+                new ExtendedHelpModel { Title = rule.Title, Html = "<p>" + WebUtility.HtmlEncode(rule.Body) + "</p>" })));
+
+        /// <summary>
+        /// The in-app messages each new session finds queued (objects with MessageId, Html and Payload, the JSON text
+        /// of the message's conditions), filled from the JSON array in SDKSERVER_INAPP_MESSAGES.
+        /// </summary>
+        public List<JObject> InAppMessages { get; } = JArray.Parse(Environment.GetEnvironmentVariable("SDKSERVER_INAPP_MESSAGES") ?? "[]").Cast<JObject>().ToList();
+
+        /// <summary>Highest grade level each category of document type aims for; a category not listed aims as General does.</summary>
+        private static readonly Dictionary<string, int> GradeByCategory = new Dictionary<string, int> { ["General"] = 9, ["Creative"] = 7 };
 
         [Routes]
         private void MapUserDataRoutes()
@@ -60,18 +72,20 @@ namespace SdkServer
             Map("POST", "/v1/editactions", r => Locked(r, (List<EditActionRequest> l) => Add(l, new List<EditActionRequest> { r.BodyAs<EditActionRequest>() })));
             Map("POST", "/v1/metrics/daily", r => Locked(r, (List<JObject> l) => Add(l, new List<JObject> { JObject.Parse(r.Body) }), null, "dailyMetrics"));
 
-            // In-app messages: the session's queue (empty until one is queued); events are recorded.
-            Map("GET", "/v1/inapp/next", r => Locked(r, (Queue<JObject> q) => q.Count > 0 ? q.Peek() : null));
+            // In-app messages: the session's queue (InAppMessages when it began); events are recorded.
+            Map("GET", "/v1/inapp/next", r => Locked(r, (Queue<JObject> q) => q.Count > 0 ? q.Peek() : null, NewInAppQueue));
             foreach (var action in new[] { "open", "click", "close" })
                 Map("POST", "/v1/inapp/" + action, r => Locked(r, (List<InAppMessageActionRequest> l) => Add(l, new List<InAppMessageActionRequest> { r.BodyAs<InAppMessageActionRequest>() }), null, "inapp-" + action));
             Map("POST", "/v1/inapp/consume", r => Locked(r, (Queue<JObject> q) =>
             {
                 var id = r.BodyAs<InAppMessageActionRequest>().MessageId;
-                if (q.Count > 0 && (string)q.Peek()["Id"] == id)
+                if (q.Count > 0 && (string)q.Peek()["MessageId"] == id)
                     q.Dequeue();
                 return null;
-            }));
+            }, NewInAppQueue));
         }
+
+        private Queue<JObject> NewInAppQueue() => new Queue<JObject>(InAppMessages.Select(m => (JObject)m.DeepClone()));
 
         /// <summary>Runs an action on one piece of the caller's session state under its lock.</summary>
         private static object Locked<T>(ServerRequest r, Func<T, object> action, Func<T> create = null, string key = null) where T : class, new()
@@ -131,17 +145,23 @@ namespace SdkServer
             new DocumentTypeModel { Id = 2, DisplayName = "Short story", CategoryDisplayName = "Creative", StyleString = "SHORTSTORIES" }
         };
 
-        /// <summary>Each document type's readability goal: a Flesch reading ease between 60 and 80.</summary>
-        private static DocumentTypeGoalModel GoalOf(DocumentTypeModel type) => new DocumentTypeGoalModel
+        /// <summary>
+        /// Each document type's readability goal, on the client's scale: the grade level (which it counts from 5) at most
+        /// the grade the type's category aims for, close up to two grades above.
+        /// </summary>
+        private static DocumentTypeGoalModel GoalOf(DocumentTypeModel type)
         {
-            Id = type.Id, DocumentTypeId = type.Id, DisplayName = "Readability",
-            GoalCalculation = DocumentTypeGoalModel.GoalCalculationEnum.FleschKincaid,
-            ComparisonType = DocumentTypeGoalModel.ComparisonTypeEnum.BetweenInclusive,
-            GoalMinBound = 0, GoalMaxBound = 100, GoalLowerBound = 60, GoalUpperBound = 80, GoalLowerCloseBound = 50, GoalUpperCloseBound = 90,
-            DescriptionGood = "Easy to read for " + type.DisplayName + ".",
-            DescriptionTooLow = "Hard to read: use shorter sentences and words.",
-            DescriptionTooHigh = "Very simple: vary sentence length.",
-            IsSummaryOnly = false, Priority = 1, ReportNames = "readability"
-        };
+            var grade = GradeByCategory.TryGetValue(type.CategoryDisplayName ?? "", out var g) ? g : GradeByCategory["General"];
+            return new DocumentTypeGoalModel
+            {
+                Id = type.Id, DocumentTypeId = type.Id, DisplayName = "Readability",
+                GoalCalculation = DocumentTypeGoalModel.GoalCalculationEnum.FleschKincaid,
+                ComparisonType = DocumentTypeGoalModel.ComparisonTypeEnum.LessThanInclusive,
+                GoalMinBound = 5, GoalMaxBound = 18, GoalUpperBound = grade, GoalUpperCloseBound = grade + 2,
+                DescriptionGood = $"Easy to read for {type.DisplayName}: grade {grade} or below.",
+                DescriptionTooHigh = "Hard to read: use shorter sentences and words.",
+                IsSummaryOnly = false, Priority = 1, ReportNames = "readability", HelpId = TextAnalyzer.ArticleOf("readability")
+            };
+        }
     }
 }
