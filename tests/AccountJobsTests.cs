@@ -208,8 +208,8 @@ namespace BrideDor.Tests
         [Fact]
         public async Task EachDocumentTypesGoalAndTheTonesAreEvaluatedFromTheStatsOfTheRealtimeCheck()
         {
+            BrideDorTests.DropCachedDocumentTypes();
             using (var server = new ApiServer().Start())
-            using (new FreshAppData())
             {
                 var cache = await TagsAndHighlightsTests.CheckedInRealtime(server, "Thank you for your kind invitation to the conference next month. " +
                     "We are delighted to attend and would gladly present our recent findings on regional transport planning.");
@@ -251,7 +251,6 @@ namespace BrideDor.Tests
         public void TheSignInPagesRefuseAWrongPasswordAndSetTheCookiesTheLoginDialogReads()
         {
             using (var server = new ApiServer().Start())
-            using (new FreshAppData())
             {
                 server.Users["reader@example.com"] = "secret";
                 PritenoSettings.Instance.PritenoWebsitePathOverride = server.BaseUrl;
