@@ -116,29 +116,6 @@ namespace BrideDor.Tests
             Assert.Equal(new[] { new System.Windows.Rect(53 * 8, 0, 5 * 8, 20), new System.Windows.Rect(0, 20, 8 * 8, 20) }, tag.Range.Positions.Select(p => p.Position));
         }
 
-        // Only the help popup is seen: it records the article it is asked to show.
-        private sealed class HelpPopupSeen : IUserInteractions
-        {
-            public readonly TaskCompletionSource<HelpPageViewModel> Help = new TaskCompletionSource<HelpPageViewModel>();
-            public void HelpPopup(HelpPageViewModel help, System.Windows.Rect helpLocation) => Help.TrySetResult(help);
-            public event EventHandler<HidePopupEventArgs> HidingPopup { add { } remove { } }
-            public event EventHandler RephraseTargetChanged { add { } remove { } }
-            public IOverlaidWindow Window => null;
-            public bool ShowPopupWindow => false;
-            public bool AllowReportIncorrect => false;
-            public bool AllowViewReportForGoal => false;
-            public bool IsMouseOverSuggestionsPopup => false;
-            public IOfficeRange RephraseTarget => null;
-            public void ConfirmWithUser(object message, string caption, Action<bool> onResponse, string primaryButtonText = null, string secondaryButtonText = null) { }
-            public void ShowExclamation(string message, string caption) { }
-            public void ShowSuggestionsPopup(DocTagViewModel docTagViewModel, System.Drawing.Point point) { }
-            public Task ShowRephrasePopupAsync(IRange targetRange, RephraseOptionsBase options, CancellationToken cancellationToken = default) => Task.CompletedTask;
-            public bool PopupIsVisible() => false;
-            public void HidePopup(HidePopupReason reason = HidePopupReason.Other) { }
-            public void ReportIncorrectSuggestion(DocTagViewModel tag, bool moveNext) { }
-            public void NotifyEditorLostFocus() { }
-        }
-
         // The realtime check of a Word document as the add-in runs it against the server stand-in: the checker sends each
         // paragraph through part 001's realtime API and shows the tags (and keeps the statistics) in the tag cache.
         internal static async Task<HighlightTagCache> CheckedInRealtime(ApiServer server, string text, IUserInteractions interactions = null)
@@ -164,7 +141,7 @@ namespace BrideDor.Tests
         public async Task ATagOfTheRealtimeCheckOpensTheHelpArticleOfItsRule()
         {
             using var server = new ApiServer().Start();
-            var popups = new HelpPopupSeen();
+            var popups = new WritingJobsTests.Interactions();
             var cache = await CheckedInRealtime(server, "The cat sat on on the mat.", popups);
             var tag = cache.GetCurrentTagsUnordered().First(t => t.HelpId == "doubledword");
 
@@ -174,6 +151,7 @@ namespace BrideDor.Tests
             BrideDorTests.PointSettingsAt(null, null, null);
 
             Assert.Equal("Doubled word", help?.Title);
+            Assert.Same(MelmeFen.Utils.TaskRunner.Instance.Dispatcher.Thread, popups.HelpThread);
             Assert.Contains("twice in a row", help.Html);
         }
     }

@@ -218,10 +218,11 @@ namespace BrideDor.Tests
             Assert.Equal(SmartTemplatePopupViewState.Error, (await Sparks(analysis)).State);
         }
 
-        // The window's popups as a tag reaches them: report incorrect does what its dialog does, help records its thread.
-        private sealed class Interactions : IUserInteractions
+        // The window's popups as a tag reaches them: report incorrect does what its dialog does, help records its page and thread.
+        internal sealed class Interactions : IUserInteractions
         {
-            public readonly TaskCompletionSource<Thread> HelpShownOn = new TaskCompletionSource<Thread>();
+            public readonly TaskCompletionSource<HelpPageViewModel> Help = new TaskCompletionSource<HelpPageViewModel>();
+            public Thread HelpThread;
             public ReportIncorrectSuggestionViewModel Report;
             public event EventHandler<HidePopupEventArgs> HidingPopup { add { } remove { } }
             public event EventHandler RephraseTargetChanged { add { } remove { } }
@@ -236,15 +237,19 @@ namespace BrideDor.Tests
             public void ShowSuggestionsPopup(DocTagViewModel docTagViewModel, System.Drawing.Point point) { }
             public Task ShowRephrasePopupAsync(IRange targetRange, RephraseOptionsBase options, CancellationToken cancellationToken = default) => Task.CompletedTask;
             public bool PopupIsVisible() => false;
-            public void HelpPopup(HelpPageViewModel help, System.Windows.Rect helpLocation) => HelpShownOn.TrySetResult(Thread.CurrentThread);
+            public void HelpPopup(HelpPageViewModel help, System.Windows.Rect helpLocation)
+            {
+                HelpThread = Thread.CurrentThread;
+                Help.TrySetResult(help);
+            }
             public void HidePopup(HidePopupReason reason = HidePopupReason.Other) { }
             public void ReportIncorrectSuggestion(DocTagViewModel tag, bool moveNext) =>
                 Report = new ReportIncorrectSuggestionViewModel(tag, moveNext, new CorrectionContextExtractor(new WordTextUtils()));
             public void NotifyEditorLostFocus() { }
         }
 
-        private static ExtendedDocTag Goes(long? helpArticleId) => new ExtendedDocTag("goes", 15, 18, "grammar", null, "grammargrammar", "", "",
-            new List<string> { "go", "went" }, "AGREEMENT", Guid.NewGuid().ToString(), false, null, helpArticleId, "Grammar", null, null, null, false, "4242");
+        private static ExtendedDocTag Goes() => new ExtendedDocTag("goes", 15, 18, "grammar", null, "grammargrammar", "", "",
+            new List<string> { "go", "went" }, "AGREEMENT", Guid.NewGuid().ToString(), false, null, null, "Grammar", null, null, null, false, "4242");
 
         [Fact]
         public void SparksOptionsAndTheContinueButtonGetTheTitlesOfTheirFeature()
@@ -269,7 +274,7 @@ namespace BrideDor.Tests
             await TaskRunner.Instance.RunInWordMainThreadAsync(() =>
             {
                 var range = new WordRange(new ManagedDocument(WordApplication.WithDocument("Hi. Me and him goes there ok. Bye.").ActiveDocument, false, "").Range(15, 19));
-                new DocTagViewModel(Goes(null), range, interactions, false, null, null).ReportIncorrectCommand.Execute(null);
+                new DocTagViewModel(Goes(), range, interactions, false, null, null).ReportIncorrectCommand.Execute(null);
             });
             var report = interactions.Report;
             // Under Mono the command's requery (a WPF call) fails once the sentence is read.
@@ -282,21 +287,6 @@ namespace BrideDor.Tests
             var feedback = Stored<Newtonsoft.Json.Linq.JObject>(session).Single();
             Assert.Equal(("Me and him goes there ok. ", 11, 14, "go~went", "AGREEMENT", "grammar"),
                 ((string)feedback["Sentence"], (int)feedback["Start"], (int)feedback["End"], (string)feedback["Suggestions"], (string)feedback["HelpId"], (string)feedback["Report"]));
-        }
-
-        [Fact]
-        public void HelpOfATagOpensOnTheTaskRunnersThread()
-        {
-            using var server = new ApiServer().Start();
-            using var analysis = new Analysis();
-            PointAt(server.BaseUrl, server.AddSession("writer"));
-            server.HelpArticles[77] = new ExtendedHelpModel { Title = "Agreement", Html = "<p>Subject and verb agree.</p>" };
-            var interactions = new Interactions();
-
-            new DocTagViewModel(Goes(77), null, interactions, false, null, analysis.RealtimeApi).HelpCommand.Execute(null);
-
-            Assert.True(interactions.HelpShownOn.Task.Wait(10000));
-            Assert.Same(TaskRunner.Instance.Dispatcher.Thread, interactions.HelpShownOn.Task.Result);
         }
     }
 }
