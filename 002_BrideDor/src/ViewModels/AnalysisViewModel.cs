@@ -10,9 +10,11 @@ using MelmeFen;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Realtime;
 using MelmeFen.UserInteractions;
+using MelmeFen.WordHighlights;
 using PRITENOTextObjectModel;
 using PRITENOOfficeMonitor;
 using PRITENOUtils.Common.MainRibbonMnu;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace BrideDor.ViewModels
 {
@@ -52,6 +54,97 @@ namespace BrideDor.ViewModels
             }
 
             return _currentParagraphBookmark.End;
+        }
+
+        /// <summary>
+        /// Follows the caret in the document's window (Word's, or a mail body's): once the selection moves, the
+        /// suggestion under the caret is selected.
+        /// </summary>
+        public void FollowSelection(ManagedDocument doc, ManagedSelection sel)
+        {
+            if (!SelectionChangeTracking)
+            {
+                return;
+            }
+
+            var newSelStart = sel.Start;
+
+            var newParaEnd = -1;
+            try
+            {
+                newParaEnd = GetCurrentParagraphEnd(doc);
+            }
+            catch
+            {
+                using (var paragraphs = sel.Paragraphs)
+                using (var paragraph = paragraphs.First)
+                {
+                    if (paragraph != null)
+                    {
+                        using (var paragraphRange = paragraph.Range)
+                        {
+                            newParaEnd = paragraphRange.End;
+                        }
+                    }
+                }
+            }
+
+            int newDocEnd;
+            using (var content = doc.Content)
+            {
+                newDocEnd = content.End;
+            }
+
+            int prevSelStart = SelectionStart;
+            int prevParaEnd = CurrentParagraphEnd;
+            int prevDocEnd = DocumentEnd;
+
+            if (newSelStart != prevSelStart ||
+                newParaEnd != prevParaEnd ||
+                newDocEnd != prevDocEnd)
+            {
+                SelectionStart = newSelStart;
+                CurrentParagraphEnd = newParaEnd;
+                DocumentEnd = newDocEnd;
+
+                if (prevSelStart != -1)
+                {
+                    HandleSelectionChange(sel);
+                }
+            }
+        }
+
+        private void HandleSelectionChange(ManagedSelection selection)
+        {
+            if (selection.StoryType != Word.WdStoryType.wdMainTextStory)
+            {
+                return;
+            }
+
+            var end = selection.End;
+            if (selection.Start == end)
+            {
+                try
+                {
+                    // Avoid re-resolving the same tag
+                    if (SidebarVM != null)
+                    {
+                        var currTagRange = CurrentTag?.Range?.GetRange();
+                        if (currTagRange?.End == end)
+                        {
+                            return;
+                        }
+                    }
+                }
+                catch
+                {
+                }
+
+                using (var range = selection.Range)
+                {
+                    SetCurrentPosition(new WordRange(range, true, ""), false);
+                }
+            }
         }
 
         public override void LoadDocumentTypeData(IDocument doc)

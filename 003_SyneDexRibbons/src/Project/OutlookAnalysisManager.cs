@@ -20,7 +20,6 @@ using PRITENOOfficeMonitor;
 using PRITENOUtils.Common.MainRibbonMnu;
 using LanguageFilter = MelmeFen.WordHighlights.LanguageFilter;
 using WordCloudRequest = TelroRia.SDK.Model.WordCloudRequest;
-using Word = Microsoft.Office.Interop.Word;
 
 namespace SyneDex.Project
 {
@@ -108,50 +107,7 @@ namespace SyneDex.Project
         /// <summary>Follows the caret in the mail body as Word's analysis manager does: the suggestion under it is selected.</summary>
         public void CheckSelectionChange(ManagedSelection sel)
         {
-            var vm = VM;
-            if (vm is not { SelectionChangeTracking: true })
-            {
-                return;
-            }
-
-            var start = sel.Start;
-            var paragraphEnd = -1;
-            try
-            {
-                paragraphEnd = vm.GetCurrentParagraphEnd(_doc);
-            }
-            catch
-            {
-                using (var paragraphs = sel.Paragraphs)
-                using (var paragraph = paragraphs.First)
-                using (var paragraphRange = paragraph?.Range)
-                {
-                    paragraphEnd = paragraphRange?.End ?? -1;
-                }
-            }
-
-            int documentEnd;
-            using (var content = _doc.Content)
-            {
-                documentEnd = content.End;
-            }
-
-            var previousStart = vm.SelectionStart;
-            if (start == previousStart && paragraphEnd == vm.CurrentParagraphEnd && documentEnd == vm.DocumentEnd)
-            {
-                return;
-            }
-
-            vm.SelectionStart = start;
-            vm.CurrentParagraphEnd = paragraphEnd;
-            vm.DocumentEnd = documentEnd;
-            if (previousStart != -1 && start == sel.End && sel.StoryType == Word.WdStoryType.wdMainTextStory)
-            {
-                using (var range = sel.Range)
-                {
-                    vm.SetCurrentPosition(new WordRange(range, true, ""), false);
-                }
-            }
+            VM?.FollowSelection(_doc, sel);
         }
 
         public void ToggleRealtime()
