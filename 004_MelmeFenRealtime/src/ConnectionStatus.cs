@@ -6,8 +6,8 @@ namespace MelmeFen.Realtime
         Slow,
         ConnectionUnstable,
         InvalidCredentials,
-        Unauthorized,
+        Unauthorized = InvalidCredentials,
         ClosedByServer,
-        Error
+        Error = ConnectionUnstable
     }
 }

@@ -11,7 +11,7 @@ namespace MelmeFen.ViewModels.Interfaces
         DocumentEmpty,
         Fault,
         AuthorizationFailure,
-        Unauthorized,
+        Unauthorized = AuthorizationFailure,
         LoginRequired
     }
 }
