@@ -102,18 +102,24 @@ namespace BrideDor.Tests
         [Fact]
         public void ATagsRangeIsMeasuredLineByLineInTheWordWindowsLayout()
         {
-            // The second paragraph wraps after "onto " (60 characters to a line); the first line is scrolled away.
-            var app = WordApplication.WithDocument("Title.\rThe checker underlines words that wrap from one line onto the next line here.");
+            // The second paragraph wraps after "onto " (60 characters to a line); the first line is scrolled away, and the
+            // last paragraph lies below the lines the window shows.
+            var app = WordApplication.WithDocument("Title.\rThe checker underlines words that wrap from one line onto the next line here."
+                                                   + string.Concat(Enumerable.Repeat("\rLine.", WordWindow.LinesShown)) + "\rFar away.");
             var wrapper = new WordDocumentWrapper(new ManagedDocument(app.ActiveDocument, false, ""), null, false);
-            var block = wrapper.GetBlocks()[1];
-            var tag = new HighlightTagCache(null, null, false).ApplyHighlights(wrapper.GetDocumentRange(block), new[] { Tag("onto the next", 53) },
-                block.GetInfo().Text, true, new Dictionary<string, ApiTextStat>(), null, null)[0];
+            var blocks = wrapper.GetBlocks();
+            DocTagViewModel TagOf(IDocumentBlock block, ExtendedDocTag shown) => new HighlightTagCache(null, null, false).ApplyHighlights(
+                wrapper.GetDocumentRange(block), new[] { shown }, block.GetInfo().Text, true, new Dictionary<string, ApiTextStat>(), null, null)[0];
+            var tag = TagOf(blocks[1], Tag("onto the next", 53));
+            var far = TagOf(blocks[blocks.Count - 1], Tag("away", 4));
             var window = (WordWindow)app.ActiveWindow;
             window.ScrollLine = 1;
 
-            ((WordRange)tag.Range).UpdatePositions(window, new System.Windows.Point(WordWindow.TextLeft, WordWindow.TextTop), new System.Windows.Vector(1, 1));
+            foreach (var measured in new[] { tag, far })
+                ((WordRange)measured.Range).UpdatePositions(window, new System.Windows.Point(WordWindow.TextLeft, WordWindow.TextTop), new System.Windows.Vector(1, 1));
 
             Assert.Equal(new[] { new System.Windows.Rect(53 * 8, 0, 5 * 8, 20), new System.Windows.Rect(0, 20, 8 * 8, 20) }, tag.Range.Positions.Select(p => p.Position));
+            Assert.Empty(far.Range.Positions);
         }
 
         // The realtime check of a Word document as the add-in runs it against the server stand-in: the checker sends each

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ManagedOffice;
 using MelmeFen.HighlightsOverlay;
 using MelmeFen.Office;
@@ -134,6 +135,7 @@ namespace MelmeFen.WordHighlights
         /// <summary>
         /// Measures the range's lines through Word's window, word by word, one rectangle per line: AbsolutePosition in
         /// screen pixels, Position on the overlay whose top-left is at origin (screen pixels) with scale pixels per unit.
+        /// A range off the screen has no positions.
         /// </summary>
         public void UpdatePositions(Window window, System.Windows.Point origin, System.Windows.Vector scale)
         {
@@ -144,7 +146,16 @@ namespace MelmeFen.WordHighlights
                 using (var part = new ManagedRange(word, true))
                 {
                     part.ManagedObject.SetRange(Math.Max(part.Start, start), Math.Min(part.End, end));
-                    window.GetPoint(out var left, out var top, out var width, out var height, part.ManagedObject);
+                    int left, top, width, height;
+                    try
+                    {
+                        window.GetPoint(out left, out top, out width, out height, part.ManagedObject);
+                    }
+                    catch (COMException)
+                    {
+                        // Word measures only what is on the screen: a part off it gets no rectangle.
+                        continue;
+                    }
                     var rect = new System.Windows.Rect(left, top, width, height);
                     if (lines.Count > 0 && lines[lines.Count - 1].Top == top)
                     {

@@ -144,12 +144,15 @@ namespace HostStandIns.Word
         /// <summary>The first line shown.</summary>
         public int ScrollLine { get; set; }
 
-        /// <summary>The screen rectangle of a range: its part of a line, or the full width of the lines it runs over.</summary>
+        /// <summary>The screen rectangle of a range: its part of a line, or the full width of the lines it runs over.
+        /// A range not wholly on the lines shown raises an error, as Word's does.</summary>
         public void GetPoint(out int ScreenPixelsLeft, out int ScreenPixelsTop, out int ScreenPixelsWidth, out int ScreenPixelsHeight, object obj)
         {
             var span = (TextSpan)obj;
             var starts = span.Doc.LineStarts(CharsPerLine);
             int first = LineOf(starts, span.S), last = LineOf(starts, Math.Max(span.S, span.E - 1));
+            if (first < ScrollLine || last >= ScrollLine + LinesShown)
+                throw new System.Runtime.InteropServices.COMException("The range is not on the screen.");
             ScreenPixelsLeft = TextLeft + (first == last ? (span.S - starts[first]) * CharWidth : 0);
             ScreenPixelsTop = TextTop + (first - ScrollLine) * LineHeight;
             ScreenPixelsWidth = (first == last ? span.E - span.S : CharsPerLine) * CharWidth;
