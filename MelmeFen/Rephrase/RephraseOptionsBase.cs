@@ -5,7 +5,8 @@ namespace MelmeFen.Rephrase
 {
     /// <summary>
     /// What a rephrase popup works on: the user's selection and the analysis it belongs to.
-    /// Disposing the options releases the selection range.
+    /// Disposing the options releases the selection range on its task runner, after what is already queued there: the
+    /// popup's target may be the same range, and an edit of it queued before the popup closed still runs on it.
     /// </summary>
     public abstract class RephraseOptionsBase : IDisposable
     {
@@ -15,8 +16,9 @@ namespace MelmeFen.Rephrase
 
         public virtual void Dispose()
         {
-            Selection?.Dispose();
+            var selection = Selection;
             Selection = null;
+            selection?.TaskRunner.BeginInvoke(selection.Dispose);
         }
     }
 }
