@@ -16,7 +16,8 @@ namespace MelmeFen.HighlightsOverlay
 {
     /// <summary>
     /// A transparent WPF window laid over the text area of a document window, drawing the highlighted tags of the
-    /// cache under their text (measured through the editor) and passing clicks on them, and on the text, to the tags.
+    /// cache under their text (measured through the editor), and the window's rephrase target in the style set on it,
+    /// and passing clicks on them, and on the text, to the tags.
     /// The window is made when it is first shown.
     /// </summary>
     public class HighlightOverlay : HighlightOverlayBase
@@ -42,6 +43,10 @@ namespace MelmeFen.HighlightsOverlay
             _interactions = interactions;
             Key = key;
             _tagCache.VisibleTagsUpdated += OnVisibleTagsUpdated;
+            if (_interactions != null)
+            {
+                _interactions.RephraseTargetChanged += OnVisibleTagsUpdated;
+            }
             documentWindow.Deactivated += OnDocumentWindowDeactivated;
             if (documentWindow is BaseNativeWindow native)
             {
@@ -123,7 +128,8 @@ namespace MelmeFen.HighlightsOverlay
             _hidden = false;
             Create();
             PlaceOverEditor();
-            foreach (var range in _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked))
+            foreach (var range in _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked)
+                                           .Concat(new[] { _interactions?.RephraseTarget }.OfType<WordRange>()))
             {
                 Measure(range);
             }
@@ -142,14 +148,15 @@ namespace MelmeFen.HighlightsOverlay
             _redraw.Debounce(100, _ => TaskRunner.Instance.BeginInvoke(ForceRedrawAndShow, false));
         }
 
-        /// <summary>The highlighted tags to draw: marked ranges with measured lines.</summary>
+        /// <summary>The highlighted tags to draw: marked ranges with measured lines, and the rephrase target once measured.</summary>
         internal IEnumerable<WordRange> GetDrawnRanges()
         {
             if (_hidden || !_showTags)
             {
                 return Enumerable.Empty<WordRange>();
             }
-            return _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked && x.Positions != null);
+            return _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked && x.Positions != null)
+                            .Concat(new[] { _interactions?.RephraseTarget }.OfType<WordRange>().Where(x => x.Positions != null));
         }
 
         internal void OnMouseDown(Point point)
@@ -206,6 +213,10 @@ namespace MelmeFen.HighlightsOverlay
         public override void Dispose()
         {
             _tagCache.VisibleTagsUpdated -= OnVisibleTagsUpdated;
+            if (_interactions != null)
+            {
+                _interactions.RephraseTargetChanged -= OnVisibleTagsUpdated;
+            }
             DocumentWindow.Deactivated -= OnDocumentWindowDeactivated;
             if (DocumentWindow is BaseNativeWindow native)
             {
