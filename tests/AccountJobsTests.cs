@@ -67,7 +67,8 @@ namespace BrideDor.Tests
                 Assert.Null(await Check("Some text."));
 
                 Assert.Equal(new[] { ("on on", 12) }, result.Tags.Select(t => (t.Text, t.StartPos)));
-                Assert.Equal(new[] { "InvalidCredentials", "ConnectionUnstable" }, statuses.Select(x => x.ToString()));
+                // The banner's template selector knows these statuses as Unauthorized and Error.
+                Assert.Equal(new[] { ConnectionStatus.Unauthorized, ConnectionStatus.Error }, statuses.ToArray());
             }
         }
 
