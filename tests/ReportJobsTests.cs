@@ -144,6 +144,10 @@ namespace BrideDor.Tests
             var bytes = File.ReadAllBytes(await Regenerate(vm));
             Assert.True(bytes.Length > 100);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+            // Save downloads it again, from under the service base path (a 404 throws).
+            var saved = Path.GetTempFileName();
+            vm.CmdSaveImage.Execute(saved);
+            Assert.Equal(bytes, File.ReadAllBytes(saved));
 
             using (var content = doc.Content)
                 content.Text = " ";

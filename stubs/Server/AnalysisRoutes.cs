@@ -37,9 +37,11 @@ namespace SdkServer
             });
             Map("POST", "/v1/inspiration", r => Reports.Inspiration(r.BodyAs<InspirationAnalysisRequest>()));
             Map("POST", "/v1/wordcloud", r => WordCloud(r.BodyAs<WordCloudRequest>()));
-            Map("GET", "/wordcloud/{name}", r => _wordCloudImages.TryGetValue(r.PathParams["name"], out var image)
-                ? new HttpResult(200, image, "image/jpeg")
-                : throw new HttpError(404, "No such image"), Access.Anonymous);
+            // The image is shown from the website's root and saved from under the service base path.
+            foreach (var root in new[] { "", "/en/Appclick/Office" })
+                Map("GET", root + "/wordcloud/{name}", r => _wordCloudImages.TryGetValue(r.PathParams["name"], out var image)
+                    ? new HttpResult(200, image, "image/jpeg")
+                    : throw new HttpError(404, "No such image"), Access.Anonymous);
         }
 
         public static TextAnalysisResponse AnalyzeText(TextAnalysisRequest request)
@@ -101,7 +103,7 @@ namespace SdkServer
                 throw new HttpError(400, "The text has no words");
             var name = Guid.NewGuid().ToString("N") + ".jpg";
             _wordCloudImages[name] = WordCloudRenderer.Render(words, request);
-            return new AsyncResponseWordCloudResponse { Result = new WordCloudResponse { Url = "wordcloud/" + name } };
+            return new AsyncResponseWordCloudResponse { Result = new WordCloudResponse { Url = "/wordcloud/" + name } };
         }
     }
 
