@@ -31,7 +31,11 @@ namespace MiviDor
                 DoAction(EnumMainRibbonActions.CRITIQUE, null, "critique", ProductMetricsLocation.StoryEdit);
 
             ReportLoader = new ReportHistoryItemLoader(new IntPtr(_docWin.Hwnd));
-            ReportLoader.ReportDocked += (s, e) => vm.DockedReport = ReportLoader.Report;
+            ReportLoader.ReportDocked += (s, e) =>
+            {
+                vm.DockedReport = ReportLoader.Report;
+                _taskPaneManager.ShowTaskPane(_taskPane.Pane, vm, true);
+            };
             ReportLoader.BackRequested += (s, e) => vm.DockedReport = null;
             vm.OpenReportHistoryItemRequested += (s, item) => ReportLoader.LoadReport(item);
         }
