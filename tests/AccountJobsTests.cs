@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using BrideDor.Goals;
@@ -100,7 +101,7 @@ namespace BrideDor.Tests
         }
 
         [Fact]
-        public async Task StoredReportsAreListedDiscardedAndOpenedAndA401AsksForLogin()
+        public async Task StoredReportsAreListedDiscardedOpenedAndDockedAndA401AsksForLogin()
         {
             BrideDorTests.EnsureMainThread();
             var viewed = new TaskCompletionSource<MarkedAsViewedMessage>();
@@ -120,8 +121,14 @@ namespace BrideDor.Tests
 
                 Assert.Equal(novel.BlobName, (await Within(viewed.Task)).Item.BlobName);
                 Assert.Equal(new[] { "Draft", "Novel" }, items.Select(x => x.Name));
-                Assert.Equal("<p>Your novel</p>", report.Content);
+                Assert.StartsWith("<p>Your novel</p>", report.Content);
                 Assert.True(items[0].IsViewed && draft.IsViewed && novel.IsViewed);
+                // The page's button posts, through the web view, the message that docks the report.
+                var posted = Regex.Match(report.Content, @"<button onclick='window\.chrome\.webview\.postMessage\((.+?)\)'>").Groups[1].Value;
+                var docked = 0;
+                report.Docked += (s, e) => docked++;
+                report.ProcessMessage(posted);
+                Assert.True(report.IsDocked && docked == 1);
 
                 var refused = StoredReport(novel.BlobName);
                 BrideDorTests.PointSettingsAt(server.BaseUrl, session.Id + 100, "stale");

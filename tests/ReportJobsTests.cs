@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using BrideDor.PwaService;
 using BrideDor.Utils;
@@ -209,7 +210,7 @@ namespace BrideDor.Tests
             await MelmeFen.Utils.TaskRunner.Instance.RunInWordMainThreadAsync(report.LoadReportAsync).Unwrap();
 
             Assert.Equal(("A garden path.", SummaryReportKind.Critique), (item.Name, item.ReportKind));
-            Assert.Equal(critique.Html, report.Content);
+            Assert.Equal(critique.Html, Regex.Replace(report.Content, "<button.*</button>", ""));
         }
     }
 }

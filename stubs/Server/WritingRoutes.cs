@@ -72,7 +72,7 @@ namespace SdkServer
             }));
             Map("POST", "/v1/reporthistory/contents", r => Locked(r, (ReportArchive a) =>
                 a.Html.TryGetValue(r.BodyAs<ReportHistoryItemRequest>().BlobName ?? "", out var html)
-                    ? new ReportHistoryItemContents { Html = html }
+                    ? new ReportHistoryItemContents { Html = WithDockButton(html) }
                     : throw new HttpError(404, "No such report")));
 
             // A manuscript report is paid for with AI credits, and the plan has none.
@@ -94,6 +94,14 @@ namespace SdkServer
                 archive.Html[item.BlobName] = html;
                 return item;
             }
+        }
+
+        /// <summary>A stored report's page carries a button that docks it in the sidebar: it posts the message the add-in's report view handles.</summary>
+        private static string WithDockButton(string html)
+        {
+            var end = html.LastIndexOf("</body>", StringComparison.OrdinalIgnoreCase);
+            return html.Insert(end < 0 ? html.Length : end,
+                "<button onclick='window.chrome.webview.postMessage({\"type\":\"html-report-collapse-to-sidebar\"})'>Dock in sidebar</button>");
         }
 
         private static object Each(ReportArchive archive, IEnumerable<(long Id, string Value)> changes, Action<ReportHistoryItem, string> apply)
