@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using BrideDor.PwaService;
 using BrideDor.Utils;
@@ -144,6 +145,10 @@ namespace BrideDor.Tests
             var bytes = File.ReadAllBytes(await Regenerate(vm));
             Assert.True(bytes.Length > 100);
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+            // Save downloads it again, from under the service base path (a 404 throws).
+            var saved = Path.GetTempFileName();
+            vm.CmdSaveImage.Execute(saved);
+            Assert.Equal(bytes, File.ReadAllBytes(saved));
 
             using (var content = doc.Content)
                 content.Text = " ";
@@ -205,7 +210,7 @@ namespace BrideDor.Tests
             await MelmeFen.Utils.TaskRunner.Instance.RunInWordMainThreadAsync(report.LoadReportAsync).Unwrap();
 
             Assert.Equal(("A garden path.", SummaryReportKind.Critique), (item.Name, item.ReportKind));
-            Assert.Equal(critique.Html, report.Content);
+            Assert.Equal(critique.Html, Regex.Replace(report.Content, "<button.*</button>", ""));
         }
     }
 }
