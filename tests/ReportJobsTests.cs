@@ -201,6 +201,7 @@ namespace BrideDor.Tests
         [Fact]
         public async Task ACritiqueIsFiledInTheReportHistoryAndOpensFromIt()
         {
+            BrideDorTests.EnsureMainThread();
             using var server = new ApiServer().Start();
             PointAt(server.BaseUrl, server.AddSession("writer"));
             var critique = await PwaApiFactory.CritiqueApi().PostAsync(new CritiqueAnalysisRequest(Text, true));
