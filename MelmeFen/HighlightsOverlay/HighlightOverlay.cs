@@ -128,8 +128,7 @@ namespace MelmeFen.HighlightsOverlay
             _hidden = false;
             Create();
             PlaceOverEditor();
-            foreach (var range in _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked)
-                                           .Concat(new[] { _interactions?.RephraseTarget }.OfType<WordRange>()))
+            foreach (var range in GetShownRanges())
             {
                 Measure(range);
             }
@@ -148,15 +147,20 @@ namespace MelmeFen.HighlightsOverlay
             _redraw.Debounce(100, _ => TaskRunner.Instance.BeginInvoke(ForceRedrawAndShow, false));
         }
 
-        /// <summary>The highlighted tags to draw: marked ranges with measured lines, and the rephrase target once measured.</summary>
+        /// <summary>The ranges to draw: the marked tags' ranges and the rephrase target, once measured.</summary>
         internal IEnumerable<WordRange> GetDrawnRanges()
         {
             if (_hidden || !_showTags)
             {
                 return Enumerable.Empty<WordRange>();
             }
-            return _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked && x.Positions != null)
-                            .Concat(new[] { _interactions?.RephraseTarget }.OfType<WordRange>().Where(x => x.Positions != null));
+            return GetShownRanges().Where(x => x.Positions != null);
+        }
+
+        private IEnumerable<WordRange> GetShownRanges()
+        {
+            return _tagCache.GetCurrentTagsUnordered().Select(x => x.Range).OfType<WordRange>().Where(x => x.IsMarked)
+                            .Concat(new[] { _interactions?.RephraseTarget }.OfType<WordRange>());
         }
 
         internal void OnMouseDown(Point point)
