@@ -149,6 +149,7 @@ namespace BrideDor.Tests
             var saved = Path.GetTempFileName();
             vm.CmdSaveImage.Execute(saved);
             Assert.Equal(bytes, File.ReadAllBytes(saved));
+            File.Delete(saved);
 
             using (var content = doc.Content)
                 content.Text = " ";
