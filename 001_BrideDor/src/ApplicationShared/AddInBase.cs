@@ -284,7 +284,7 @@ namespace BrideDor.ApplicationShared
             if (!isHandled)
             {
 
-                var o = GetOfficeWindowForDocument();
+                var o = GetOfficeWindowForDocument() ?? GetOfficeWindowForDocumentInternal();
 
                 var progress = new SpinnerProgress(o.GetHwnd(), v => { });
 
@@ -463,7 +463,7 @@ namespace BrideDor.ApplicationShared
                      TaskRunner.Instance.RunInWordMainThreadAsync(() =>
                     {
                         vm = new SummaryReportViewModel();
-                        _summary2nWin = new WinSummaryReport(GetOfficeWindowForDocument().GetHwnd());
+                        _summary2nWin = new WinSummaryReport((GetOfficeWindowForDocument() ?? GetOfficeWindowForDocumentInternal()).GetHwnd());
                         _summary2nWin.Topmost = false;
                         _summary2nWin.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         _summary2nWin.Width = 1100;
@@ -753,8 +753,8 @@ namespace BrideDor.ApplicationShared
                     if (vm != null)
                     {
                         StopRealtime(vm, activeDoc);
+                        vm.SelectionChangeTracking = false;
                     }
-                    vm.SelectionChangeTracking = false;
 
                     _taskPaneManager.RemoveTaskPane(this.GetTaskPaneKey(activeDoc));
                 }
