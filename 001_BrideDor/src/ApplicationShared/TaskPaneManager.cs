@@ -287,7 +287,7 @@ namespace BrideDor.ApplicationShared
                 {
                     using (var activeWindow = doc.ActiveWindow)
                     {
-                        if (tp.Window == activeWindow.ManagedObject && tp.Visible)
+                        if (activeWindow != null && tp.Window == activeWindow.ManagedObject && tp.Visible)
                         {
                             tp.Visible = false;
                         }
