@@ -49,7 +49,7 @@ namespace BrideDor.Goals
 
             if (RawValue <= Goal.GoalLowerBound)
             {
-                return (RawValue - Goal.GoalLowerBound) / (Goal.GoalLowerBound - Goal.GoalMinBound);
+                return (RawValue - Goal.GoalMinBound) / (Goal.GoalLowerBound - Goal.GoalMinBound);
             }
 
             if (RawValue >= Goal.GoalUpperBound)
