@@ -74,7 +74,7 @@ namespace BrideDor.Help
                     VideoUrl        = oHelp.VideoUrl
                 };
 
-                _helpPagesCache[helpId] = htmlHelpPage;
+                _helpPagesCache[helpId] = string.IsNullOrWhiteSpace(htmlHelpPage.Title) ? null : htmlHelpPage;
 
                 if (htmlHelpPage == null || string.IsNullOrWhiteSpace(htmlHelpPage.Title))
                 {
