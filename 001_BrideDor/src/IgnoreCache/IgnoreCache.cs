@@ -46,11 +46,13 @@ namespace BrideDor.IgnoreCache
         /// <returns>hash that is filename safe</returns>
         private static string GetFileNameHash(string documentName)
         {
-            MD5CryptoServiceProvider crypto = new MD5CryptoServiceProvider();
-            byte[] documentNameBytes = Encoding.UTF8.GetBytes(documentName);
-            byte[] hashBytes = crypto.ComputeHash(documentNameBytes);
-            var hash = BitConverter.ToString(hashBytes, 0, hashBytes.Length).Replace("-", "");
-            return hash;
+            using (MD5CryptoServiceProvider crypto = new MD5CryptoServiceProvider())
+            {
+                byte[] documentNameBytes = Encoding.UTF8.GetBytes(documentName);
+                byte[] hashBytes = crypto.ComputeHash(documentNameBytes);
+                var hash = BitConverter.ToString(hashBytes, 0, hashBytes.Length).Replace("-", "");
+                return hash;
+            }
         }
         /// <summary>
         /// Save the items that are ignored so that they can be retrieved
