@@ -77,7 +77,8 @@ namespace BrideDor.InlineAssistant
 
         private void OnFeatureStateChanged(FeatureStateChangedMessage message)
         {
-            if (message.FeatureName != Constants.SnippetFeatureName)
+            if (message.FeatureName != Constants.SnippetFeatureName &&
+                message.FeatureName != Constants.TermBaseFeatureName)
             {
                 return;
             }
