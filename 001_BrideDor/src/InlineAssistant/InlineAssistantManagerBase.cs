@@ -226,6 +226,11 @@ namespace BrideDor.InlineAssistant
 
         private void UpdateIsEnabled()
         {
+            if (_disposed)
+            {
+                return;
+            }
+
             IsEnabled = _settings.TextExpansionOn;
         }
 
