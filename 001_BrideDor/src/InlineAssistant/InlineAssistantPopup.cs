@@ -430,6 +430,12 @@ namespace BrideDor.InlineAssistant
             ViewModel.Reset();
 
             var docWindow = GetActiveWindowFunc();
+            if (docWindow == null)
+            {
+                End();
+                return;
+            }
+
             var caretRect = await docWindow.TextTaskRunner.InvokeAsync(docWindow.GetCaretPosition, cancellationToken);
             if (cancellationToken.IsCancellationRequested)
             {
