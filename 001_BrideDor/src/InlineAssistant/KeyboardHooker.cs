@@ -139,9 +139,9 @@ namespace BrideDor.InlineAssistant
         {
             try
             {
-                // Only messages reported with the no-remove flag (0) are examined. Messages
-                // reported as removed pass straight on.
-                if (code == Win32Api.HC_ACTION && (int) wParam == PmNoRemove)
+                // Only messages reported as removed are examined. Messages only peeked with the
+                // no-remove flag (0) pass straight on.
+                if (code == Win32Api.HC_ACTION && (int) wParam != PmNoRemove)
                 {
                     MSG m = (MSG) Marshal.PtrToStructure(lParam, typeof(MSG));
                     if (m.message == (int) Win32Api.Message.WM_CHAR && IsFocusInDocumentTextEditor())
