@@ -41,6 +41,7 @@ namespace BrideDor.InlineAssistant.Snippet
         {
             if (string.IsNullOrEmpty(FullText))
             {
+                Text = string.Empty;
                 return;
             }
 
