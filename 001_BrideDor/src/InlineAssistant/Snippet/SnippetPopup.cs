@@ -122,7 +122,7 @@ namespace BrideDor.InlineAssistant.Snippet
 
         private void OnTimerTick(object state)
         {
-            ReloadItems();
+            ReloadItems().ContinueWith(t => PRITENOOfficeMonitor.GlobalExceptionHandler.LogError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }
