@@ -106,10 +106,10 @@ namespace BrideDor.PwaService
 
         private void OnLoadUserCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Error is ApiException { ErrorCode: 401 })
+            if (e.Error is ApiException { ErrorCode: 401 } && Session is { } session)
             {
                 // Only an HTTP 401 invalidates the session; other load errors leave it usable.
-                Session.IsInvalid = true;
+                session.IsInvalid = true;
             }
         }
 
