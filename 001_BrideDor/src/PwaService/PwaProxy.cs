@@ -61,9 +61,10 @@ namespace BrideDor.PwaService
                     case ProxyType.ManualUrl:
                         try
                         {
-                            // If WinHTTP finds no proxy the helper returns null, new Uri throws,
+                            // If WinHTTP finds no proxy the helper returns null, building the Uri throws,
                             // the error is logged and Proxy stays null.
-                            Proxy = new WebProxy(new Uri(GetProxyForUrlUsingPac("https://destination.example", settings.ManualProxyUrl)));
+                            string pacProxy = GetProxyForUrlUsingPac("https://destination.example", settings.ManualProxyUrl);
+                            Proxy = new WebProxy(new Uri(pacProxy.Contains("://") ? pacProxy : "http://" + pacProxy));
                         }
                         catch(Exception e)
                         {
@@ -114,6 +115,7 @@ namespace BrideDor.PwaService
                     DestinationUrl,ref AutoProxyOptions,ref ProxyInfo);
             }
             
+            int lastError = Marshal.GetLastWin32Error();
             PInvoke.WinHttpCloseHandle(handle);
 
             if (result)
@@ -124,7 +126,7 @@ namespace BrideDor.PwaService
             }
             else
             {
-                Console.WriteLine("Error: {0}", Marshal.GetLastWin32Error());
+                Console.WriteLine("Error: {0}", lastError);
             }
             return null;           
         }
