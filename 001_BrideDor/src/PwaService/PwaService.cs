@@ -90,10 +90,10 @@ namespace BrideDor.PwaService
                 {
                     req.Proxy = PwaProxy.Instance.Proxy;
                 }
-                if (req.Proxy != null)
+                if (req.Proxy != null && req.Proxy.Credentials == null)
                 {
-                    // Whichever proxy the request ends up with is given the current Windows user's
-                    // credentials, replacing any set earlier on that proxy object.
+                    // A proxy without credentials of its own is given the current Windows user's
+                    // credentials; credentials already set on that proxy object are kept.
                     req.Proxy.Credentials = CredentialCache.DefaultCredentials;
                 }
                 // This is a process-wide setting, so it affects every later
