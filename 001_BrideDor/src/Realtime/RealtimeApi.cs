@@ -61,12 +61,13 @@ namespace BrideDor.Realtime
 
             lock (_liveConnections)
             {
-                slow = _liveConnections.Any(x => x.IsSlow());
+                slow = _liveConnections.Any(x => x.IsSlow()) && _connectionStatus == ConnectionStatus.Ok;
+                if (slow)
+                    _connectionStatus = ConnectionStatus.Slow;
             }
 
-            if (slow && _connectionStatus == ConnectionStatus.Ok)
+            if (slow)
             {
-                _connectionStatus = ConnectionStatus.Slow;
                 OnConnectionStatusChanged?.Invoke(this, ConnectionStatus.Slow);
             }
         }
@@ -110,24 +111,38 @@ namespace BrideDor.Realtime
             {
                 analysisResult = await _instance.AnalyzeAsync(analysisRequest);
 
-                if (_connectionStatus != ConnectionStatus.Ok)
+                bool changed;
+                lock (_liveConnections)
                 {
+                    _liveConnections.Remove(connection);
+                    changed = _connectionStatus != ConnectionStatus.Ok;
                     _connectionStatus = ConnectionStatus.Ok;
-                    OnConnectionStatusChanged?.Invoke(this, _connectionStatus);
+                }
+
+                if (changed)
+                {
+                    OnConnectionStatusChanged?.Invoke(this, ConnectionStatus.Ok);
                 }
             }
             catch (Exception ex) // Failed to complete request
             {
+                ConnectionStatus status;
                 if(ex is ApiException apiException && apiException.ErrorCode == (int)HttpStatusCode.Unauthorized)
                 {
-                    _connectionStatus = ConnectionStatus.InvalidCredentials;
+                    status = ConnectionStatus.InvalidCredentials;
                 }
                 else
                 {
-                    _connectionStatus = ConnectionStatus.ConnectionUnstable;
+                    status = ConnectionStatus.ConnectionUnstable;
+                }
+
+                lock (_liveConnections)
+                {
+                    _liveConnections.Remove(connection);
+                    _connectionStatus = status;
                 }
                     
-                OnConnectionStatusChanged?.Invoke(this, _connectionStatus);
+                OnConnectionStatusChanged?.Invoke(this, status);
                 return null;
             }
             finally
