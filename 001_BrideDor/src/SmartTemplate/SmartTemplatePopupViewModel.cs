@@ -353,6 +353,7 @@ namespace BrideDor.SmartTemplate
             }
             catch (OperationCanceledException)
             {
+                State = SmartTemplatePopupViewState.Error;
             }
             catch (Exception e)
             {
