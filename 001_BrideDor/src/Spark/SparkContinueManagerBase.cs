@@ -226,7 +226,17 @@ public abstract class SparkContinueManagerBase : IDisposable
             return;
         }
 
-        Rect caretPos = await SynchronizationContextHelper.WithUIContext(GetCaretPosition());
+        _isOptionsPopupOpen = true;
+        Rect caretPos;
+        try
+        {
+            caretPos = await SynchronizationContextHelper.WithUIContext(GetCaretPosition());
+        }
+        catch
+        {
+            _isOptionsPopupOpen = false;
+            throw;
+        }
         var popup = new SparkContinueOptionsListPopup(AnalysisContext, HighlightWindow, GetCaretPosition);
         popup.IsOpenChanged += (sender, e) =>
         {
