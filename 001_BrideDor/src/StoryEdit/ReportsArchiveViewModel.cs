@@ -224,6 +224,7 @@ namespace BrideDor.StoryEdit
         public void OnOpen()
         {
             Reset();
+            _refreshTimer.IsEnabled = _autoRefresh;
             LoadAsync();
         }
 
@@ -232,6 +233,7 @@ namespace BrideDor.StoryEdit
         /// </summary>
         public void OnClose()
         {
+            _refreshTimer.Stop();
             Reset();
         }
 
@@ -344,6 +346,7 @@ namespace BrideDor.StoryEdit
                 try
                 {
                     var result = await SynchronizationContextHelper.WithUIContext(GetHistoryItemsAsync(ct));
+                    ct.ThrowIfCancellationRequested();
                     if (_items.Count == 0)
                     {
                         using (_items.BeginBulkOperation())
