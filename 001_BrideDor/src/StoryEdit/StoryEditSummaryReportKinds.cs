@@ -13,6 +13,7 @@ using BrideDor.FeatureGate;
 using BrideDor.Messages;
 using BrideDor.PwaService;
 using BrideDor.ViewModels.SummaryReport;
+using PRITENOOfficeMonitor;
 
 namespace BrideDor.StoryEdit
 {
@@ -61,6 +62,7 @@ namespace BrideDor.StoryEdit
                 }
 
                 model = value;
+                reportRunDateTimeLocal = null;
                 RaisePropertyChanged(nameof(Name));
                 RaisePropertyChanged(nameof(ReportName));
                 RaisePropertyChanged(nameof(DisplayReportName));
@@ -283,7 +285,17 @@ namespace BrideDor.StoryEdit
             }
         }
 
-        private async void DiscardCommand_Execute() => await MarkAsViewedAsync();
+        private async void DiscardCommand_Execute()
+        {
+            try
+            {
+                await MarkAsViewedAsync();
+            }
+            catch (Exception ex)
+            {
+                GlobalExceptionHandler.LogError(ex);
+            }
+        }
 
         private bool DiscardCommand_CanExecute()
         {
