@@ -90,12 +90,14 @@ namespace BrideDor.Utils
         {
             try
             {
-                RegistryKey key = localMachine ? Registry.LocalMachine.OpenSubKey(path) : Registry.CurrentUser.OpenSubKey(path);
+                using (RegistryKey key = localMachine ? Registry.LocalMachine.OpenSubKey(path) : Registry.CurrentUser.OpenSubKey(path))
+                {
                 if (key != null)
                 {
                     var val = key.GetValue(keyName);
                     value = val;
                     return val != null;
+                }
                 }
 
                 value = null;
