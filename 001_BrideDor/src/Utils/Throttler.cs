@@ -22,10 +22,11 @@ namespace BrideDor.Utils
             {
                 // execute in interval after last delay
                 interval = interval - (int)now.Subtract(_timerStarted).TotalMilliseconds;
-                _timer = new System.Timers.Timer(interval);
+                var timer = new System.Timers.Timer(interval);
+                _timer = timer;
                 _timer.Elapsed += (s, e) =>
                 {
-                    if (_timer == null)
+                    if (_timer != timer)
                         return;
                     _timer?.Stop();
                     _timer = null;
