@@ -47,18 +47,20 @@ namespace BrideDor.ViewModels.AACommon
         
         public DialogResult AskQuestion(string question)
         {
-            var complete = new ManualResetEvent(false);
-            DialogResult result = DialogResult.None;
+            using (var complete = new ManualResetEvent(false))
+            {
+                DialogResult result = DialogResult.None;
 
-            TaskRunner.Instance.RunInWordMainThreadAsync(() =>
-                _vm.AskQuestion(question, answer =>
-                {
-                    result = answer;
-                    complete.Set();
-                })
-            );
-            complete.WaitOne();
-            return result;
+                TaskRunner.Instance.RunInWordMainThreadAsync(() =>
+                    _vm.AskQuestion(question, answer =>
+                    {
+                        result = answer;
+                        complete.Set();
+                    })
+                );
+                complete.WaitOne();
+                return result;
+            }
         }
     }
 }
