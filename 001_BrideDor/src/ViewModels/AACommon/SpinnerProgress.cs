@@ -16,6 +16,7 @@ namespace BrideDor.ViewModels.AACommon
         private readonly WinRelay _form;
         private readonly ProgressViewModel _vm;
         private Func<Task> _function;
+        private Exception _error;
 
         public SpinnerProgress(IntPtr owner, Action<bool> updateProperty)
         {
@@ -31,9 +32,9 @@ namespace BrideDor.ViewModels.AACommon
                 {
                     await _function();
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // ignored
+                    _error = ex;
                 }
                 finally
                 {
@@ -59,7 +60,14 @@ namespace BrideDor.ViewModels.AACommon
         {
             _function = function;
             _vm.CancellationToken = cts;
+            _error = null;
             _form.ShowDialog();
+            if (_error != null)
+            {
+                var tcs = new TaskCompletionSource<object>();
+                tcs.SetException(_error);
+                return tcs.Task;
+            }
             return TaskEx.CompletedTask;
         }
     }
