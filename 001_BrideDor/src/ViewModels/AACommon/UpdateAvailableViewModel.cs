@@ -63,6 +63,7 @@ namespace BrideDor.ViewModels.AACommon
             {
                 if (Equals(_cmdInstallNow, value))
                     return;
+                _cmdInstallNow = value;
                 RaisePropertyChanged("CmdInstallNow");
             }
         }
@@ -85,6 +86,7 @@ namespace BrideDor.ViewModels.AACommon
             {
                 if (Equals(_cmdInstallLater, value))
                     return;
+                _cmdInstallLater = value;
                 RaisePropertyChanged("CmdLater");
             }
         }
@@ -108,6 +110,7 @@ namespace BrideDor.ViewModels.AACommon
             {
                 if (Equals(_cmdSkipVersion, value))
                     return;
+                _cmdSkipVersion = value;
                 RaisePropertyChanged("CmdSkipVersion");
             }
         }
