@@ -46,7 +46,7 @@ namespace BrideDor.ViewModels.About
             
             get
             {
-                Version addinVersion = new Version();
+                Version addinVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
 
                 return string.Format(Resources.AppStrings.VersionString, LicenseService.MajorVersionNumber, LicenseService.MinorVersionNumber,
                     LicenseService.BuildVersionNumber, LicenseService.RevisionVersionNumber, addinVersion.Major, addinVersion.Minor, addinVersion.Build);
