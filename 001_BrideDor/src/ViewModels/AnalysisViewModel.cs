@@ -88,6 +88,7 @@ namespace BrideDor.ViewModels
         private IPwaService _pwaService;
         private Action<DocTagViewModel> _onSelectionChanged;
         private bool _selectionChangeTracking;
+        private IEditorWrapper _realtimeWrapper;
 
         #endregion
         #region Construction
@@ -519,11 +520,13 @@ namespace BrideDor.ViewModels
                 }
 
                 msr.WaitOne();
+                msr.Dispose();
                 if (!continueStart)
                     return false;
                 UnMarkCurrentTags();
                 TagCache.OnStatsChanged += RealtimeTagsChanged;
                 wrapper.OnAllBlocksChecked += RealtimeAllBlocksChecked;
+                _realtimeWrapper = wrapper;
                 _realtimeChecker = new RealtimeGrammarChecker(wrapper, _documentName, TagCache,
                     _api, () => PwaSettings.Instance.WritingStyle);
                 _realtimeChecker.OnConnectionStatusChanged += HandleRealtimeConnectionStatusChanged;
@@ -570,6 +573,10 @@ namespace BrideDor.ViewModels
 
         public void StopRealtimeChecking()
         {
+            TagCache.OnStatsChanged -= RealtimeTagsChanged;
+            if (_realtimeWrapper != null)
+                _realtimeWrapper.OnAllBlocksChecked -= RealtimeAllBlocksChecked;
+            _realtimeWrapper = null;
             _realtimeChecker?.Stop();
             _realtimeChecker?.Dispose();
             _realtimeChecker = null;

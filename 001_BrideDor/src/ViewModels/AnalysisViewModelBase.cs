@@ -499,6 +499,7 @@ namespace BrideDor.ViewModels
                     ct.ThrowIfCancellationRequested();
 
                     msr.WaitOne();
+                    msr.Dispose();
                     if (!continueStart)
                     {
                         _startRealtimeCheckingTask = null;
