@@ -510,6 +510,7 @@ namespace BrideDor.ViewModels
                     ClearAll();
 
                     wrapper.OnAllBlocksChecked += RealtimeAllBlocksChecked;
+                    _realtimeWrapper = wrapper;
                     _realtimeChecker = new RealtimeGrammarChecker(wrapper, _documentName, TagCache, _realtimeApi, _documentSettings);
                     _realtimeChecker.OnConnectionStatusChanged += HandleRealtimeConnectionStatusChanged;
                     _realtimeChecker.PropertyChanged += OnRealtimeCheckerPropertyChanged;
@@ -588,6 +589,11 @@ namespace BrideDor.ViewModels
             _startRealtimeCheckingCts?.Cancel();
             _startRealtimeCheckingCts = null;
             _startRealtimeCheckingTask = null;
+            if (_realtimeWrapper != null)
+            {
+                _realtimeWrapper.OnAllBlocksChecked -= RealtimeAllBlocksChecked;
+                _realtimeWrapper = null;
+            }
             if (_realtimeChecker != null)
             {
                 _realtimeChecker.OnConnectionStatusChanged -= HandleRealtimeConnectionStatusChanged;
@@ -614,6 +620,7 @@ namespace BrideDor.ViewModels
         #region Generic analysis methods
 
         private CancellationTokenSource _startRealtimeCheckingCts;
+        private IEditorWrapper _realtimeWrapper;
 
         private void SetLoadingState(bool isLoading, bool canCancel = true)
         {
@@ -715,7 +722,8 @@ namespace BrideDor.ViewModels
                 }
                 finally
                 {
-                    await TextTaskRunner.InvokeAsync(text.Dispose).WithUIContext();
+                    if (text != null)
+                        await TextTaskRunner.InvokeAsync(text.Dispose).WithUIContext();
                 }
             }
             catch (OperationCanceledException)
