@@ -101,7 +101,7 @@ namespace BrideDor.ViewModels.DocumentType
                 _isDropDownOpen = value;
                 RaisePropertyChanged();
 
-                if (_isDropDownOpen && _selectedDocumentType != null)
+                if (_isDropDownOpen && _selectedDocumentType != null && DocumentTypeGroups != null)
                 {
                     var group = DocumentTypeGroups.FirstOrDefault(g =>
                         g.Items.Contains(_selectedDocumentType) && !(g is RecentGroup));
@@ -215,7 +215,7 @@ namespace BrideDor.ViewModels.DocumentType
 
         private void AddToRecentList(DocumentTypeViewModel documentType)
         {
-            (DocumentTypeGroups.First(x => x is RecentGroup) as RecentGroup).Add(documentType);
+            (DocumentTypeGroups?.First(x => x is RecentGroup) as RecentGroup)?.Add(documentType);
         }
     }
 
