@@ -138,7 +138,10 @@ namespace BrideDor.ViewModels.DocumentType
                 var list = Newtonsoft.Json.JsonConvert.DeserializeObject<List<long?>>(json);
 
                 var items = list.Select(x => source.FirstOrDefault(doc => x == doc.Id)).Where(x => x != null);
-                Items = new ObservableCollection<DocumentTypeViewModel>(items);
+                foreach (var item in items)
+                {
+                    Items.Add(item);
+                }
             }
             catch
             {
