@@ -98,7 +98,9 @@ namespace BrideDor.ViewModels.Login
 
             _cookies = cookies.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(part => part.Split(new[] { '=' }, 2))
-                .ToDictionary(split => split[0].Trim(), split => split[1].Trim());
+                .Where(split => split.Length == 2)
+                .GroupBy(split => split[0].Trim())
+                .ToDictionary(group => group.Key, group => group.First()[1].Trim());
         }
 
         /// <summary>
