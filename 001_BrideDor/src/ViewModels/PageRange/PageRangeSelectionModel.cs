@@ -23,7 +23,7 @@ namespace BrideDor.ViewModels.PageRange
 					return;
 				}
 
-				var min = Math.Min(value, ToPage - 1);
+				var min = Math.Min(value, ToPage);
 
 				_fromPage = (min == 0 ? 1 : min);
 
