@@ -60,7 +60,7 @@ namespace BrideDor.ViewModels.Realtime
 
         private readonly HighlightTagCache _tagCache;
         private readonly ObservableCollection<RealtimeFilter> _items = new ObservableCollection<RealtimeFilter>();
-        private readonly HashSet<string> _knownCategories = new HashSet<string>();
+        private readonly HashSet<string> _knownCategories = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> _excludedCategories = new HashSet<string>();
         private bool _changingSelection;
         private bool _isFilteringActive;
@@ -79,7 +79,7 @@ namespace BrideDor.ViewModels.Realtime
 
             // Populate list with visible tags; at this point this might be empty, but that's handled in the event handler
             var initialVisibleTags = tagCache.CurrentVisibleTags;
-            foreach (var category in initialVisibleTags.GroupBy(x => x.RealtimeCategory))
+            foreach (var category in initialVisibleTags.GroupBy(x => x.RealtimeCategory, StringComparer.OrdinalIgnoreCase))
             {
                 // Assumes the color will be the same for all tags in this category - this should be OK
                 var representativeColor = category.First().Tag.RealtimeColor;
