@@ -77,13 +77,12 @@ namespace BrideDor.ViewModels.Realtime {
 
 		private void UpdateStats(CancellationToken ct) {
 			if (this._statsHaveChanged && !ct.IsCancellationRequested) {
+				this._statsHaveChanged = false;
 				this._textStats = _tagCache.GetTextStats();
 				DocTagViewModel[] allTags = _tagCache.GetCurrentTagsUnordered().ToArray();
 				this.UpdateScores(allTags);
 				this.UpdateOverallScore();
 				this.ErrorCount = allTags.Count(this.ShouldBeVisible);
-
-				this._statsHaveChanged = false;
 
 				if (!this._window.SupportsHighlights) {
 					this.TextTaskRunner.BeginInvoke(() => {
@@ -343,6 +342,8 @@ namespace BrideDor.ViewModels.Realtime {
 			foreach (DocTagViewModel removed in updates.Remove) {
 				_visibleTags.Remove(removed);
 				removed.PropertyChanged -= this.TagPropertyChanged;
+				removed.Opened -= this.TagOpened;
+				removed.Disposed -= this.TagDisposed;
 			}
 
 			foreach (DocTagViewModel add in updates.Add) {
@@ -571,7 +572,7 @@ namespace BrideDor.ViewModels.Realtime {
 					x.Tag.Subcategory == docTagViewModel.Tag.Subcategory).ToArray();
 				onesToRemove = ret;
 			} else {
-				onesToRemove = all.Where(x => x.HelpId == docTagViewModel.HelpId);
+				onesToRemove = all.Where(x => x != docTagViewModel && x.HelpId == docTagViewModel.HelpId);
 			}
 
 			foreach (DocTagViewModel removeItem in onesToRemove) {
