@@ -20,9 +20,9 @@ namespace BrideDor.ViewModels.Sidebar
             double columnZero = (values[0] as double?) ?? 0;
 
             double columnMax = (values[1] as IEnumerable<SidebarItemGraphSlotViewModel>)
-                .Select(x => x.Value)
+                ?.Select(x => x.Value)
                 .DefaultIfEmpty(0)
-                .Max();
+                .Max() ?? 0;
             double columnOne = columnMax - columnZero;
 
             return new GridLength(columnOne, GridUnitType.Star);
