@@ -478,7 +478,7 @@ namespace BrideDor.ViewModels.Sidebar
                 var count = this.Tags?.Count;
                 if (!count.HasValue)
                     return false;
-                return (indx.GetValueOrDefault(-1) > 0 || (int)indx == -1) && (count ?? -1) > 1;
+                return indx.GetValueOrDefault(-1) > 0 && (count ?? -1) > 1;
             }
             set
             {
@@ -649,19 +649,20 @@ namespace BrideDor.ViewModels.Sidebar
             ParentGlobal?.RemoveTag(docTagViewModel);
         }
 
-        private void MoveNext(bool openPopup)
+        private void MoveNext(bool openPopup, bool leaveItem = false)
         {
             if (CurrentTag != null)
             {
                 int currentIndex = Tags.IndexOf(CurrentTag);
-                if (currentIndex < Tags.Count - 1)
+                if (!leaveItem && currentIndex < Tags.Count - 1)
                 {
                     CurrentTag = Tags[currentIndex + 1];
                 }
                 else if (Tags.Any())
                 {
-                    CurrentTag = Tags[0];
-                    if (Tags.Count == 1)
+                    if (!leaveItem)
+                        CurrentTag = Tags[0];
+                    if (leaveItem || Tags.Count == 1)
                         CurrentTag = openPopup && CurrentTag.Range.CanGetEndpoints ? ParentGlobal.SelectNextSuggestionTagInDocument(CurrentTag.Range.GetStart() + 1) : ParentGlobal.SelectNextSuggestionTagInSidebar(this, CurrentTag);
                 }
             }
@@ -685,7 +686,7 @@ namespace BrideDor.ViewModels.Sidebar
                 itemToRemove.Range?.UnMark();
             }
             if (moveNext)
-                MoveNext(openPopup);
+                MoveNext(openPopup, true);
 
             foreach (var itemToRemove in itemsToRemove)
             {
