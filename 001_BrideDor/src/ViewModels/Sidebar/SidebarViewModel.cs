@@ -259,6 +259,7 @@ namespace BrideDor.ViewModels.Sidebar {
 
 		public void RemoveHighlights() {
 			_highlights?.ToList()?.ForEach(x => RemoveHighlight(x));
+			_highlights?.Clear();
 		}
 
 		public void UnmarkAllHighlights() {
