@@ -273,11 +273,21 @@ namespace BrideDor.ViewModels.SoftwareUpdate
             string verDirName = "app-" + _versionInfos.FutureReleaseEntry.Version.ToString().Trim();
             _mgr = new UpdateManager(_userSettings.OverideUpdateUrl, "TelroRia", appDirectory);
 
-            CurrentAction = AppStrings.Downloading;
-            await _mgr.DownloadReleases(_versionInfos.ReleasesToApply, Progress);
+            try
+            {
+                CurrentAction = AppStrings.Downloading;
+                await _mgr.DownloadReleases(_versionInfos.ReleasesToApply, Progress);
 
-            CurrentAction = AppStrings.Installing;
-            await _mgr.ApplyReleases(_versionInfos, Progress);
+                CurrentAction = AppStrings.Installing;
+                await _mgr.ApplyReleases(_versionInfos, Progress);
+            }
+            catch (Exception ex)
+            {
+                _log.Error("Unable to download or apply update", ex);
+                _mgr?.Dispose();
+                _mgr = null;
+                return;
+            }
 
             string verDir = Path.Combine(_mgr.RootAppDirectory, verDirName);
             string publishedAddinKeyW = Path.Combine(verDir, "MiviDor.vsto");
@@ -291,7 +301,7 @@ namespace BrideDor.ViewModels.SoftwareUpdate
 
             try
             {
-                Registry.CurrentUser.OpenSubKey(sKeyWord, true);
+                Registry.CurrentUser.OpenSubKey(sKeyWord, true)?.Close();
                 WriteAddInEntriesToRegistry(sKeyWord, publishedAddinKeyW, verDir);
                 WriteAddInEntriesToRegistry(sKeyOutlook, publishedAddinKeyO, verDir);
 
@@ -301,9 +311,10 @@ namespace BrideDor.ViewModels.SoftwareUpdate
                     WriteAddInEntriesToRegistry(sKeyOutlook64, publishedAddinKeyO, verDir);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                _log.Error("Unable to write add-in entries to registry", ex);
+                return;
             }
 
             CurrentAction = AppStrings.UpdateDone;
