@@ -175,7 +175,14 @@ namespace BrideDor.ViewModels.SummaryReport
 		protected override async void OnReportLoaded()
 		{
 			base.OnReportLoaded();
-			await MarkAsViewedAsync();
+			try
+			{
+				await MarkAsViewedAsync();
+			}
+			catch (Exception exception)
+			{
+				GlobalExceptionHandler.LogError(exception);
+			}
 		}
 
 		protected override void ProcessMessageCore(HtmlReportMessage m)
