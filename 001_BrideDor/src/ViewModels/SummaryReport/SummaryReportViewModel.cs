@@ -262,7 +262,7 @@ namespace BrideDor.ViewModels.SummaryReport
 					}
 					break;
 				case "html-report-post":
-					SendPostRequestAsync(m.Name, m.Data);
+					SendPostRequestAsync(m.Name, m.Data).ContinueWith(t => GlobalExceptionHandler.LogError(t.Exception), TaskContinuationOptions.OnlyOnFaulted);
 					break;
 				case "html-report-metrics":
 					TrackUIAction(m.Name, m.Data?.ToObject<Dictionary<string, string>>());
