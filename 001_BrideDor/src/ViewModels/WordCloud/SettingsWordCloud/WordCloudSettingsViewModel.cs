@@ -13,6 +13,7 @@ using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
 using BrideDor.PritenoService;
 using MelmeFen.ViewModels;
+using PRITENOOfficeMonitor;
 using TelroRia.SDK.Model;
 using static TelroRia.SDK.Model.WordCloudRequest;
 
@@ -312,21 +313,27 @@ namespace BrideDor.ViewModels.WordCloud.SettingsWordCloud
                         _wordCloudImage = wordCloudImg;
 
 
-                        var webClient = new WebClient();
-                        var downloadAddress = PritenoSettings.Instance.GetWebsiteUrl(_wordCloudImage);
-                        var filePath = Path.GetTempFileName() + ".jpg";
-                        rs.Client = webClient;
-                        rs.FileName = filePath;
-                        await webClient.DownloadFileTaskAsync(downloadAddress, filePath).ContinueWith(ts =>
+                        using (var webClient = new WebClient())
                         {
-                            if (rs?.IsCancelled == true) return;
+                            var downloadAddress = PritenoSettings.Instance.GetWebsiteUrl(_wordCloudImage);
+                            var tempFile = Path.GetTempFileName();
+                            File.Delete(tempFile);
+                            var filePath = tempFile + ".jpg";
+                            rs.Client = webClient;
+                            rs.FileName = filePath;
+                            await webClient.DownloadFileTaskAsync(downloadAddress, filePath).ContinueWith(ts =>
+                            {
+                                if (rs?.IsCancelled == true) return;
+                                ts.GetAwaiter().GetResult();
 
-                            ImagePath = rs?.FileName;
-                            IsBusy = false;
-                        });
+                                ImagePath = rs?.FileName;
+                                IsBusy = false;
+                            });
+                        }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        GlobalExceptionHandler.LogError(ex);
                         return;
                     }
                     finally
@@ -409,9 +416,11 @@ namespace BrideDor.ViewModels.WordCloud.SettingsWordCloud
                 {
                     if (!(p is string filePath)) return;
 
-                    var webClient = new WebClient();
-                    var downloadAddress = PritenoSettings.Instance.PritenoServiceBasePath + _wordCloudImage;
-                    webClient.DownloadFile(downloadAddress, filePath);
+                    using (var webClient = new WebClient())
+                    {
+                        var downloadAddress = PritenoSettings.Instance.PritenoServiceBasePath + _wordCloudImage;
+                        webClient.DownloadFile(downloadAddress, filePath);
+                    }
                 }));
             }
         }
