@@ -2,6 +2,7 @@
  * Attached Html property for WebView2. Each new value is loaded into the browser as a document
  * through NavigateToString.
  */
+using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using System;
 using System.Windows;
@@ -31,7 +32,19 @@ namespace BrideDor.Views.AAUtils
 
                 try
                 {
-                    browser.NavigateToString(e.NewValue as string);
+                    if (browser.CoreWebView2 == null)
+                    {
+                        EventHandler<CoreWebView2InitializationCompletedEventArgs> handler = null;
+                        handler = (s, a) =>
+                        {
+                            browser.CoreWebView2InitializationCompleted -= handler;
+                            if (a.IsSuccess)
+                                browser.NavigateToString(GetHtml(browser));
+                        };
+                        browser.CoreWebView2InitializationCompleted += handler;
+                    }
+                    else
+                        browser.NavigateToString(e.NewValue as string);
                 }
                 catch (ObjectDisposedException)
                 {
