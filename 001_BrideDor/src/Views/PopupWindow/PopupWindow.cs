@@ -60,7 +60,7 @@ namespace BrideDor.Views.PopupWindow
         bool IPopupWindow.IsVisible => _element.IsVisible;
         bool IPopupWindow.IsMouseOver => _element.IsMouseOver;
         /// <summary>
-        /// Thresholds compared against the Seconds component of elapsed time in ShouldClose.
+        /// Thresholds compared against the total elapsed seconds in ShouldClose.
         /// </summary>
         const int MAX_SECONDS_BEFORE_ENTER = 3;
         const int MAX_SECONDS_AFTER_EXIT = 2;
@@ -137,9 +137,9 @@ namespace BrideDor.Views.PopupWindow
 
         /// <summary>
         /// Rephrase mode and a pointer over the popup or over the tag's highlight always keep it
-        /// open. Otherwise it closes when the mouse has not entered since showing and the seconds
-        /// part of the time since showing is above 3, or when the seconds part since the last exit
-        /// is above 2. Example: shown at 0 s, never entered and checked at 4 s gives 4 &gt; 3, so
+        /// open. Otherwise it closes when the mouse has not entered since showing and the total
+        /// seconds since showing are above 3, or when the total seconds since the last exit
+        /// are above 2. Example: shown at 0 s, never entered and checked at 4 s gives 4 &gt; 3, so
         /// it closes.
         /// </summary>
         private bool ShouldClose()
@@ -149,12 +149,12 @@ namespace BrideDor.Views.PopupWindow
                 return false;
             }
 
-            if ((DateTime.UtcNow - _lastShownTime).Seconds > MAX_SECONDS_BEFORE_ENTER && _lastEnterTime < _lastShownTime)
+            if ((DateTime.UtcNow - _lastShownTime).TotalSeconds > MAX_SECONDS_BEFORE_ENTER && _lastEnterTime < _lastShownTime)
             {
                 return true;
             }
 
-            if ((DateTime.UtcNow - _lastExitTime).Seconds > MAX_SECONDS_AFTER_EXIT)
+            if ((DateTime.UtcNow - _lastExitTime).TotalSeconds > MAX_SECONDS_AFTER_EXIT)
             {
                 return true;
             }
