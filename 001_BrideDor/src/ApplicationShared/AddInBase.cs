@@ -984,7 +984,7 @@ namespace BrideDor.ApplicationShared
                         return false;
                     }
 
-                    _taskPaneManager.HighlightsOverlayByDocument(this.GetTaskPaneKey(activeDoc), activeDoc).UnHide();
+                    _taskPaneManager.HighlightsOverlayByDocument(this.GetTaskPaneKey(activeDoc), activeDoc)?.UnHide();
                     var doc = GetActiveDoc();
                     if (!vm.StartRealtimeChecking(
                         new WordDocumentWrapper(

@@ -973,7 +973,7 @@ namespace BrideDor.ApplicationShared
             {
                 if (activeDoc != null)
                 {
-                    _taskPaneManager.HighlightsOverlayByDocument(GetTaskPaneKey(activeDoc)).UnHide();
+                    _taskPaneManager.HighlightsOverlayByDocument(GetTaskPaneKey(activeDoc))?.UnHide();
 
                     bool result = false;
                     if (vm.RealtimePaused)
@@ -1127,7 +1127,7 @@ namespace BrideDor.ApplicationShared
                 language = TelroRia.SDK.Model.WordCloudRequest.LanguageEnum.AUTO;
             }
 
-            if (text.Length > PritenoSettings.AnalysisTextLengthThreshold)
+            if ((text ?? string.Empty).Length > PritenoSettings.AnalysisTextLengthThreshold)
             {
                 var content = new ContentDialog
                 {
