@@ -109,7 +109,7 @@ namespace BrideDor.InlineAssistant
                 int keyValue = (int) wParam;
                 if (code == Win32Api.HC_ACTION &&
                     _activeHandler != null &&
-                    IsKeyDown(keyValue) &&
+                    ((long) lParam & 0x80000000L) == 0 &&
                     IsFocusInDocumentTextEditor())
                 {
 

@@ -355,7 +355,7 @@ namespace BrideDor.InlineAssistant
             try
             {
                 var wparam = (Int32) wParam.Value;
-                if (code == 0 && ActiveHandler != null && IsKeyDown(wparam) && IsFocusInDocumentTextEditor())
+                if (code == 0 && ActiveHandler != null && ((long) lParam.Value & 0x80000000L) == 0 && IsFocusInDocumentTextEditor())
                 {
                     if (ActiveHandler.IsKeyAllowedWhenPopupOpen(wparam))
                     {
@@ -399,11 +399,6 @@ namespace BrideDor.InlineAssistant
             }
 
             return Windows.Win32.PInvoke.CallNextHookEx(_getMessageHookId, code, wParam, lParam);
-        }
-
-        private bool IsKeyDown(int key)
-        {
-            return (Windows.Win32.PInvoke.GetKeyState(key) & 0x8000) == 0x8000;
         }
 
         private bool IsFocusInDocumentTextEditor()

@@ -80,7 +80,7 @@ namespace BrideDor.InlineAssistant
 			try
 			{
 				int code2 = (int)wParam.Value;
-				bool isKeyDown = IsKeyDown(code2);
+				bool isKeyDown = ((long)lParam.Value & 0x80000000L) == 0;
 				if (code == 0 && _activeHandler != null && isKeyDown && IsFocusInDocumentTextEditor())
 				{
 					if (_activeHandler.IsKeyAllowedWhenPopupOpen(code2))
