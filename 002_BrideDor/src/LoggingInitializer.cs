@@ -9,9 +9,11 @@ namespace BrideDor
     public static class LoggingInitializer
     {
         private static readonly Lazy<bool> _configured = new Lazy<bool>(ConfigureLog4Net);
+        private static Assembly _addInAssembly;
 
-        public static void EnsureInitialized()
+        public static void EnsureInitialized(Assembly addInAssembly)
         {
+            _addInAssembly = addInAssembly;
             _ = _configured.Value;
         }
 
@@ -20,7 +22,7 @@ namespace BrideDor
             try
             {
                 // Ensure we get the log4net configuration
-                var configPath = Assembly.GetCallingAssembly().ManifestModule.Name + ".config";
+                var configPath = _addInAssembly.ManifestModule.Name + ".config";
                 if (!File.Exists(configPath))
                     configPath = Path.Combine(Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "PRITENO"), "PRITENO"), configPath);
 

@@ -34,7 +34,7 @@ namespace BrideDor.ApplicationShared
         /// </summary>
         protected void StartShared(bool isOutlook, IDialogOwnerProvider dialogOwner, OfficeWindowHandleProvider windowHandles)
         {
-            LoggingInitializer.EnsureInitialized();
+            LoggingInitializer.EnsureInitialized(GetType().Assembly);
             TaskRunner.Instance.Start();
             Configuration.Configure(isOutlook);
             SimpleIoc.Default.Register<IDialogOwnerProvider>(() => dialogOwner);
