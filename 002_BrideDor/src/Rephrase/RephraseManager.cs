@@ -222,7 +222,7 @@ namespace BrideDor.Rephrase
                     selection.Collapse(WdCollapseDirection.wdCollapseEnd);
                     this._vm.Interactions.ShowRephrasePopupAsync(result.Sentence, options);
                 }
-                else if (SmartTemplateHelper.IsTextTooLong(selection.Range.Text, e.SmartTemplateOptions, out string lengthMessage, out string paraphraseMessage))
+                else if (SmartTemplateHelper.IsTextTooLong(range.Text, e.SmartTemplateOptions, out string lengthMessage, out string paraphraseMessage))
                 {
                     e.TaskCompletionSource.SetException(new RequestRephraseException(lengthMessage, paraphraseMessage));
                     return;
