@@ -77,10 +77,10 @@ namespace BrideDor.Utils
         {
             try
             {
-                RegistryKey rk =
+                using (RegistryKey rk =
                   localMachine
                   ? Registry.LocalMachine.OpenSubKey(path)
-                  : Registry.CurrentUser.OpenSubKey(path);
+                  : Registry.CurrentUser.OpenSubKey(path))
 
                 if (rk != null)
                 {
