@@ -167,7 +167,7 @@ namespace MelmeFen.Realtime
             IsFulfilled = false;
             promise.ContinueWith(tags =>
             {
-                IsFulfilled = true;
+                IsFulfilled = tags.Status == TaskStatus.RanToCompletion && tags.Result != null;
             });
             Tags = promise;
         }
