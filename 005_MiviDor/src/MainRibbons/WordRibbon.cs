@@ -553,6 +553,7 @@ namespace MiviDor.MainRibbons
             else if (m.FeatureName == "CritiqueAI")
             {
                 InvalidateControl("critique");
+                InvalidateControl("RunReportMenu_critique");
             }
             else if (m.FeatureName == "InspirationAI")
             {
