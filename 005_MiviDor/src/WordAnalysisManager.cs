@@ -388,6 +388,8 @@ namespace MiviDor
                             }, false);
                             return;
                         }
+
+                        GlobalExceptionHandler.LogError(e);
                     }
                     finally
                     {
@@ -505,6 +507,8 @@ namespace MiviDor
                             }, false);
                             return;
                         }
+
+                        GlobalExceptionHandler.LogError(e);
                     }
                     finally
                     {
@@ -599,6 +603,8 @@ namespace MiviDor
                             }, false);
                             return;
                         }
+
+                        GlobalExceptionHandler.LogError(e);
                     }
                     finally
                     {
