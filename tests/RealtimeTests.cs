@@ -76,6 +76,20 @@ namespace BrideDor.Tests
         }
 
         [Fact]
+        public async Task RemovingATagFromTheCacheSkipsAParagraphWhoseCheckFailed()
+        {
+            var cache = new TagsCache();
+            var tag = Tag("teh", 0, 2, "grammarspelling", "h1");
+            cache.Set("teh end", TagType.Light, Result(tag));
+            cache.Set("failed", TagType.Light, Task.FromResult<TagResult>(null));
+            await WaitFulfilled(cache, "teh end", "failed");
+
+            cache.RemoveFromCache(tag);
+
+            Assert.Empty((await cache.Get("teh end", TagType.Light)).Tags);
+        }
+
+        [Fact]
         public void CleaningTheVirtualDocumentDropsDeadAndDuplicateBlocks()
         {
             var doc = new TestDocument();
