@@ -276,6 +276,14 @@ namespace BrideDor.Tests
         }
 
         [Fact]
+        public void TheLoginDialogReadsTheSignInCookiesBesideACookieWithoutValueAndARepeatedName()
+        {
+            var cookies = "consent; theme=dark; sessionId=42; sessionName=abc; theme=light; userdetails={\"Email\":\"reader@example.com\"}";
+
+            Assert.Equal("reader@example.com", new LoginViewModel(null).CheckLogin(cookies)?.Email);
+        }
+
+        [Fact]
         public async Task AnInAppMessageOfTheServersSettingIsRaisedOnceAndGoneWhenConsumed()
         {
             BrideDorTests.EnsureMainThread();
