@@ -88,10 +88,10 @@ namespace BrideDor.Tests
             return vm;
         }).Unwrap();
 
-        private static Task<SmartTemplatePopupViewModel> Sparks(Analysis analysis) => TaskRunner.Instance.RunInWordMainThreadAsync(async () =>
+        private static Task<SmartTemplatePopupViewModel> Sparks(Analysis analysis, TelroRia.SDK.Api.ISmartTemplateApi api = null) => TaskRunner.Instance.RunInWordMainThreadAsync(async () =>
         {
             var options = new SmartTemplateOptions("SUMMARY", null, "Edit: Summary", FeatureName.SparksEditor);
-            var vm = new SmartTemplatePopupViewModel(analysis, options, RangeOf("The storm came in fast. The boats were pulled ashore. Everyone waited for the storm to pass."), PwaApiFactory.SmartTemplateApi());
+            var vm = new SmartTemplatePopupViewModel(analysis, options, RangeOf("The storm came in fast. The boats were pulled ashore. Everyone waited for the storm to pass."), api ?? PwaApiFactory.SmartTemplateApi());
             await vm.GenerateTextAsync();
             return vm;
         }).Unwrap();
@@ -177,6 +177,22 @@ namespace BrideDor.Tests
             bool TooLong(int length, string template) => SmartTemplateHelper.IsTextTooLong(new string('a', length),
                 new SmartTemplateOptions(template, null, "Edit", FeatureName.SparksEditor), out _, out _);
             Assert.Equal(new[] { false, true, false, true }, new[] { TooLong(2500, "FLUENCY"), TooLong(2501, "FLUENCY"), TooLong(10000, "SUMMARY"), TooLong(10001, "SUMMARY") });
+        }
+
+        // A Sparks request that is cancelled on its way.
+        private sealed class CancelledSparks : TelroRia.SDK.Api.ISmartTemplateApi
+        {
+            public Task<SmartTemplateResponse> PostAsync(SmartTemplateRequest request) =>
+                Task.FromCanceled<SmartTemplateResponse>(new CancellationToken(true));
+        }
+
+        [Fact]
+        public async Task ACancelledSparksRequestEndsInTheErrorStateNotStuckLoading()
+        {
+            using var analysis = new Analysis();
+            PointAt(null, null);
+
+            Assert.Equal(SmartTemplatePopupViewState.Error, (await Sparks(analysis, new CancelledSparks())).State);
         }
 
         [Fact]
