@@ -192,6 +192,16 @@ namespace BrideDor.Tests
         }
 
         [Fact]
+        public async Task AWordCloudWhoseImageCannotBeDownloadedGivesNoImage()
+        {
+            using var server = new ApiServer().Start();
+            PointAt(server.BaseUrl, server.AddSession("writer"));
+            PritenoSettings.Instance.PritenoWebsitePathOverride = BrideDorTests.ClosedPort();
+
+            Assert.Null(await Regenerate(new WordCloudSettingsViewModel { GetDocText = () => Text }));
+        }
+
+        [Fact]
         public void TheSecondOpinionCritiqueAndInspirationWindowsTrackTheReportTheyStandForWhenClosed()
         {
             Assert.Equal("summary2n", new SummaryReportViewModel(SummaryReportKind.Summary_2nd_Opinion).ReportId);
