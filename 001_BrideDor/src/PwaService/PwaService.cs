@@ -1,6 +1,6 @@
 /*
  * Provides the add-in's direct HTTP helpers and the login and licence checks. Raw requests go
- * through WebRequest2, which applies the shared proxy setup and returns the response body as text,
+ * through SendWebRequest, which applies the shared proxy setup and returns the response body as text,
  * or an empty string on any failure. ValidLicence first confirms a stored session, or signs in an
  * enterprise user, and then asks the service to validate the licence. It turns every outcome into
  * a LicenceValidateResponse whose Error field carries the message to show, including on success.
@@ -68,15 +68,15 @@ namespace BrideDor.PwaService
 
         string PostPage(string url, string post, string contentType = "application/json")
         {
-            return WebRequest2(url, post, "POST", contentType);
+            return SendWebRequest(url, post, "POST", contentType);
         }
 
         public string GetHelpPage(string url)
         {
-              return WebRequest2(url, "","GET", "application/json");
+              return SendWebRequest(url, "","GET", "application/json");
         }
 
-        private string WebRequest2(string url, string post, string method, string contentType="application/json")
+        private string SendWebRequest(string url, string post, string method, string contentType="application/json")
         {
             var result = "";
 

@@ -98,9 +98,9 @@ namespace BrideDor.Utils
 
         public static bool UsingSystemDpi(IntPtr hwnd)
         {
-            int DesktopDPI = PInvoke.GetSystemMetrics(SYSTEM_METRICS_INDEX.SM_CMONITORS);
-            var usingSystemDppi = DesktopDPI <= 1;
-            if (usingSystemDppi)
+            int monitorCount = PInvoke.GetSystemMetrics(SYSTEM_METRICS_INDEX.SM_CMONITORS);
+            var singleMonitor = monitorCount <= 1;
+            if (singleMonitor)
             {
                 return true; // single monitor, using the system DPI it doesn't matter
             }

@@ -79,13 +79,13 @@ namespace BrideDor.InlineAssistant
 		{
 			try
 			{
-				int code2 = (int)wParam.Value;
+				int key = (int)wParam.Value;
 				bool isKeyDown = ((long)lParam.Value & 0x80000000L) == 0;
 				if (code == 0 && _activeHandler != null && isKeyDown && IsFocusInDocumentTextEditor())
 				{
-					if (_activeHandler.IsKeyAllowedWhenPopupOpen(code2))
+					if (_activeHandler.IsKeyAllowedWhenPopupOpen(key))
 					{
-						if (_activeHandler.HandleKey(code2))
+						if (_activeHandler.HandleKey(key))
 						{
 							return (LRESULT)SwallowKeyPtr;
 						}

@@ -142,15 +142,15 @@ namespace BrideDor.Views.Controls
             var border = popup.Child as FrameworkElement;
             var margin = border?.Margin ?? new Thickness(0);
 
-            var posVert = targetSize.Width - popupSize.Width - margin.Left;
+            var posLeft = targetSize.Width - popupSize.Width - margin.Left;
             var posTop = targetSize.Height - margin.Top + 0;
             var posBottom = -(popupSize.Height - margin.Bottom + 0);
 
             var primaryAxis = PopupPrimaryAxis.Vertical;
             return new[]
             {
-                new CustomPopupPlacement(new Point(posVert, posTop), primaryAxis),
-                new CustomPopupPlacement(new Point(posVert, posBottom), primaryAxis)
+                new CustomPopupPlacement(new Point(posLeft, posTop), primaryAxis),
+                new CustomPopupPlacement(new Point(posLeft, posBottom), primaryAxis)
             };
         }
     }

@@ -12,19 +12,19 @@ namespace BrideDor.Views.Real_time {
 			// otherwise the label is empty. Unfiltered (false, 3, 10) gives "10", and filtered
 			// (true, 3, 10) gives "3/10".
 			if (values.Length == 3) {
-				object dve = values[0];
-				if(dve is bool) {
-					bool isFiltered = (bool)dve;
+				object value = values[0];
+				if(value is bool) {
+					bool isFiltered = (bool)value;
 
-					dve = values[1];
+					value = values[1];
 
-					if (dve is int) {
-						int filteredCount = (int)dve;
+					if (value is int) {
+						int filteredCount = (int)value;
 
-						dve = values[2];
+						value = values[2];
 
-						if (dve is int) {
-							int totalCount = (int)dve;
+						if (value is int) {
+							int totalCount = (int)value;
 
 							if (!isFiltered) {
 								return totalCount.ToString();
