@@ -1,5 +1,4 @@
 using System;
-using Newtonsoft.Json;
 
 namespace PRITENOUtils.Settings
 {
@@ -18,13 +17,6 @@ namespace PRITENOUtils.Settings
 
         /// <summary>An update feed to use instead of the built-in one.</summary>
         public string OverrideUpdateUrl { get; set; }
-
-        [JsonIgnore]
-        public string OverideUpdateUrl
-        {
-            get => OverrideUpdateUrl;
-            set => OverrideUpdateUrl = value;
-        }
 
         public string OverideReleaseNotesUrl { get; set; }
     }

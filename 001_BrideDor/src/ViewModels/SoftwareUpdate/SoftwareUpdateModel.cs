@@ -271,7 +271,7 @@ namespace BrideDor.ViewModels.SoftwareUpdate
 
             string appDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TelroRia");
             string verDirName = "app-" + _versionInfos.FutureReleaseEntry.Version.ToString().Trim();
-            _mgr = new UpdateManager(_userSettings.OverideUpdateUrl, "TelroRia", appDirectory);
+            _mgr = new UpdateManager(_userSettings.OverrideUpdateUrl, "TelroRia", appDirectory);
 
             try
             {
