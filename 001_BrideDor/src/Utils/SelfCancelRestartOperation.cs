@@ -83,8 +83,7 @@ namespace BrideDor.Utils
 				return;
 
 			// we need to stop any pending operations
-			var ourLock = _lock;
-			lock( ourLock )
+			lock( _lock )
 			{
 				if( _disposed )
 					return;

@@ -68,9 +68,9 @@ namespace BrideDor.UserInteractions
         {
             try
             {
-                if ((ushort)(nuint)wParam.Value == VK_ESCAPE)
+                if ((ushort)wParam.Value == VK_ESCAPE)
                 {
-                    var key = PInvoke.HIWORD((int)(nint)lParam.Value);
+                    var key = PInvoke.HIWORD((int)lParam.Value);
                     if ((key & 0x4000) != 0x4000 && (key & 0x8000) != 0x8000)
                     {
                         Popup.HidePopup();

@@ -103,7 +103,7 @@ namespace BrideDor.ViewModels.DocumentType
             LoadRecentItems(documentTypes);
         }
 
-        public override string Tooltip => HasItems ? (string)null : "You have no recent items yet";
+        public override string Tooltip => HasItems ? null : "You have no recent items yet";
 
         public void Add(DocumentTypeViewModel documentType)
         {

@@ -116,7 +116,7 @@ namespace BrideDor.ViewModels.Goals
             AppInsights.TrackEvent(ProductMetricsType.None, eventName, ProductMetricsLocation.ToneDetector, null, new System.Collections.Generic.Dictionary<string, string>
             {
                 ["tone"] = Name,
-                ["documentType"] = DocumentType.HasValue ? DocumentType.ToString() : (string)null
+                ["documentType"] = DocumentType.HasValue ? DocumentType.ToString() : null
             }, false);
         }
     }
