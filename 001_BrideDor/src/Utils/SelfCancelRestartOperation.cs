@@ -1,111 +1,116 @@
+/*
+ * Keeps one CancellationTokenSource for the latest run. Each Start cancels the previous run's
+ * token under the lock and then runs the function with a fresh token. When a run ends, it clears
+ * the shared field only if no newer run has replaced it. Dispose cancels and disposes whatever
+ * source is current.
+ */
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 
 namespace BrideDor.Utils
 {
-	/// <summary>
-	/// Helper function to execute an Async function while controlling its cancellation.
-	/// The Async function can be re-started and it will automatically cancel itself.
-	/// </summary>
-	public class SelfCancelRestartOperation<T> : IDisposable
-	{
-		private readonly Func<T, CancellationToken, Task> _function;
-		private CancellationTokenSource _cts;
+    /// <summary>
+    /// Runs an operation. If the operation is started again, the previous
+    /// operation is cancelled. If an operation is cancelled, the caller does not get a
+    /// <see cref="OperationCanceledException"/>; they get a normal end to the operation.
+    /// </summary>
+    public class SelfCancelRestartOperation : IDisposable
+    {
+        private readonly Func<CancellationToken, Task> _function;
+        /// <summary>
+        /// The source of the newest run, or null when no run is in progress; it is read and written
+        /// only under _lock.
+        /// </summary>
+        private CancellationTokenSource _cts;
+        private readonly object _lock = new object();
 
-		private bool _disposed;
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SelfCancelRestartOperation"/> class.
+        /// </summary>
+        /// <param name="function">The async operation to run. It is in charge of
+        /// any thread-jumps it does internally.</param>
+        public SelfCancelRestartOperation(Func<CancellationToken, Task> function)
+        {
+            _function = function ?? throw new ArgumentNullException(nameof(function));
+        }
 
-		private readonly object _lock = new object();
+        /// <summary>Starts the process.</summary>
+        /// <remarks>Caller is responsible for jumping back to their required synchronization context
+        /// in the event that they need to.</remarks>
+        public async Task Start()
+        {
+            CancellationTokenSource newCts;
+            lock (_lock)
+            {
+                var oldCts = _cts;
+                if (oldCts != null)
+                {
+                    try
+                    {
+                        // Cancel rethrows exceptions from callbacks registered on the token; these
+                        // are swallowed so the new run still starts.
+                        oldCts.Cancel();
+                    }
+                    catch
+                    {
+                        // nothing much we can do here
+                    }
+                }
 
-		public SelfCancelRestartOperation( Func<T, CancellationToken, Task> function )
-		{
-			_function = function ?? throw new ArgumentNullException( nameof(function) );
-		}
+                newCts = new CancellationTokenSource();
+                _cts = newCts;
+            }
 
-		public async void Start(T obj = default)
-		{
-			if( _disposed )
-				return;
+            try
+            {
+                // ConfigureAwait(false) lets the finally block run on a thread-pool thread.
+                // Exceptions other than cancellation still reach the caller.
+                await _function(newCts.Token).ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                // do nothing
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    // This stops an older run from clearing a newer run's source. For example, run
+                    // A starts, then run B replaces _cts; when A finishes, _cts is B's source and
+                    // stays set.
+                    if (_cts == newCts)
+                    {
+                        _cts = null;
+                    }
+                }
+            }
+        }
 
-			CancellationTokenSource newCts;
+        /// <summary>
+        /// If a process is in progress, cancel it.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (_lock)
+            {
+                var cts = _cts;
+                // The field is cleared before the source is disposed, so a run that finishes later
+                // sees a mismatch in its finally block and leaves the field alone.
+                _cts = null;
+                if (cts != null)
+                {
+                    try
+                    {
+                        cts.Cancel();
+                    }
+                    catch
+                    {
+                    }
 
-			lock( _lock )
-			{
-				if( _disposed )
-					return;
-
-				CancellationTokenSource oldCts = _cts;
-				if( oldCts != null )
-				{
-					try
-					{
-						oldCts.Cancel();
-					}
-					catch
-					{
-						// ignored
-					}
-				}
-
-				newCts = new CancellationTokenSource();
-				_cts = newCts;
-			}
-
-			try
-			{
-                await _function.Invoke( obj, newCts.Token )
-                    .ConfigureAwait(false);
-			}
-			catch( OperationCanceledException )
-			{
-				// The token was canceled
-			}
-			catch(Exception )
-			{
-				// ignored
-			}
-			finally
-			{
-				lock( _lock )
-				{
-					// just clean-up, but only if the cts matches our instance (otherwise a newer operation is running)
-					if( ReferenceEquals( _cts, newCts ) )
-					{
-						_cts = null;
-					}
-				}
-			}
-		}
-
-		public void Dispose()
-		{
-			if( _disposed )
-				return;
-
-			// we need to stop any pending operations
-			lock( _lock )
-			{
-				if( _disposed )
-					return;
-
-				_disposed = true;
-
-				var cts = _cts;
-				_cts = null;
-
-				if( cts != null )
-				{
-					try
-					{
-						cts.Cancel();
-					}
-					catch
-					{
-					}
-
-					cts.Dispose();
-				}
-			}
-		}
-	}
+                    cts.Dispose();
+                }
+            }
+        }
+    }
 }
