@@ -1,5 +1,5 @@
 // Stand-in for the host: the Word object model (Microsoft.Office.Interop.Word) beyond the interfaces that
-// part 2 embeds in 002_BrideDor/src/Microsoft; only the members the add-in and its libraries call.
+// part 2 embeds in BrideDor.Office/src/Microsoft; only the members the add-in and its libraries call.
 // The in-memory implementation is HostStandIns.Word.
 using System.Collections;
 using System.Runtime.InteropServices;
