@@ -38,7 +38,7 @@ namespace BrideDor.Tests
     {
         private const string Manuscript = StoryEditReportNames.ManuscriptAnalysis;
 
-        private static Type Part001(string type) => typeof(PritenoSettings).Assembly.GetType(type);
+        private static Type BrideDorType(string type) => typeof(PritenoSettings).Assembly.GetType(type);
 
         private static async Task<T> Within<T>(Task<T> task) =>
             await Task.WhenAny(task, Task.Delay(5000)) == task ? await task : throw new TimeoutException();
@@ -55,7 +55,7 @@ namespace BrideDor.Tests
             Configuration.Configure(isOutlook: false);
             var statuses = new List<ConnectionStatus>();
             using (var server = new ApiServer().Start())
-            using (var api = (IRealtimeApi)Activator.CreateInstance(Part001("BrideDor.Realtime.RealtimeApi"), null, false))
+            using (var api = (IRealtimeApi)Activator.CreateInstance(BrideDorType("BrideDor.Realtime.RealtimeApi"), null, false))
             {
                 api.OnConnectionStatusChanged += (s, status) => statuses.Add(status);
                 Task<CheckResult> Check(string text) => api.CheckAsync(text, false, new ApiTextFormatting[0], ApiStyleEnum.Academic, null, ApiLanguageEnum.En);
@@ -91,7 +91,7 @@ namespace BrideDor.Tests
                 var chosen = (await Within(types)).Select(t => new DocumentTypeData { DocumentType = t }).ToList();
 
                 var app = new WordApplication();
-                object Store(string method, string path, params object[] args) => Part001("BrideDor.Goals.DocumentTypeStore").GetMethod(method)
+                object Store(string method, string path, params object[] args) => BrideDorType("BrideDor.Goals.DocumentTypeStore").GetMethod(method)
                     .Invoke(null, args.Prepend(new ManagedDocument(app.OpenDocument("Text.", path), false, "").FullName).ToArray());
                 Store("SaveDocumentTypeData", "/d/post.docx", chosen[0]);
                 Store("SaveDocumentTypeData", "/d/story.docx", chosen[1]);
@@ -184,7 +184,7 @@ namespace BrideDor.Tests
             }
 
             var settings = PritenoSettings.Instance;
-            var proxy = Part001("BrideDor.PwaService.PwaProxy");
+            var proxy = BrideDorType("BrideDor.PwaService.PwaProxy");
             void Setup() => proxy.GetMethod("SetupProxy", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(proxy.GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null), new object[] { settings });
             try
@@ -224,12 +224,12 @@ namespace BrideDor.Tests
                 var stats = cache.GetTextStats();
                 AuthenticationService.Current.SignIn(PritenoSettings.Instance.SessionId.Value, PritenoSettings.Instance.SessionName, new AppUserDetails());
                 var service = new DocumentTypeService();
-                var evaluator = Part001("BrideDor.Goals.GoalsEvaluator");
+                var evaluator = BrideDorType("BrideDor.Goals.GoalsEvaluator");
                 async Task<GoalEvaluation> Goal(string type) => ((List<GoalEvaluation>)evaluator.GetMethod("UpdateFromStats").Invoke(null, new object[]
                     { await service.GetGoalsAsync((await Within(service.GetDocumentTypesAsync())).Single(t => t.DisplayName == type).Id.Value), stats })).Single();
                 var general = await Goal("General");
                 var story = await Goal("Short story");
-                var tones = Part001("BrideDor.Goals.ToneGoalEvaluator");
+                var tones = BrideDorType("BrideDor.Goals.ToneGoalEvaluator");
                 var mainTones = await (Task<IReadOnlyList<string>>)tones.GetMethod("EvaluateAsync")
                     .Invoke(Activator.CreateInstance(tones, true), new object[] { stats, CancellationToken.None });
 
