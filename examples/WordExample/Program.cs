@@ -102,7 +102,7 @@ namespace WordExample
             Step("GetToggleRealTimeLabel", () => Console.WriteLine("  GetToggleRealTimeLabel -> " + ribbon.GetToggleRealTimeLabel(On("ToggleRealTimeButton"))), quiet: true);
             Step("ClearHighlights", () => ribbon.ClearHighlights(On("ClearReportButton")));
 
-            Console.WriteLine("\n== Below the windows: the first commit's own services, as the start registers them (no UI)");
+            Console.WriteLine("\n== Below the windows: the add-in's own services, as the start registers them (no UI)");
             Step("sign-in, analysis and summary", () => AnalyzeAndSummarize(document, started));
 
             Console.WriteLine("\n== ThisAddIn_Shutdown");
