@@ -145,13 +145,6 @@ namespace BrideDor.Realtime
                 OnConnectionStatusChanged?.Invoke(this, status);
                 return null;
             }
-            finally
-            {
-                lock(_liveConnections)
-                {
-                    _liveConnections.Remove(connection);
-                }
-            }
 
             var result = new CheckResult();
 
