@@ -74,13 +74,13 @@ namespace BrideDor.Help
                     VideoUrl        = oHelp.VideoUrl
                 };
 
-                _helpPagesCache[helpId] = string.IsNullOrWhiteSpace(htmlHelpPage.Title) ? null : htmlHelpPage;
-
                 if (htmlHelpPage == null || string.IsNullOrWhiteSpace(htmlHelpPage.Title))
                 {
+                    _helpPagesCache[helpId] = null;
                     return null;
                 }
 
+                _helpPagesCache[helpId] = htmlHelpPage;
                 return htmlHelpPage;
             }
             catch(Exception ex)
