@@ -62,13 +62,7 @@ namespace BrideDor.ViewModels.AACommon
             _vm.CancellationToken = cts;
             _error = null;
             _form.ShowDialog();
-            if (_error != null)
-            {
-                var tcs = new TaskCompletionSource<object>();
-                tcs.SetException(_error);
-                return tcs.Task;
-            }
-            return TaskEx.CompletedTask;
+            return _error != null ? Task.FromException(_error) : TaskEx.CompletedTask;
         }
     }
 }
