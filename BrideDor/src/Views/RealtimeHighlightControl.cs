@@ -2,11 +2,11 @@
  * A lookless card control shows one suggestion, the DocTagViewModel in its DataContext, and turns
  * clicks on named template parts into view-model actions. OnApplyTemplate finds the header, help,
  * purchase, rephrase and style-guide parts and wires their handlers. Each handler reads the
- * current DataContext when it fires. Every DataContext change recomputes the read-only Kind; a change
- * to another suggestion abandons any rephrase request still running, through the shared _rephraseCts, so a card reused
- * for another suggestion never shows rephrasings for the old one. The rephrase flow awaits the
- * containing sentence and then the popup, and cleans up differently depending on whether it was
- * cancelled.
+ * current DataContext when it fires. Every DataContext change recomputes the read-only Kind; a
+ * change to another suggestion abandons any rephrase request still running, through the shared
+ * _rephraseCts, so a card reused for another suggestion never shows rephrasings for the old one.
+ * The rephrase flow awaits the containing sentence and then the popup, and cleans up differently
+ * depending on whether it was cancelled.
  */
 using System;
 using System.Diagnostics;
