@@ -116,27 +116,27 @@ namespace BrideDor.Goals {
                         isClose = value != goal.GoalLowerBound && 
                                   value >= goal.GoalLowerCloseBound && goal.GoalLowerCloseBound != null &&
                                   value <= goal.GoalUpperBound && goal.GoalUpperBound != null;
-                        return value == goal.GoalLowerBound && goal.GoalLowerBound != null;
+                        return value >= goal.GoalLowerBound && goal.GoalLowerBound != null;
                     case DocumentTypeGoalModel.ComparisonTypeEnum.MoreThanExclusive:
                         tooHigh = false;
                         isClose = value <= goal.GoalLowerBound && goal.GoalLowerBound != null &&
                                   value > goal.GoalLowerCloseBound && goal.GoalLowerCloseBound != null;
                         return value > goal.GoalLowerBound && goal.GoalLowerBound != null;
                     case DocumentTypeGoalModel.ComparisonTypeEnum.LessThanExclusive:
-                        tooHigh = false;
+                        tooHigh = true;
                         isClose = value < goal.GoalLowerBound && goal.GoalLowerBound != null
                             && value > goal.GoalLowerCloseBound && goal.GoalLowerCloseBound != null;
-                        return value >= goal.GoalLowerBound && goal.GoalLowerBound != null;
+                        return value < goal.GoalLowerBound && goal.GoalLowerBound != null;
                     case DocumentTypeGoalModel.ComparisonTypeEnum.LessThanInclusive:
                         tooHigh = true;
                         isClose = value >= goal.GoalLowerBound && goal.GoalLowerBound != null
                             && value < goal.GoalUpperCloseBound && goal.GoalUpperCloseBound != null;
-                        return value < goal.GoalLowerBound && goal.GoalLowerBound != null;
+                        return value <= goal.GoalLowerBound && goal.GoalLowerBound != null;
                     case DocumentTypeGoalModel.ComparisonTypeEnum.EqualTo:
-                        tooHigh = true;
+                        tooHigh = value > goal.GoalLowerBound && goal.GoalLowerBound != null;
                         isClose = value > goal.GoalLowerBound && goal.GoalLowerBound != null
                             && value < goal.GoalUpperCloseBound && goal.GoalUpperCloseBound != null;
-                        return value < goal.GoalLowerBound && goal.GoalLowerBound != null;
+                        return value == goal.GoalLowerBound && goal.GoalLowerBound != null;
                     case DocumentTypeGoalModel.ComparisonTypeEnum.NotEqualTo:
                         tooHigh = value > goal.GoalLowerBound && goal.GoalLowerBound != null;
                         isClose = false;
@@ -213,7 +213,7 @@ namespace BrideDor.Goals {
                 return false;
             }
             value = ScoreBuilder.FleschKincaidGradeLevel(
-                    (int)(syllableCount.Value ?? 0), (int)(sentenceLength.Value ?? 0), (int)(wordCount.Value ?? 0));
+                    (int)(wordCount.Value ?? 0), (int)(sentenceLength.Value ?? 0), (int)(syllableCount.Value ?? 0));
             return true;
         }
 
